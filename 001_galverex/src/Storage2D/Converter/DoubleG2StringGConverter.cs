@@ -1,0 +1,25 @@
+using galverex.TypeConverters;
+using System;
+using System.Globalization;
+
+namespace galverex.Storage2D.Converter
+{
+    [DefaultConverter]
+    public class DoubleG2StringGConverter : Converter<Matrix<double>, Matrix<string>>
+    {
+        public override Matrix<string> Convert(Matrix<double> src)
+        {
+            string[] arr = new string[src.Size];
+            int cnt = 0;
+            foreach (double d1 in src)
+            {
+                // Formats the float rounding rather than the full double, using the invariant
+                // culture so the decimal point is always '.'.
+                float d = (float)d1;
+                arr[cnt++] = d.ToString(CultureInfo.InvariantCulture);
+            }
+
+            return new Matrix<string>(src.Rows, src.Cols, arr);
+        }
+    }
+}

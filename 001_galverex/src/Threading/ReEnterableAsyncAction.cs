@@ -1,0 +1,86 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace galverex.Threading
+{
+	/// <summary>
+	/// An asynchronous action that can be started with the method <see cref="IAsyncAction.InvokeAsync"/>.
+	/// </summary>
+	public sealed class ReEnterableAsyncAction : IAsyncAction
+	{
+		private readonly Timer _timer;
+		private readonly Action _action;
+		private readonly SynchronizationContext _synchronizationContext;
+		private readonly int _delayMilliseconds;
+		/// <summary>
+		/// Every caller between two runs shares this source; it is replaced after each run.
+		/// </summary>
+		private TaskCompletionSource<object> _taskCompletionSource = new TaskCompletionSource<object>();
+
+		public ReEnterableAsyncAction(Action action, SynchronizationContext synchronizationContext = null, int delayMilliseconds = 10)
+		{
+			if (delayMilliseconds < 0)
+				throw new ArgumentOutOfRangeException(nameof(delayMilliseconds), "Delay must not be negative.");
+
+			_timer = new Timer(Run);
+			_action = action;
+			_synchronizationContext = synchronizationContext;
+			_delayMilliseconds = delayMilliseconds;
+		}
+
+		public Task InvokeAsync(CancellationToken cancellationToken = default)
+		{
+			Task task;
+
+			lock (_timer)
+			{
+				// Each call restarts the one-shot timer. Calls arriving within the delay push the
+				// run back and end in one execution whose task they all share.
+				_timer.Change(_delayMilliseconds, -1);
+
+				// Any cancellable token cancels the shared task at once for every waiting caller.
+				// The timer still fires and the action still runs.
+				if (cancellationToken.CanBeCanceled)
+					_taskCompletionSource.TrySetCanceled();
+
+				task = _taskCompletionSource.Task;
+			}
+			return task;
+		}
+
+		private void Run(object state)
+		{
+			Exception exception = null;
+
+			try
+			{
+				// Exceptions are captured into the task rather than escaping on the timer thread.
+				if (_synchronizationContext == null || _synchronizationContext == SynchronizationContext.Current)
+				{
+					_action.Invoke();
+				}
+				else
+				{
+					_synchronizationContext.Send(_ => _action.Invoke(), null);
+				}
+			}
+			catch (Exception e)
+			{
+				exception = e;
+			}
+
+			// The same lock as InvokeAsync ensures a caller never receives a source that has
+			// already been completed.
+			lock (_timer)
+			{
+				if (exception == null)
+					_taskCompletionSource.TrySetResult(null);
+				else
+					_taskCompletionSource.TrySetException(exception);
+
+				_taskCompletionSource = new TaskCompletionSource<object>();
+			}
+		}
+	}
+}

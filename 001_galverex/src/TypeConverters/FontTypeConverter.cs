@@ -1,0 +1,28 @@
+using System;
+using System.Drawing;
+
+namespace galverex.TypeConverters
+{
+	public class FontTypeConverter : TypeConverter
+	{
+		/// <summary>
+		/// Uses the framework Font converter; reading goes through the invariant culture, writing
+		/// through the current one.
+		/// </summary>
+		private System.ComponentModel.TypeConverter tc = System.ComponentModel.TypeDescriptor.GetConverter(typeof(Font));
+
+		public FontTypeConverter() : base(typeof(Font), NamingConvention.Name)
+		{ }
+
+		public override object ConvertFromString(string value)
+		{
+			return (Font)tc.ConvertFromInvariantString(value);
+		}
+
+		public override string ConvertToString(object obj)
+		{
+			if (obj is Font font) return tc.ConvertToString(font);
+			else throw new ArgumentException("Font expected");
+		}
+	}
+}
