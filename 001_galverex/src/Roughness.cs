@@ -51,6 +51,8 @@ namespace galverex
             GetConfigSetConfigHierarchy = 0x1,
             EmptyConstructor = 0x2,
             AbstractClass = 0x4,
+            SuppressMissingSerializableTypeAttribute = 0x8,
+            SuppressMissingSerializablePropertyAttribute = 0x10,
         }
     }
 }

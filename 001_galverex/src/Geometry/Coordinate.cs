@@ -1,6 +1,5 @@
 using galverex.Maths;
 using galverex.Serialization.ParameterNodes;
-using galverex.Serialization.RunTime;
 using galverex.TypeConverters;
 using System;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using galverex.Serialization.RunTime;
 using galverex.TypeConverters;
 using System.Globalization;
 

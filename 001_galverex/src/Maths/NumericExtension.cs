@@ -17,7 +17,7 @@ public static class NumericExtension
 	/// <param Name="padding">Adds padding to have the integer values sise size based.</param>
 	/// <param Name="groups">Breaks the bits in groups of 4 bits and adds space in to the string.</param>
 	/// <returns>A string containing the binary value with 4 bits groups and a space betwen the groups. </returns>
-	internal static string ToBinaryHelper(string str, int size, bool padding, bool groups)
+	internal static string ToBinaryHelper(this string str, int size, bool padding, bool groups)
 	{
 		int nsize;
 		if (padding)

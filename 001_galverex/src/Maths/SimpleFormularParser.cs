@@ -254,7 +254,7 @@ namespace galverex.Maths
           throw new Exception("Syntax Error in formular.");
         }
       }
-      return _calculator.Calculate();
+      return Convert.ToDouble(_calculator.Calculate());
     }
 
     public IEnumerable<string> Variables => _var.Keys;

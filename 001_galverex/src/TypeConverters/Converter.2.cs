@@ -22,21 +22,5 @@ namespace galverex.TypeConverters
         object ConvertFromXml(XmlNode node);
     }
 
-    public interface IConverter
-    {
-        Type SourceType { get; }
-        Type DestType { get; }
-
-        /// <summary>
-        /// Non-generic entry point, which callers can use when the types are known only through
-        /// SourceType and DestType.
-        /// </summary>
-        object Convert(object src);
-    }
-
-    public interface IConverter<TSource, TDest> : IConverter
-    {
-        TDest Convert(TSource src);
-    }
     #endregion
 }

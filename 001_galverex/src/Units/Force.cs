@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using galverex.StringExtensions;
-using galverex.Util;
 using galverex.TypeConverters;
 
 namespace galverex.Units

@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using galverex.StringExtensions;
 using galverex.TypeConverters;
-using galverex.Util;
 
 namespace galverex.Units
 {

@@ -113,49 +113,9 @@ namespace galverex.Units
     }
   }
 
-  [Serializable]
-  public class Size<T>
+  public partial class Size<T>
   where T : IUnit
   {
-    public Size()
-    {
-    }
-
-    public Size(T width, T height)
-    {
-      Width = width;
-      Height = height;
-    }
-
-    public T Width
-    {
-      get;
-      set;
-    }
-
-    public T Height
-    {
-      get;
-      set;
-    }
-
-    public Boolean IsAllNaN()
-    {
-      return Width.IsNan && Height.IsNan;
-    }
-
-    /// <summary>
-    /// X reports the width and Y the height.
-    /// </summary>
-    public Bool2D IsNaN()
-    {
-      return new Bool2D {X = Width.IsNan, Y = Height.IsNan};
-    }
-
-    public Bool2D IsNumber()
-    {
-      return !IsNaN();
-    }
 
     /// <summary>
     /// Both conversions use the SI values, so the result does not depend on the unit each dimension
@@ -169,60 +129,6 @@ namespace galverex.Units
     public static implicit operator VectorD2D(Size<T> p)
     {
       return new VectorD2D(p.Width.ValueSI, p.Height.ValueSI);
-    }
-
-    public static Size<T> operator +(Size<T> leftHand, Size<T> rightHand)
-    {
-      var res = new Size<T>();
-      res.Width.ValueSI = rightHand.Width.ValueSI + leftHand.Width.ValueSI;
-      res.Height.ValueSI = rightHand.Height.ValueSI + leftHand.Height.ValueSI;
-
-      return res;
-    }
-
-    public static Size<T> operator -(Size<T> leftHand, Size<T> rightHand)
-    {
-      var res = new Size<T>();
-      res.Width.ValueSI = rightHand.Width.ValueSI - leftHand.Width.ValueSI;
-      res.Height.ValueSI = rightHand.Height.ValueSI - leftHand.Height.ValueSI;
-
-      return res;
-    }
-
-    public static Size<T> operator -(Size<T> value)
-    {
-      var res = new Size<T>();
-      res.Width.ValueSI = -value.Width.ValueSI;
-      res.Height.ValueSI = -value.Height.ValueSI;
-
-      return res;
-    }
-
-    public static Size<T> operator *(Size<T> pt, Double factor)
-    {
-      var res = new Size<T>();
-      res.Width.ValueSI = pt.Width.ValueSI * factor;
-      res.Height.ValueSI = pt.Height.ValueSI * factor;
-
-      return res;
-    }
-
-    public static Size<T> operator *(Double factor, Size<T> pt)
-    {
-      var res = new Size<T>();
-      res.Width.ValueSI = pt.Width.ValueSI * factor;
-      res.Height.ValueSI = pt.Height.ValueSI * factor;
-
-      return res;
-    }
-
-    public static Size<T> operator /(Size<T> pt, Double factor)
-    {
-      var res = new Size<T>();
-      res.Width.ValueSI = pt.Width.ValueSI / factor;
-      res.Height.ValueSI = pt.Height.ValueSI / factor;
-
-      return res;
     }
   }
 }

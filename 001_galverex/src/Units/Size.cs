@@ -15,7 +15,7 @@ namespace galverex.Units
     /// Generic Size class
     /// </summary>
     [Serializable()]
-    public class Size<T> where T: IUnit
+    public partial class Size<T> where T: IUnit
     {
         /// <summary>
         /// Leaves Width and Height at default(T).

@@ -1,4 +1,3 @@
-using galverex.CsharpTools.DebuggingTools;
 using galverex.Serialization.ParameterNodes;
 using Quanorix.API.Definitions;
 using Quanorix.API.Product;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using galverex.CsharpTools.DebuggingTools;
 using galverex.Serialization.ParameterNodes;
 using Quanorix.API.Definitions;
 using Quanorix.API.Product;

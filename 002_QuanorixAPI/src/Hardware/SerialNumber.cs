@@ -1,7 +1,6 @@
 using Quanorix.API.Definitions;
 using System;
 using System.Linq;
-using galverex.CsharpTools.DebuggingTools;
 using galverex.Serialization.ParameterNodes;
 
 namespace Quanorix.API.Hardware

@@ -1,4 +1,3 @@
-using galverex.Base;
 using galverex.Collections;
 using galverex.Log;
 using Quanorix.API.Definitions;
@@ -13,7 +12,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using static Quanorix.API.Linearisation.LinearisationConfiguration;
-using static Quanorix.API.Linearisation.LinearisationMeasurementCluster;
 
 namespace Quanorix.API.Linearisation
 {

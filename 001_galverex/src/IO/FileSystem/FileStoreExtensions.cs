@@ -12,6 +12,7 @@ using galverex.DataProtection;
 
 namespace galverex.IO.FileSystem
 {
+  using Stream = System.IO.Stream;
     /// <summary>
     /// Hidden from designer property grids and editor browsing; the members are still callable as
     /// extension methods.

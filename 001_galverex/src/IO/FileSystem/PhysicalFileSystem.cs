@@ -3,6 +3,7 @@ using System.IO;
 
 namespace galverex.IO.FileSystem
 {
+  using Stream = System.IO.Stream;
     /// <summary>
     /// A file-system backed by files on disk.
     /// </summary>

@@ -5,6 +5,7 @@ using System.Linq;
 
 namespace galverex.IO.FileSystem
 {
+  using Stream = System.IO.Stream;
     /// <summary>
     /// A file system abstraction decorator that enforces a certain root.
     /// That root can never be escaped. <br />

@@ -9,6 +9,7 @@ using ICSharpCode.SharpZipLib.Zip;
 
 namespace galverex.IO.FileSystem
 {
+  using Stream = System.IO.Stream;
     /// <summary>
     /// Provides a file system abstraction for an underlying zip archive file.
     /// </summary>

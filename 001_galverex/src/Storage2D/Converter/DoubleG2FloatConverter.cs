@@ -5,7 +5,7 @@ using System;
 namespace galverex.Storage2D.Converter
 {
     [DefaultConverter]
-    public class DoubleG2FloatConverter : Converter<Matrix<double>, FloatMatrix>
+    public class DoubleG2FloatConverter : TypeConverters.Converter<Matrix<double>, FloatMatrix>
     {
         /// <summary>
         /// Narrows each element to float. Values outside float range become infinity, and precision

@@ -4,7 +4,7 @@ using System;
 namespace galverex.Storage2D.Converter
 {
     [DefaultConverter]
-    public class DoubleG2FloatGConverter : Converter<Matrix<double>, Matrix<float>>
+    public class DoubleG2FloatGConverter : TypeConverters.Converter<Matrix<double>, Matrix<float>>
     {
         /// <summary>
         /// Narrows each element to float, following the source's enumeration order.

@@ -4,7 +4,7 @@ using System;
 namespace galverex.Storage2D.Converter
 {
     [DefaultConverter]
-    public class DoubleG2IntGConverter : Converter<Matrix<double>, Matrix<int>>
+    public class DoubleG2IntGConverter : TypeConverters.Converter<Matrix<double>, Matrix<int>>
     {
         public override Matrix<int> Convert(Matrix<double> src)
         {

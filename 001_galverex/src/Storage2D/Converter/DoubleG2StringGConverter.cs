@@ -5,7 +5,7 @@ using System.Globalization;
 namespace galverex.Storage2D.Converter
 {
     [DefaultConverter]
-    public class DoubleG2StringGConverter : Converter<Matrix<double>, Matrix<string>>
+    public class DoubleG2StringGConverter : TypeConverters.Converter<Matrix<double>, Matrix<string>>
     {
         public override Matrix<string> Convert(Matrix<double> src)
         {

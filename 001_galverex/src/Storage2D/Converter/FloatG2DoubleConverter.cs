@@ -5,7 +5,7 @@ using System;
 namespace galverex.Storage2D.Converter
 {
     [DefaultConverter]
-    public class FloatG2DoubleConverter : Converter<Matrix<float>, DoubleMatrix>
+    public class FloatG2DoubleConverter : TypeConverters.Converter<Matrix<float>, DoubleMatrix>
     {
         public override DoubleMatrix Convert(Matrix<float> src)
         {

@@ -4,7 +4,7 @@ using System;
 namespace galverex.Storage2D.Converter
 {
     [DefaultConverter]
-    public class FloatG2DoubleGConverter : Converter<Matrix<float>, Matrix<double>>
+    public class FloatG2DoubleGConverter : TypeConverters.Converter<Matrix<float>, Matrix<double>>
     {
         public override Matrix<double> Convert(Matrix<float> src)
         {

@@ -5,7 +5,7 @@ using System;
 namespace galverex.Storage2D.Converter
 {
     [DefaultConverter]
-    public class FloatG2FloatConverter : Converter<Matrix<float>, FloatMatrix>
+    public class FloatG2FloatConverter : TypeConverters.Converter<Matrix<float>, FloatMatrix>
     {
         public override FloatMatrix Convert(Matrix<float> src)
         {
