@@ -101,7 +101,7 @@ namespace galverex
 			/// <summary>
 			/// Gets the segments of the environment variable.
 			/// </summary>
-			protected IReadOnlyCollection<string> Segments => Value.Split(new[] { _separator }, StringSplitOptions.RemoveEmptyEntries);
+			protected IReadOnlyCollection<string> Segments => (Value ?? "").Split(new[] { _separator }, StringSplitOptions.RemoveEmptyEntries);
 
 			/// <summary>
 			/// Determines whether environment variable contains <paramref name="value"/>.

@@ -192,7 +192,7 @@ namespace galverex
 			get
 			{
 				// Calling the function is the probe: an export missing from kernel32 raises
-				// EntryPointNotFoundException.
+				// EntryPointNotFoundException, a missing kernel32 (off Windows) DllNotFoundException.
 				try
 				{
 					long l;
@@ -200,6 +200,10 @@ namespace galverex
 					return true;
 				}
 				catch (EntryPointNotFoundException)
+				{
+					return false;
+				}
+				catch (DllNotFoundException)
 				{
 					return false;
 				}

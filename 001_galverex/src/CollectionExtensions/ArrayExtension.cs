@@ -58,8 +58,9 @@ namespace galverex.CollectionExtensions
             var nRows = src.GetLength(0);
             var nCols = src.GetLength(1);
             // Buffer.BlockCopy takes byte offsets and counts, so the element size converts the row
-            // and column positions into bytes.
-            var bsz = Marshal.SizeOf(typeof(T));
+            // and column positions into bytes. Mended: the managed element size (char 2, bool 1),
+            // not Marshal.SizeOf's unmanaged one.
+            var bsz = Buffer.ByteLength(new T[1]);
 
             // The row count is checked before anything is copied. Columns are checked row by row,
             // so rows ahead of a mismatched one have already been copied when the exception is
@@ -91,12 +92,9 @@ namespace galverex.CollectionExtensions
 #pragma warning disable CA2014
             var nRows = src.GetLength(0);
             var nCols = src.GetLength(1);
-            // Marshal.SizeOf gives the unmanaged size, which can differ from the size of the
-            // element inside a managed array.
-            var bsz = Marshal.SizeOf<T>();
-            // A bool is marshalled as a 4-byte value but takes 1 byte in a managed array. Without
-            // this override every offset would be four times too large.
-            if (typeof(T) == typeof(bool)) { bsz = 1; }
+            // Mended: the element size inside a managed array (char 2, bool 1); Marshal.SizeOf
+            // gave the unmanaged size, wrong for char and bool.
+            var bsz = Buffer.ByteLength(new T[1]);
 
             // A source with zero rows gives an empty outer array. Zero columns give rows of length
             // zero, and nothing is copied.

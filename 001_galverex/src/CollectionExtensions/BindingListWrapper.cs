@@ -237,7 +237,7 @@ namespace galverex.CollectionExtensions
                 SyncRoot = (source as ICollection)?.SyncRoot ?? new object();
             }
 
-            public override bool IsReadOnly => ((IList)_source).IsReadOnly;
+            public override bool IsReadOnly => true;
             public override bool IsSynchronized { get; }
             public override object SyncRoot { get; }
             public override int Add(object value) => throw ReadonlyException;

@@ -420,7 +420,7 @@ namespace galverex.CollectionExtensions
         #region Except (overload only)
         /// <summary>Get all values of a sequence that do not match a predicate (inverse of Where)</summary>
         public static IEnumerable<T> Except<T>(this IEnumerable<T> data, Func<T, bool> predicate)
-            => data.Except(data.Where(predicate));
+            => data.Where(x => !predicate(x));
         #endregion
         #region Reordering
         // collection shuffling

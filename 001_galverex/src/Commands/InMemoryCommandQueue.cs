@@ -23,14 +23,14 @@ namespace galverex.Commands
                 // reader may have drained the queue meanwhile.
                 if (_queue.Count > 0)
                 {                
+                    ICommand command = null;
                     _readerWriterLock.EnterWriteLock();
                     try
                     {
                         if (_queue.Count > 0)
                         {
-                            // The lock stays held while the consumer handles the yielded command,
-                            // until the next MoveNext resumes here.
-                            yield return _queue.Dequeue();
+                            // Mended: dequeued under the lock, yielded after releasing it.
+                            command = _queue.Dequeue();
                         }
 
                     }
@@ -38,6 +38,7 @@ namespace galverex.Commands
                     {
                         _readerWriterLock.ExitWriteLock();
                     }
+                    if (command != null) yield return command;
                 }
                 else
                 {
@@ -53,9 +54,9 @@ namespace galverex.Commands
 
         public void Push(ICommand command)
         {
-            _readerWriterLock.EnterReadLock();
+            _readerWriterLock.EnterWriteLock();
             _queue.Enqueue(command);
-            _readerWriterLock.ExitReadLock();
+            _readerWriterLock.ExitWriteLock();
         }
     }
 }

@@ -62,12 +62,12 @@ internal sealed class LibraryInitializer : ModuleInitializer
 			// Dictionary, List, HashSet and BindingList values.
 			ParameterNode.RegisterSerializableType(typeof(Dictionary<,>));
 			ParameterNode.RegisterSerializableType(typeof(List<>));
-			ParameterNode.RegisterSerializableType(typeof(Tuple<>));
-			ParameterNode.RegisterSerializableType(typeof(Tuple<,>));
-			ParameterNode.RegisterSerializableType(typeof(Tuple<,,>));
-			ParameterNode.RegisterSerializableType(typeof(Tuple<,,,>));
-			ParameterNode.RegisterSerializableType(typeof(Tuple<,,,,>));
-			ParameterNode.RegisterSerializableType(typeof(Tuple<,,,,,>));
+			ParameterNode.RegisterSerializableType(typeof(System.Tuple<>));
+			ParameterNode.RegisterSerializableType(typeof(System.Tuple<,>));
+			ParameterNode.RegisterSerializableType(typeof(System.Tuple<,,>));
+			ParameterNode.RegisterSerializableType(typeof(System.Tuple<,,,>));
+			ParameterNode.RegisterSerializableType(typeof(System.Tuple<,,,,>));
+			ParameterNode.RegisterSerializableType(typeof(System.Tuple<,,,,,>));
 			ParameterNode.RegisterSerializableType(typeof(Tuple<,,,,,,>));
 			// Tuple<,,,,,,,> is the largest Tuple arity, and its eighth parameter is the nested
 			// rest tuple. Longer tuples are stored by nesting and resolve through the

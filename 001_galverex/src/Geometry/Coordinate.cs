@@ -458,9 +458,9 @@ namespace galverex.Geometry
     public sealed class GeoLocation
     {
         /// <summary>
-        /// The timestamp defaults to local time at construction.
+        /// The timestamp defaults to local time at construction, and keeps it when the node lacks it.
         /// </summary>
-        [ParameterNodeProperty(DefaultForReadingNonExistent = double.NaN, SerializeAsAttribute = true)]
+        [ParameterNodeProperty(IgnoreReadingNonExistant = true, SerializeAsAttribute = true)]
         public DateTime Timestamp { get; set; } = DateTime.Now;
 
         [ParameterNodeProperty(DefaultForReadingNonExistent = double.NaN, SerializeAsAttribute = true)]

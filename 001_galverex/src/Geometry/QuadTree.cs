@@ -64,11 +64,11 @@ namespace galverex.Geometry
                         2 * Region.Width, 2 * Region.Height));
                     rootNode.ChildNodes = new QuadTreeNode<T>[4];
                     rootNode.ChildNodes[0] = this;
-                    rootNode.ChildNodes[1] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X + Region.Width,
+                    rootNode.ChildNodes[1] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X + Region.Width,
                         rootNode.Region.Y, Region.Width, Region.Height));
-                    rootNode.ChildNodes[2] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X,
+                    rootNode.ChildNodes[2] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X,
                         rootNode.Region.Y + Region.Height, Region.Width, Region.Height));
-                    rootNode.ChildNodes[3] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X + Region.Width,
+                    rootNode.ChildNodes[3] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X + Region.Width,
                         rootNode.Region.Y + Region.Height, Region.Width, Region.Height));
                     break;
                 // This node becomes the top-right quadrant, so the root grows left and down,
@@ -77,12 +77,12 @@ namespace galverex.Geometry
                     rootNode = new QuadTreeNode<T>(null, new RectF(Region.X - Region.Width, Region.Y,
                         2 * Region.Width, 2 * Region.Height));
                     rootNode.ChildNodes = new QuadTreeNode<T>[4];
-                    rootNode.ChildNodes[0] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X, rootNode.Region.Y,
+                    rootNode.ChildNodes[0] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X, rootNode.Region.Y,
                         Region.Width, Region.Height));
                     rootNode.ChildNodes[1] = this;
-                    rootNode.ChildNodes[2] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X,
+                    rootNode.ChildNodes[2] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X,
                         rootNode.Region.Y + Region.Height, Region.Width, Region.Height));
-                    rootNode.ChildNodes[3] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X + Region.Width, rootNode.Region.Y + Region.Height,
+                    rootNode.ChildNodes[3] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X + Region.Width, rootNode.Region.Y + Region.Height,
                         Region.Width, Region.Height));
                     break;
                 // This node becomes the bottom-left quadrant, so the root grows up and right,
@@ -91,12 +91,12 @@ namespace galverex.Geometry
                     rootNode = new QuadTreeNode<T>(null, new RectF(Region.X, Region.Y - Region.Height,
                         2 * Region.Width, 2 * Region.Height));
                     rootNode.ChildNodes = new QuadTreeNode<T>[4];
-                    rootNode.ChildNodes[0] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X, rootNode.Region.Y,
+                    rootNode.ChildNodes[0] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X, rootNode.Region.Y,
                         Region.Width, Region.Height));
-                    rootNode.ChildNodes[1] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X + Region.Width, rootNode.Region.Y,
+                    rootNode.ChildNodes[1] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X + Region.Width, rootNode.Region.Y,
                         Region.Width, Region.Height));
                     rootNode.ChildNodes[2] = this;
-                    rootNode.ChildNodes[3] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X + Region.Width, rootNode.Region.Y + Region.Height,
+                    rootNode.ChildNodes[3] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X + Region.Width, rootNode.Region.Y + Region.Height,
                         Region.Width, Region.Height));
                     break;
                 // This node becomes the bottom-right quadrant, so the root grows both left and up.
@@ -104,11 +104,11 @@ namespace galverex.Geometry
                     rootNode = new QuadTreeNode<T>(null, new RectF(Region.X - Region.Width, Region.Y - Region.Height,
                         2 * Region.Width, 2 * Region.Height));
                     rootNode.ChildNodes = new QuadTreeNode<T>[4];
-                    rootNode.ChildNodes[0] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X, rootNode.Region.Y,
+                    rootNode.ChildNodes[0] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X, rootNode.Region.Y,
                         Region.Width, Region.Height));
-                    rootNode.ChildNodes[1] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X + Region.Width, rootNode.Region.Y,
+                    rootNode.ChildNodes[1] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X + Region.Width, rootNode.Region.Y,
                         Region.Width, Region.Height));
-                    rootNode.ChildNodes[2] = new QuadTreeNode<T>(this, new RectF(rootNode.Region.X, rootNode.Region.Y + Region.Height,
+                    rootNode.ChildNodes[2] = new QuadTreeNode<T>(rootNode, new RectF(rootNode.Region.X, rootNode.Region.Y + Region.Height,
                         Region.Width, Region.Height));
                     rootNode.ChildNodes[3] = this;
                     break;

@@ -73,7 +73,8 @@ namespace galverex.IO
             string searchPattern = fullFilename.Remove(templateStart, templateEnd - templateStart + 1);
             searchPattern = searchPattern.Insert(templateStart, "*");
 
-            var existing = Directory.GetFiles(Path.GetDirectoryName(searchPattern), Path.GetFileName(searchPattern));
+            // A missing folder holds no files yet.
+            var existing = Directory.Exists(fullDirectory) ? Directory.GetFiles(Path.GetDirectoryName(searchPattern), Path.GetFileName(searchPattern)) : new string[0];
             // existing -> "xxx{(NUMBER)}.ext"
 
             System.Text.RegularExpressions.Regex numberRx = new System.Text.RegularExpressions.Regex(@"^\d+");
@@ -127,11 +128,11 @@ namespace galverex.IO
                 autoNumberSize = 4;
 
             var filenameTrimmed = Path.GetDirectoryName(fileTemplate);
-            var filenameDir = Path.GetFullPath(filenameTrimmed);
-            // Splits off the file part using the directory's original length, then rebuilds the
-            // path with the absolute directory so cache keys match those built in
-            // ScanExistingFiles.
-            var filenameFile = fileTemplate.Substring(filenameTrimmed.Length + 1);
+            // A bare file name lies in the current folder.
+            var filenameDir = Path.GetFullPath(filenameTrimmed == string.Empty ? "." : filenameTrimmed);
+            // Splits off the file part, then rebuilds the path with the absolute directory so
+            // cache keys match those built in ScanExistingFiles.
+            var filenameFile = Path.GetFileName(fileTemplate);
             fileTemplate = Path.Combine(filenameDir, filenameFile);
 
             if (fileTemplate.Contains("{0"))

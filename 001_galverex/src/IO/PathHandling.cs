@@ -43,9 +43,9 @@ namespace galverex.IO
                 if (matchingCount >= pathDirectories.Length || matchingCount >= refPathDirectories.Length ||
                    string.Compare(pathDirectories[matchingCount], refPathDirectories[matchingCount], true) != 0)
                 {
-                    // A difference in the first segment means no common root, such as different
-                    // drive letters, so no relative path exists.
-                    if (matchingCount == 0)
+                    // Different path roots, such as different drive letters, mean no relative path
+                    // exists.
+                    if (matchingCount == 0 && string.Compare(Path.GetPathRoot(path), Path.GetPathRoot(refPath), true) != 0)
                         throw new ArgumentException("Unable to get relative path. Reference path and path have different drives.");
 
                     // matching ends here
@@ -95,10 +95,10 @@ namespace galverex.IO
 
             foreach (var p in paths)
             {
-                // Splits on both separators and appends '\' to each segment, so segments compare
+                // Splits on both separators and appends the separator to each segment, so segments compare
                 // as whole directory names. Only the directory part of each entry is used; a path
                 // with no directory makes GetDirectoryName return null and the call throws.
-                var paddedPath = Path.GetDirectoryName(p).Split(new[] { '\\', '/' }).ToArray(v => v + '\\');
+                var paddedPath = Path.GetDirectoryName(p).Split(new[] { '\\', '/' }).ToArray(v => v + Path.DirectorySeparatorChar);
 
                 splittedDirs.Add(paddedPath);
                 minDepth = Math.Min(minDepth, paddedPath.Length);

@@ -45,6 +45,8 @@ namespace galverex.Log
             // even when the level filters out the log entry.
             var stw = _stopwatch[id];
             stw.Stop();
+            // _0_All is no level of a message (LogItem.Level throws), so it is logged as debug.
+            if (loglevel == LogLevel._0_All) loglevel = LogLevel._1_Debug;
             if (IndividualLogLevel <= loglevel)
             {
                 // A named timer includes its id in the message, so several timers can be told

@@ -102,9 +102,9 @@ namespace galverex.Log
                 Thread.Sleep(100);
             }
 
-            // An item still held for merging in _oldLog is not flushed here; it goes out only when
-            // the timer fires.
+            // An item still held for merging in _oldLog is flushed before the writers close.
             this._writerActionBuffer.Clear();
+            AggregationTimoutTimerHandler(null);
             foreach (var liw in LogItemWriter)
             {
                 liw.Close();
@@ -167,11 +167,12 @@ namespace galverex.Log
             // with other writers.
             Parallel.ForEach(LogItemWriter, liw =>
             {
-                if (liw.Enabled && li.LogLevel >= liw.LogLevel && liw.IsReady)
+                if (liw.Enabled && li.LogLevel >= liw.LogLevel)
                 {
                     try
                     {
-                        liw.Write(li);
+                        if (liw.IsReady)
+                            liw.Write(li);
                     }
                     catch (System.Exception ex)
                     {

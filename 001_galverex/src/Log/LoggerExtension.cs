@@ -11,9 +11,9 @@ namespace galverex.Log
     {
         public static ILogger Create(this ILogger logger, string prefix)
         {
-            // Requires the logger's concrete type to have a public parameterless constructor; the
-            // new instance copies nothing from the original but the prefix set below.
-            var l = (ILogger)Activator.CreateInstance(logger.GetType());
+            // Requires the logger's concrete type to have a public constructor taking the prefix;
+            // the new instance copies nothing from the original but the prefix set below.
+            var l = (ILogger)Activator.CreateInstance(logger.GetType(), prefix);
             l.Prefix = prefix;
             return l;
         }

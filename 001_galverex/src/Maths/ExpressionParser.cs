@@ -236,7 +236,7 @@ namespace galverex.Maths
 			var code = _header + variables + calculate + _footer;
 
 			var result = _compiler.CompileAssemblyFromSource( _compArgs, code );
-			if( result.Errors.Count > 0 ) {
+			if( result.Errors.HasErrors ) {
 				return false;
 			} // if
 			var assembly = result.CompiledAssembly;    // Loads dll/exe or temp files

@@ -310,7 +310,7 @@ namespace galverex.Maths
             var prog = _header + decl + logic + userFunStr + _footer;
 
             var res = _compiler.CompileAssemblyFromSource(_compArgs, prog);
-            if (res.Errors.Count > 0)
+            if (res.Errors.HasErrors)
             {
                 return false;
             }

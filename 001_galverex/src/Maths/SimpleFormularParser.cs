@@ -296,7 +296,7 @@ namespace galverex.Maths
       var formularCode = _header + vars + methods + builder.ToString() + _footer;
 
       var r = _compiler.CompileAssemblyFromSource(_compArgs, formularCode);
-      if (r.Errors.Count > 0)
+      if (r.Errors.HasErrors)
       {
         return false;
       }

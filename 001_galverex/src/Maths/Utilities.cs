@@ -41,9 +41,8 @@ namespace galverex.Maths
         public static double GetMaxWithoutInfinity(params double[] array)
         {
             var max = double.MinValue;
-            // The loop starts at index 1, so the first element is never considered. An array of
-            // length 0 or 1 returns double.MinValue.
-            for (var i = 1; i < array.Length; i++)
+            // An empty array returns double.MinValue.
+            for (var i = 0; i < array.Length; i++)
                 if (array[i] != double.PositiveInfinity)
                     if (array[i] > max)
                         max = array[i];
@@ -54,9 +53,8 @@ namespace galverex.Maths
         {
             var index = -1;
             var max = double.MinValue;
-            // The loop starts at 1 here as well. The result is -1 when no element after the first
-            // exceeds double.MinValue.
-            for (var i = 1; i < array.Length; i++)
+            // The result is -1 when no element exceeds double.MinValue.
+            for (var i = 0; i < array.Length; i++)
                 if (array[i] != double.PositiveInfinity)
                     if (array[i] > max)
                     {

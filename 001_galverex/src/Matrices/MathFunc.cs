@@ -481,7 +481,7 @@ namespace galverex.Matrices
             MatrixF result = new MatrixF();
 
             // convolve with columns
-            for (int i = 0; i < cols; ++i)
+            for (int i = 0; i < intermRes.Cols; ++i)
             {
                 VectorF tmpC = intermRes.Column(i);
                 VectorF tmpRes = conv(c, tmpC);
@@ -1202,7 +1202,7 @@ namespace galverex.Matrices
             MatrixD result = new MatrixD();
 
             // convolve with columns
-            for (int i = 0; i < cols; ++i)
+            for (int i = 0; i < intermRes.Cols; ++i)
             {
                 VectorD tmpC = intermRes.Column(i);
                 VectorD tmpRes = conv(c, tmpC);

@@ -144,7 +144,7 @@ namespace galverex.Matrices
             // minus one, because the marker occupies a single field.
             string[] numbers = rows[0].Split(new char[] { ',', ' ' });
             int cols = numbers.Length;
-            for (int i = 0; i < cols; i++)
+            for (int i = 0; i < numbers.Length; i++)
             {
                 try
                 {
@@ -156,10 +156,6 @@ namespace galverex.Matrices
                         int lengthOfRange = rangeMatrices[rangeMmatrixId].NumElements;
                         VectorD rangeMatrix = rangeMatrices[rangeMmatrixId];
                         cols += rangeMatrices[rangeMmatrixId].NumElements - 1;
-                        // The index is advanced by the full range length, which skips the fields
-                        // that follow the marker in this row. The fill loop below advances in the
-                        // same way, so both passes stay in step.
-                        i += rangeMatrices[rangeMmatrixId].NumElements;
                     }
                 }
                 catch (Exception)
@@ -175,7 +171,8 @@ namespace galverex.Matrices
             for (int r = 0; r < rows.Length; r++)
             {
                 string[] numbersrow = rows[r].Split(new char[] { ',', ' ' });
-                for (int i = 0; i < cols; i++)
+                // i counts the fields of the row, c the columns of the matrix.
+                for (int i = 0, c = 0; c < cols; i++, c++)
                 {
                     try
                     {
@@ -189,11 +186,11 @@ namespace galverex.Matrices
                             // The elements of the range are written into consecutive columns,
                             // starting at the column of the marker.
                             for (int j = 0; j < lengthOfRange; j++)
-                                newMatrix[r, i + j] = rangeMatrix[j];
-                            i += rangeMatrices[rangeMmatrixId].NumElements;
+                                newMatrix[r, c + j] = rangeMatrix[j];
+                            c += lengthOfRange - 1;
                         }
                         else
-                            newMatrix[r, i] = ParseDouble(numbersrow[i]);
+                            newMatrix[r, c] = ParseDouble(numbersrow[i]);
                     }
                     catch (Exception)
                     {

@@ -236,7 +236,7 @@ namespace galverex.Matrices
             // by the length of its range minus one, so "[1:3 7]" gives 3 + 1 = 4 columns.
             string[] cols = rows[0].Split(new char[] { ',', ' ' });
             int cc = cols.Length;
-            for (int ii = 0; ii < cc; ii++)
+            for (int ii = 0; ii < cols.Length; ii++)
             {
                 try
                 {
@@ -248,9 +248,6 @@ namespace galverex.Matrices
                         int NumOfElements = matches[index].NumElements;
                         VectorF range = matches[index];
                         cc = cc + matches[index].NumElements - 1;
-                        // This skips past the range, so the loop index is no longer in step with
-                        // the tokens of the first row.
-                        ii = ii + matches[index].NumElements;
                     }
 
                 }
@@ -265,13 +262,14 @@ namespace galverex.Matrices
             for (int rr = 0; rr < rows.Length; rr++)
             {
                 cols = rows[rr].Split(new char[] { ',', ' ' });
-                for (int cr = 0; cr < cc; cr++)
+                // tk counts the tokens of the row, cr the columns of the matrix.
+                for (int tk = 0, cr = 0; cr < cc; tk++, cr++)
                 {
                     try
                     {
 
                         Regex engine2 = new Regex("<(?<index>\\d+)>");
-                        Match c = engine2.Match(cols[cr]);
+                        Match c = engine2.Match(cols[tk]);
                         if (c.Success)
                         {
 
@@ -282,13 +280,11 @@ namespace galverex.Matrices
                             {
                                 m[rr, cr + jjj] = range[jjj];
                             }
-                            // The column index jumps over the cells written from the range, and
-                            // the loop increment adds one more. Together with the token index this
-                            // decides where later tokens land.
-                            cr = cr + matches[index].NumElements;
+                            // The column index jumps over the cells written from the range.
+                            cr = cr + matches[index].NumElements - 1;
                         }
                         else
-                           m[rr, cr] = ParseFloat(cols[cr]);
+                           m[rr, cr] = ParseFloat(cols[tk]);
                     }
                     catch
                     {
@@ -1427,11 +1423,9 @@ namespace galverex.Matrices
             int cols = Cols;
             int m1rows = m.Rows;
             int m1Cols = m.Cols;
-            // A matrix of a different size throws an exception instead of returning false. Code
-            // that compares matrices of unknown shape must check Size first.
             if (m1rows != rows || m1Cols != cols)
             {
-                throw new ArgumentException("Matrixgrößen stimmen nicht überein");
+                return false;
             }
             for (int r = 0; r < rows; r++)
             {

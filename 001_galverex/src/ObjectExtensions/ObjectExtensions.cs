@@ -131,11 +131,10 @@ namespace galverex.ObjectExtensions {
                 Func<Type, BindingFlags, IEnumerable<TMember>> provider)
             where TMember : MemberInfo
             where TAttribute : Attribute {
-            // Non-public members are always included here; the includePrivateMembers argument only
-            // passes through to base type lookups.
+            // Non-public members are included only when includePrivateMembers is set.
             var flags = BindingFlags.DeclaredOnly |
                         BindingFlags.Instance |
-                        BindingFlags.NonPublic |
+                        (includePrivateMembers ? BindingFlags.NonPublic : 0) |
                         BindingFlags.Public;
             foreach (var memberInfo in provider(type, flags)) {
                 var attributes = memberInfo.GetCustomAttributes(typeof(TAttribute), false);

@@ -54,7 +54,7 @@ namespace galverex.Storage2D
 
                 return mtx;
             }
-            return new ArgumentException("invalid syntax.");
+            throw new ArgumentException("invalid syntax.");
         }
 
         private static string thinning(string input, char c)

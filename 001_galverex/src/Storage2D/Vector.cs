@@ -71,9 +71,8 @@ namespace galverex.Storage2D
         public Vector<TResult> Convert<TResult>(Func<T, TResult> conv)
         {
             Vector<TResult> ret = new Vector<TResult>(Size);
-            for (int i = 0; i < _rows; i++)
-                for (int j = 0; j < _cols; j++)
-                    ret[i, j] = conv(this[i, j]);
+            for (int k = 0; k < Size; k++)
+                ret[k] = conv(this[k]);
             return ret;
         }
         #endregion

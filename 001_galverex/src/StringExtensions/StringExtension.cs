@@ -37,7 +37,7 @@ namespace galverex.StringExtensions
 
                 var dir = Path.GetDirectoryName(s);
                 if(!string.IsNullOrWhiteSpace(dir)){
-                    var invalidPathChars = invalidFileChars;
+                    var invalidPathChars = Path.GetInvalidPathChars();
                     var parts = dir.Split(Path.DirectorySeparatorChar);
                     for(int i=0;i<parts.Length;++i)
                         parts[i] = String.Join(string.Empty, parts[i].ToCharArray().Select(o => o.IsInSet(invalidPathChars) ? replaceChar : o));

@@ -81,7 +81,7 @@ namespace galverex.StringManipulations
             minLength = minLength - 2;
 
             // initialize Regex instance
-            regex = new Regex("&\\w{" + minLength.ToString() + "," + maxLength.ToString() + "};",
+            regex = new Regex("&#?\\w{" + minLength.ToString() + "," + maxLength.ToString() + "};",
                 RegexOptions.Compiled);
         }
 

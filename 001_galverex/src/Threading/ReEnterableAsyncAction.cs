@@ -39,10 +39,10 @@ namespace galverex.Threading
 				// run back and end in one execution whose task they all share.
 				_timer.Change(_delayMilliseconds, -1);
 
-				// Any cancellable token cancels the shared task at once for every waiting caller.
+				// Cancelling the token cancels the shared task for every waiting caller.
 				// The timer still fires and the action still runs.
-				if (cancellationToken.CanBeCanceled)
-					_taskCompletionSource.TrySetCanceled();
+				var tcs = _taskCompletionSource;
+				cancellationToken.Register(() => tcs.TrySetCanceled());
 
 				task = _taskCompletionSource.Task;
 			}

@@ -28,6 +28,7 @@ namespace galverex.Translator
         private static readonly Regex _translationLink = new(@"{(?<key>[a-zA-Z]+\w*)}", RegexOptions.Compiled);
 
         private readonly Logger _logger;
+        [System.ThreadStatic] private static HashSet<string> _resolving;
         private readonly System.Collections.Generic.Dictionary<string, string> _dict = new();
         private readonly System.Collections.Generic.Dictionary<string, Link> _links = new();
 
@@ -62,7 +63,7 @@ namespace galverex.Translator
                         if (translationNode.ContainsKey("UseEscChars"))
                             useEscChars = translationNode.GetValue<bool>("UseEscChars");
                         if(useEscChars)
-                            txt = _escCharsRegEx.Replace(txt, m => _escChars[m.Groups["x"].ToString()]);
+                            txt = _escCharsRegEx.Replace(txt, m => _escChars.TryGetValue(m.Groups["x"].ToString(), out var c) ? c : m.Value); // an unknown escape stays as written
                         try
                         {
                             _dict.Add(tkey, txt);
@@ -118,9 +119,10 @@ namespace galverex.Translator
         public string Translate(string key, params object[] args)
         {
             string rvalue = _dict[key.Trim()];
-            rvalue = string.Format(rvalue, args);
-
+            // Links are resolved first, so their {name} placeholders never reach string.Format.
             rvalue = ProcessLinks(key, rvalue);
+
+            rvalue = string.Format(rvalue, args);
 
             return rvalue;
         }
@@ -135,7 +137,10 @@ namespace galverex.Translator
                 try
                 {
                     var link = _links[key + "." + linkKey];
-                    return this[link.Target];
+                    // A link back to a key still being resolved (a cycle) stays unresolved.
+                    if (!(_resolving ??= new HashSet<string>()).Add(link.Target))
+                        return "{" + linkKey + "}";
+                    try { return this[link.Target]; } finally { _resolving.Remove(link.Target); }
                 }
                 catch (System.Exception)
                 {

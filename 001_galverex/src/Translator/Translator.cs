@@ -285,14 +285,12 @@ namespace galverex.Translator
             // This overload does not log a missing key, and its exception message is only the key.
             if (_dictionaries.ContainsKey(lang) && _dictionaries[lang].Contains(key))
             {
-                // The formatted text goes through string.Format again with no arguments, so it
-                // must not contain leftover placeholders or unescaped braces.
-                var langTranslation = string.Format(_dictionaries[lang].Translate(key, args));
+                var langTranslation = _dictionaries[lang].Translate(key, args);
                 return ProcessUnresolvedLinks(key, langTranslation, lang);
             }
 
             if (_dictionaries.ContainsKey(DefaultLanguage) && _dictionaries[DefaultLanguage].Contains(key))
-                return string.Format(_dictionaries[DefaultLanguage].Translate(key, args));
+                return _dictionaries[DefaultLanguage].Translate(key, args);
 
             return ThrowOnKeyNotFound ? throw new KeyNotFoundException(key) : string.Format(KeyNotFoundTranslation, key);
         }

@@ -13,8 +13,8 @@ namespace galverex.TypeConverters
             : base(typeof(Rectangle), NamingConvention.Name)
         {
             const string pattern = @"\(\s*" +
-                                    @"(?<x>\d+)\s*," +
-                                    @"\s*(?<y>\d+)\s*" +
+                                    @"(?<x>[-+]?\d+)\s*," +
+                                    @"\s*(?<y>[-+]?\d+)\s*" +
                                     @"\)\s*\[\s*(?<width>\d+)\s*x\s*(?<height>\d+)\s*\]";
 
             _regex = new Regex(pattern);

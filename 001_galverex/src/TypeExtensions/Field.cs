@@ -56,14 +56,14 @@ namespace galverex.TypeExtensions
       {
         if (!fieldInfo.IsStatic)
         {
-          throw new ArgumentNullException("Non static field requires instance", nameof(instance));
+          throw new ArgumentNullException(nameof(instance), "Non static field requires instance");
         }
       }
       else
       {
         if (fieldInfo.IsStatic)
         {
-          throw new ArgumentNullException("Static field doesn't require instance", nameof(instance));
+          throw new ArgumentException("Static field doesn't require instance", nameof(instance));
         }
 
         if(!fieldInfo.DeclaringType.IsAssignableFrom(instance.GetType()))

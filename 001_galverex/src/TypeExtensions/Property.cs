@@ -59,14 +59,14 @@ namespace galverex.TypeExtensions
       {
         if (!access.IsStatic)
         {
-          throw new ArgumentNullException("Non static property requires instance", nameof(instance));
+          throw new ArgumentNullException(nameof(instance), "Non static property requires instance");
         }
       }
       else
       {
         if(access.IsStatic)
         {
-          throw new ArgumentNullException("Static property doesn't require instance", nameof(instance));
+          throw new ArgumentException("Static property doesn't require instance", nameof(instance));
         }
 
         if (!propertyInfo.DeclaringType.IsAssignableFrom(instance.GetType()))

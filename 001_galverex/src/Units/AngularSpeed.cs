@@ -101,10 +101,10 @@ namespace galverex.Units
                 double val = double.Parse(match.Groups["val"].Value, CultureInfo.InvariantCulture);
 
                 AngularSpeed.Unit unit;
-                // No case here handles an empty unit. A bare number reaches Enum.Parse with an
-                // empty string, which throws.
+                // A bare number is read in rad/s.
                 switch (match.Groups["unit"].Value)
                 {
+                    case "":
                     case "rad/s":
                         unit = AngularSpeed.Unit.rad_per_sec;
                         break;

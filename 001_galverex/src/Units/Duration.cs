@@ -116,7 +116,7 @@ namespace galverex.Units
             // These short forms and aliases are accepted on top of the enum names. A token added
             // here needs a matching case in the string operator's switch, or it reaches Enum.Parse
             // and fails there.
-            conversionStrings.Append("|s|ms|us|h|m|d|w|min|day|days|week|weeks");
+            conversionStrings.Append("|s|ms|us|ns|h|m|d|w|min|day|days|week|weeks");
             //initialize duration regular expression
             _stringToDistanceRegex = new Regex(
                 @"^(?<val>#f)\s*(?<unit>#u)?$"

@@ -99,12 +99,13 @@ namespace galverex.Units
         /// <returns></returns>
         public static Point<T> operator +(Point<T> leftHand, Point<T> rightHand)
         {
-            // Builds a fresh point and assigns each axis through ValueSI.
-            Point<T> p = new Point<T>();
-            p.X.ValueSI = rightHand.X.ValueSI + leftHand.X.ValueSI;
-            p.Y.ValueSI = rightHand.Y.ValueSI + leftHand.Y.ValueSI;
-            p.Z.ValueSI = rightHand.Z.ValueSI + leftHand.Z.ValueSI;
-            return p;
+            // Units are structs: each axis is set on a local copy (keeping the left unit), then
+            // the point is built from the copies.
+            T x = leftHand.X, y = leftHand.Y, z = leftHand.Z;
+            x.ValueSI = leftHand.X.ValueSI + rightHand.X.ValueSI;
+            y.ValueSI = leftHand.Y.ValueSI + rightHand.Y.ValueSI;
+            z.ValueSI = leftHand.Z.ValueSI + rightHand.Z.ValueSI;
+            return new Point<T>(x, y, z);
         }
 
         /// <summary>
@@ -120,11 +121,11 @@ namespace galverex.Units
         /// </returns>
         public static Point<T> operator -(Point<T> leftHand, Point<T> rightHand)
         {
-            Point<T> p = new Point<T>();
-            p.X.ValueSI = rightHand.X.ValueSI - leftHand.X.ValueSI;
-            p.Y.ValueSI = rightHand.Y.ValueSI - leftHand.Y.ValueSI;
-            p.Z.ValueSI = rightHand.Z.ValueSI - leftHand.Z.ValueSI;
-            return p;
+            T x = leftHand.X, y = leftHand.Y, z = leftHand.Z;
+            x.ValueSI = leftHand.X.ValueSI - rightHand.X.ValueSI;
+            y.ValueSI = leftHand.Y.ValueSI - rightHand.Y.ValueSI;
+            z.ValueSI = leftHand.Z.ValueSI - rightHand.Z.ValueSI;
+            return new Point<T>(x, y, z);
         }
 
         /// <summary>
@@ -136,11 +137,11 @@ namespace galverex.Units
         /// <returns></returns>
         public static Point<T> operator -(Point<T> value)
         {
-            Point<T> p = new Point<T>();
-            p.X.ValueSI = -value.X.ValueSI;
-            p.Y.ValueSI = -value.Y.ValueSI;
-            p.Z.ValueSI = -value.Z.ValueSI;
-            return p;
+            T x = value.X, y = value.Y, z = value.Z;
+            x.ValueSI = -value.X.ValueSI;
+            y.ValueSI = -value.Y.ValueSI;
+            z.ValueSI = -value.Z.ValueSI;
+            return new Point<T>(x, y, z);
         }
 
         /// <summary>
@@ -158,11 +159,11 @@ namespace galverex.Units
         public static Point<T> operator *(Point<T> pt, double factor)
         {
             // Scales each axis in base units.
-            Point<T> p = new Point<T>();
-            p.X.ValueSI = pt.X.ValueSI * factor;
-            p.Y.ValueSI = pt.Y.ValueSI * factor;
-            p.Z.ValueSI = pt.Z.ValueSI * factor;
-            return p;
+            T x = pt.X, y = pt.Y, z = pt.Z;
+            x.ValueSI = pt.X.ValueSI * factor;
+            y.ValueSI = pt.Y.ValueSI * factor;
+            z.ValueSI = pt.Z.ValueSI * factor;
+            return new Point<T>(x, y, z);
         }
 
         /// <summary>
@@ -199,11 +200,11 @@ namespace galverex.Units
         {
             // Division by zero follows double rules and gives infinity or NaN rather than
             // throwing.
-            Point<T> p = new Point<T>();
-            p.X.ValueSI = pt.X.ValueSI / factor;
-            p.Y.ValueSI = pt.Y.ValueSI / factor;
-            p.Z.ValueSI = pt.Z.ValueSI / factor;
-            return p;
+            T x = pt.X, y = pt.Y, z = pt.Z;
+            x.ValueSI = pt.X.ValueSI / factor;
+            y.ValueSI = pt.Y.ValueSI / factor;
+            z.ValueSI = pt.Z.ValueSI / factor;
+            return new Point<T>(x, y, z);
         }
     }
 

@@ -90,11 +90,12 @@ namespace galverex.Units
         /// <returns></returns>
         public static Size<T> operator +(Size<T> leftHand, Size<T> rightHand)
         {
-            // Builds a fresh size and assigns each side through ValueSI.
-            Size<T> p = new Size<T>();
-            p.Width.ValueSI = rightHand.Width.ValueSI + leftHand.Width.ValueSI;
-            p.Height.ValueSI = rightHand.Height.ValueSI + leftHand.Height.ValueSI;
-            return p;
+            // Units are structs: each side is set on a local copy (keeping the left unit), then
+            // the size is built from the copies.
+            T w = leftHand.Width, h = leftHand.Height;
+            w.ValueSI = leftHand.Width.ValueSI + rightHand.Width.ValueSI;
+            h.ValueSI = leftHand.Height.ValueSI + rightHand.Height.ValueSI;
+            return new Size<T>(w, h);
         }
         
         /// <summary>
@@ -110,10 +111,10 @@ namespace galverex.Units
         /// </returns>
         public static Size<T> operator -(Size<T> leftHand, Size<T> rightHand)
         {
-            Size<T> p = new Size<T>();
-            p.Width.ValueSI = rightHand.Width.ValueSI - leftHand.Width.ValueSI;
-            p.Height.ValueSI = rightHand.Height.ValueSI - leftHand.Height.ValueSI;
-            return p;
+            T w = leftHand.Width, h = leftHand.Height;
+            w.ValueSI = leftHand.Width.ValueSI - rightHand.Width.ValueSI;
+            h.ValueSI = leftHand.Height.ValueSI - rightHand.Height.ValueSI;
+            return new Size<T>(w, h);
         }
 
         /// <summary>
@@ -125,10 +126,10 @@ namespace galverex.Units
         /// <returns></returns>
         public static Size<T> operator -(Size<T> value)
         {
-            Size<T> p = new Size<T>();
-            p.Width.ValueSI = -value.Width.ValueSI;
-            p.Height.ValueSI = -value.Height.ValueSI;
-            return p;
+            T w = value.Width, h = value.Height;
+            w.ValueSI = -value.Width.ValueSI;
+            h.ValueSI = -value.Height.ValueSI;
+            return new Size<T>(w, h);
         }
 
         /// <summary>
@@ -146,10 +147,10 @@ namespace galverex.Units
         public static Size<T> operator *(Size<T> pt, double factor)
         {
             // Scales both sides in base units.
-            Size<T> p = new Size<T>();
-            p.Width.ValueSI = pt.Width.ValueSI * factor;
-            p.Height.ValueSI = pt.Height.ValueSI * factor;
-            return p;
+            T w = pt.Width, h = pt.Height;
+            w.ValueSI = pt.Width.ValueSI * factor;
+            h.ValueSI = pt.Height.ValueSI * factor;
+            return new Size<T>(w, h);
         }
 
         /// <summary>
@@ -185,10 +186,10 @@ namespace galverex.Units
         public static Size<T> operator /(Size<T> pt, double factor)
         {
             // Division by zero follows double rules rather than throwing.
-            Size<T> p = new Size<T>();
-            p.Width.ValueSI = pt.Width.ValueSI / factor;
-            p.Height.ValueSI = pt.Height.ValueSI / factor;
-            return p;
+            T w = pt.Width, h = pt.Height;
+            w.ValueSI = pt.Width.ValueSI / factor;
+            h.ValueSI = pt.Height.ValueSI / factor;
+            return new Size<T>(w, h);
         }
     }
 

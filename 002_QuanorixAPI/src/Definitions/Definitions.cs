@@ -12,7 +12,12 @@ namespace Quanorix.API.Definitions
         V3C,
         V3D,
         V4A,
-        V4B
+        V4B,
+        // Chip family thresholds the code compares against: _0643B_ ends the V3B-and-older tap
+        // order, KM1 and ICMicroPX21 start with the V4 generation.
+        _0643B_ = V3B,
+        KM1 = V4A,
+        ICMicroPX21 = V4A
     }
     
     public enum VoltageEnum
@@ -150,6 +155,25 @@ namespace Quanorix.API.Definitions
     {
         NotAborted,
         LimitsNotMet,
-        UserAbort
+        UserAbort,
+        None = NotAborted
+    }
+
+    /// <summary>
+    /// Values the version register (GetVersion) reports for the chip families the tests accept.
+    /// </summary>
+    public enum ProductChipVersionEnum : ushort
+    {
+        CindyBlockA = 0x0A,
+        Cindy = 0x0C,
+        Zarax = 0x1A
+    }
+
+    /// <summary>
+    /// RAM parameter addresses read or written by name.
+    /// </summary>
+    public enum AddressEnum : ushort
+    {
+        IO = 10
     }
 }

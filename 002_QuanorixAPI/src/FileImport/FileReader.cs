@@ -16,7 +16,7 @@ namespace Quanorix.API.FileImport
 
         protected abstract T fromStreamReader(StreamReader reader , int chipid);
 
-        public T Read(string filename, int chipid = -1)
+        public T Read(string filename, int chipid = 0)
         {
             T fileBlob;
             fileBlob = default(T);
@@ -44,7 +44,7 @@ namespace Quanorix.API.FileImport
         }
 
         /// <summary>
-        /// The byte array is stored as given. Note that the default chip index here is 0, not -1.
+        /// The byte array is stored as given.
         /// </summary>
         public T Read(byte[] data, int chipid = 0)
         {

@@ -55,7 +55,7 @@ namespace Quanorix.API.FileWriter
             CSVStringBuilder.AppendLine($"Inverted, {result?.Configuration?.Invert.ToString() ?? "N/A"}");
             // The before and after values are written only for the Linearisation goal, and other
             // goals get a single evaluation line.
-            if (result != null && result.Configuration.Goal == LinearisationConfiguration.EvaluationGoal.Linearisation)
+            if (result != null && result.Configuration.Goal == LinearisationConfiguration.GoalEnum.NEW_LINEARISATION)
             {
                 // U+00B1 is the plus-minus sign, showing the value as a symmetric band.
                 char plusMinus = '\u00B1';

@@ -57,6 +57,7 @@ namespace Quanorix.API.Linearisation
 		public override void Start()
 		{
 			Status = LinearisationStatus.STARTING;
+			Result.Configuration = InterfaceBoard.Instance.ActiveConfiguration;
 
 			_lastAbsRefPos = double.NaN;
 			_absRefStartPosition = 0;
@@ -93,7 +94,7 @@ namespace Quanorix.API.Linearisation
 			}
 
 			// if it is an IT sensor and index is not connected, set the ResetCode register the "ResetWithoutIndex" bit
-			if (EncoderManager.Instance.ActiveProduct.Code.IsITSensor && Configuration.IndexConnection == IndexConnectionEnum.NO)
+			if (EncoderManager.Instance.ActiveProduct.Code.IsITSensor && Configuration.IndexConnection == IndexConnectionEnum.NOT_CONNECTED)
 				EncoderManager.Instance.DefaultActiveChip.MemoryMap.RAMConfigEntries[6].RAMData = 0xFD;
 
 			_quanorixNoIndexStartCount = 0;
@@ -262,7 +263,7 @@ namespace Quanorix.API.Linearisation
 							if (_tasks.Count <= 1)
 							{
 								Configuration.Invert = true;
-								refPos = ((Configuration.Invert ? -1 : 1) * (tmpe.Value.Item2 - _refStartCount) * InterfaceBoard.Instance.ReferenceEncoderResolution - _absRefStartPosition);
+								refPos = ((Configuration.Invert ? -1 : 1) * (tmpe.Value.Item2 - _refStartCount) * _refEncoderRes - _absRefStartPosition);
 							}
 							else
 							{
@@ -538,7 +539,7 @@ namespace Quanorix.API.Linearisation
 					}
 					else
 					{
-						if (Configuration.IndexConnection == IndexConnectionEnum.NO && Math.Abs(counterResult.ABCounter) > InterfaceBoard.Instance.ActiveConfiguration.Core.IndexCount)
+						if (Configuration.IndexConnection == IndexConnectionEnum.CONNECTED && Math.Abs(counterResult.ABCounter) > InterfaceBoard.Instance.ActiveConfiguration.Core.IndexCount)
 						{
 							Result.Message = "No index was found. Connect the index signal or use the \"Not connected\" option in the configuration.";
 							Result.Status = ResultStatus.Failed;

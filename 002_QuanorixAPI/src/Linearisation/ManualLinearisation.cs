@@ -72,11 +72,12 @@ namespace Quanorix.API.Linearisation
         public void ReadNextMeasurementPoint()
         {
             //Read single measurement
-            var res = InterfaceBoard.Instance.ReadSingleMeasurement() as CounterResult;
+            var res = InterfaceBoard.Instance.ReadSingleMeasurement() as CounterRefResult;
 
-            // The encoder position is fixed at 0 here, so every point goes under key 0 and joins
-            // one cluster, and the reading in res does not affect the result.
-            double nonLin = 0;
+            // The encoder position in display units keys the cluster; the reference counter gives
+            // the reference position.
+            double nonLin = InterfaceBoard.Instance.ActiveConfiguration.Core.CalculateDisplayUnitFromCount(res.ABCounter);
+            ReferencePosition = res.ABCounterRef * (InterfaceBoard.Instance.ActiveConfiguration.Core.Target is Product.Codewheel ? 360.0 / InterfaceBoard.Instance.ReferenceEncoderResolution : InterfaceBoard.Instance.ReferenceEncoderResolution);
 
             var posDet = new LinearizationCluster(nonLin);
             var markPoint = new LinearisationMeasurementPoint(ReferencePosition, nonLin);

@@ -179,14 +179,13 @@ namespace Quanorix.API.Product
         public byte[] GetLUTData()
         {
             List<byte> bytes = new List<byte>();
-            // The <= bound reads OTP_LUT_LENGTH + 1 addresses (550..934), and the length check
-            // below expects that count plus one too.
-            for (ushort i = Addressing.OTP_LUT_START; i <= Addressing.OTP_LUT_START + Addressing.OTP_LUT_LENGTH; i++)
+            // Reads the OTP_LUT_LENGTH addresses 550..933.
+            for (ushort i = Addressing.OTP_LUT_START; i < Addressing.OTP_LUT_START + Addressing.OTP_LUT_LENGTH; i++)
             {
                 if (MemoryEntries.ContainsKey(i))
                     bytes.Add(MemoryEntries[i].Data);
             }
-            if (bytes.Count == Communication.HIDCommunication.ADDR_OTP_LUT_LENGTH + 1)
+            if (bytes.Count == Communication.HIDCommunication.ADDR_OTP_LUT_LENGTH)
             {
                 return bytes.ToArray();
             }

@@ -25,7 +25,7 @@ namespace Quanorix.API.Results
         protected BaseResult(string message)
         {
             Message = message;
-            ErrorCode = (int)ErrorMessage.ErrorUnspecified;
+            ErrorCode = (int)ErrorMessage.CUSTOM;
             Status = ResultStatus.Failed;
         }
 
@@ -42,7 +42,7 @@ namespace Quanorix.API.Results
         {
             Exception = ex;
             Status = ResultStatus.Exception;
-            ErrorCode = (int)ErrorMessage.ErrorUnhandledException;
+            ErrorCode = (int)ErrorMessage.EXCEPTION;
             Message = ex.Message;
         }
 

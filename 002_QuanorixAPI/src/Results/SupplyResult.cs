@@ -35,19 +35,16 @@ namespace Quanorix.API.Results
                                     && SupplyVoltage < GlobalDefinitions.VDD2V_MAX_VOLTAGE
                                     && SupplyCurrent < GlobalDefinitions.MAX_CURRENT 
                                     && SupplyCurrent > GlobalDefinitions.MIN_CURRENT;
-                    // Only this case uses the VDD3V voltage limits.
                     case 3.0: return SupplyVoltage > GlobalDefinitions.VDD3V_MIN_VOLTAGE
                                     && SupplyVoltage < GlobalDefinitions.VDD3V_MAX_VOLTAGE
                                     && SupplyCurrent < GlobalDefinitions.MAX_CURRENT 
                                     && SupplyCurrent > GlobalDefinitions.MIN_CURRENT;
-                    // Compares against the VDD2V voltage limits.
-                    case 3.3: return SupplyVoltage > GlobalDefinitions.VDD2V_MIN_VOLTAGE 
-                                    && SupplyVoltage < GlobalDefinitions.VDD2V_MAX_VOLTAGE
+                    case 3.3: return SupplyVoltage > GlobalDefinitions.VDD3V3_MIN_VOLTAGE 
+                                    && SupplyVoltage < GlobalDefinitions.VDD3V3_MAX_VOLTAGE
                                     && SupplyCurrent < GlobalDefinitions.MAX_CURRENT 
                                     && SupplyCurrent > GlobalDefinitions.MIN_CURRENT;
-                    // Compares against the VDD2V voltage limits.
-                    case 5.0: return SupplyVoltage > GlobalDefinitions.VDD2V_MIN_VOLTAGE 
-                                    && SupplyVoltage < GlobalDefinitions.VDD2V_MAX_VOLTAGE
+                    case 5.0: return SupplyVoltage > GlobalDefinitions.VDD5V_MIN_VOLTAGE 
+                                    && SupplyVoltage < GlobalDefinitions.VDD5V_MAX_VOLTAGE
                                     && SupplyCurrent < GlobalDefinitions.MAX_CURRENT 
                                     && SupplyCurrent > GlobalDefinitions.MIN_CURRENT;
                     default: return false;

@@ -196,7 +196,7 @@ namespace Quanorix.API.Test
                         {
                             InterfaceBoard.Instance.SetVDDValue(5.0, true);
                             BoardResult = InterfaceBoard.Instance.StartCT();
-                            if (BoardResult.Status == BoardStatusEnum.SUCCESS)
+                            if (BoardResult.Status == ResultStatus.Success)
                             {
                                 InterfaceBoard.Instance.SetSensor(1);
                                 ReadParameterResult chip1Version = InterfaceBoard.Instance.GetVersion();
@@ -232,7 +232,7 @@ namespace Quanorix.API.Test
                         {
                             InterfaceBoard.Instance.SetVDDValue(3.3, true);
                             BoardResult = InterfaceBoard.Instance.StartCT();
-                            if (BoardResult.Status == BoardStatusEnum.SUCCESS)
+                            if (BoardResult.Status == ResultStatus.Success)
                             {
                                 InterfaceBoard.Instance.SetSensor(1);
                                 ReadParameterResult chip1Version = InterfaceBoard.Instance.GetVersion();
@@ -267,7 +267,7 @@ namespace Quanorix.API.Test
                         break;
                 }
 
-                if (BoardResult != null && BoardResult.Status == BoardStatusEnum.SUCCESS)
+                if (BoardResult != null && BoardResult.Status == ResultStatus.Success)
                 {
                     switch (condition)
                     {

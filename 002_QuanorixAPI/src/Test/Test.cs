@@ -227,9 +227,8 @@ namespace Quanorix.API.Test
                             {
                                 TestResult res = Results[resName];
 
-                                // Comparing with NaN using != is always true, so results that were
-                                // never set are also evaluated.
-                                if (res == null||res.Value!=Double.NaN)
+                                // Results that were never set (NaN) are not evaluated.
+                                if (res != null && !Double.IsNaN(res.Value))
                                 {
                                     if (res.Limits == null)
                                     {

@@ -32,17 +32,15 @@ namespace galverex.IO.FileSystem
         #endregion
 
         /// <summary>
-        /// A path counts as a file whenever it is not a directory. This is the negation of
-        /// IsDirectoryPath, not a separate existence check on the file.
+        /// A path counts as a file when it exists and is not a directory.
         /// </summary>
         public static bool IsFilePath(this IFileSystem fileSystem, string path)
         {
             return Func(() =>
             {
-                // Passing FileNotFoundException and false to Catch is meant to make a missing
-                // entry report false rather than throw.
-                return !fileSystem.IsDirectoryPath(path);
-            }).Catch<FileNotFoundException, bool>(false);
+                // A missing entry (or folder above it) reports false rather than throw.
+                return !fileSystem.GetFileSystemEntryAttributes(path).HasFlag(FileAttributes.Directory);
+            }).Catch<IOException, bool>(false);
         }
 
         public static bool IsDirectoryPath(this IFileSystem fileSystem, string path)
@@ -52,7 +50,7 @@ namespace galverex.IO.FileSystem
                 // Reads the attributes of the entry itself, so the answer depends only on whether
                 // the Directory flag is set.
                 return fileSystem.GetFileSystemEntryAttributes(path).HasFlag(FileAttributes.Directory);
-            }).Catch<FileNotFoundException, bool>(false);
+            }).Catch<IOException, bool>(false);
         }
 
         /// <summary>

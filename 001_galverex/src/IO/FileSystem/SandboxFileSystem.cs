@@ -42,9 +42,10 @@ namespace galverex.IO.FileSystem
             // make the path rooted explicitly since on linux, /foo/../bar always combines to /bar, on windows it would become currentDrive:\bar
             // we have to have this for all platforms for the GetFullPath call to work correctly
             // getting the path root just gets us something like '/' on linux or 'C:\' on Windows
-            var fullPath = Path.GetFullPath(Path.Combine(Path.GetPathRoot("C:/"), path));
-            // 3 is the length of 'C:\', so we have the part of this path without the path root that we want to interpret as relative
-            var relativePart = fullPath.Substring(3);
+            var root = Path.GetPathRoot(Path.DirectorySeparatorChar == '\\' ? "C:/" : "/");
+            var fullPath = Path.GetFullPath(Path.Combine(root, path));
+            // cutting the root off leaves the part of this path that we want to interpret as relative
+            var relativePart = fullPath.Substring(root.Length);
             // The "..", "." and rooted parts were already collapsed before this point. On Windows,
             // "../../x/y" becomes "C:\x\y", then "x\y", then Root\x\y.
             return Path.Combine(Root, relativePart);

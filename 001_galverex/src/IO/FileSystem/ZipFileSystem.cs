@@ -88,7 +88,7 @@ namespace galverex.IO.FileSystem
             // other than a wildcard or separator.
             pattern = Regex.Replace(pattern, @"(?<!\\)\.", @"[^\*\?\\/]");
             // The optional leading group lets the pattern match the last segment of a nested name,
-            // so "*.txt" matches "sub/a.txt".
+            // so "*.txt" matches "sub/a.txt"; nested names are dropped unless AllDirectories.
             return '^' + @"(.*[\\/])?" + pattern + '$';
         }
 
@@ -227,6 +227,7 @@ namespace galverex.IO.FileSystem
                 // lookups use GetEntry.
                 var query = from x in zipFile.OfType<ZipEntry>().Where(x => x.Name.StartsWith(name, StringComparison.OrdinalIgnoreCase))
                                 .Where(x=>Regex.IsMatch(x.Name.Substring(name.Length), regex, RegexOptions.IgnoreCase|RegexOptions.Singleline))
+                            .Where(x => searchOption == SearchOption.AllDirectories || !x.Name.Substring(name.Length).TrimEnd('/').Contains('/'))
                             select x.Name;
                 // The archive stays open while the caller enumerates, and it is closed once the
                 // enumeration ends or is disposed.
@@ -249,8 +250,11 @@ namespace galverex.IO.FileSystem
                 // If no file entry has the name, it is looked up again with a trailing separator
                 // as a folder entry.
                 var entry = zipFile.GetEntry(AsFileName(path)) ?? zipFile.GetEntry(AsDirectoryName(path));
-                // A path that is missing, or names a file, yields no attributes at all.
-                return (entry?.IsDirectory ?? false) ? FileAttributes.Directory : default;
+                // A folder needs no entry of its own, any entry below it will do; a missing path
+                // throws as on disk, and a file yields no attributes at all.
+                if (entry == null && !zipFile.OfType<ZipEntry>().Any(x => x.Name.StartsWith(AsDirectoryName(path))))
+                    throw new FileNotFoundException("The file does not exist.", path);
+                return (entry?.IsDirectory ?? true) ? FileAttributes.Directory : default;
             }
         }
 
@@ -374,9 +378,9 @@ namespace galverex.IO.FileSystem
                             throw new IOException("The file already exists.");
                         }
 
-                        // The existing contents are loaded for reading or appending; when Truncate
-                        // or Create is used, the stream starts empty.
-                        if (((mode == FileMode.Open || mode == FileMode.OpenOrCreate) && access.HasFlag(FileAccess.Read)) || mode == FileMode.Append)
+                        // The existing contents are loaded, as on disk, unless Truncate or Create
+                        // starts the stream empty.
+                        if (mode == FileMode.Open || mode == FileMode.OpenOrCreate || mode == FileMode.Append)
                         {
                             using var source = _zipFile.GetInputStream(entry);
                             source.CopyTo(this);

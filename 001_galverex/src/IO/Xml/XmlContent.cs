@@ -17,10 +17,10 @@ namespace galverex.IO.Xml
         }
         internal XmlContent(XmlReader r) : base(r)
         {
-            // Skips forward to the next text node. There is no end-of-stream check, so if no text
-            // follows, Read keeps returning false and the loop never ends.
+            // Skips forward to the next text node; the end of the input throws.
             while (XmlReader.NodeType != XmlNodeType.Text)
-                XmlReader.Read();
+                if (!XmlReader.Read())
+                    throw new XmlException("No text before the end of the input.");
 
             Content = XmlReader.Value;
         }

@@ -21,10 +21,11 @@ namespace galverex.IO.Xml
         /// </summary>
         public XmlDocument(XmlReader r) : base(r)
         {
-            // The input must contain an XML declaration. The loop has no end-of-stream check, so
-            // without one it never finishes.
-            while (XmlReader.NodeType != XmlNodeType.XmlDeclaration)
-                XmlReader.Read();
+            // Stops at the XML declaration, or at the first tag when there is none (ToXmlString
+            // omits it), or at the end of the input.
+            while (XmlReader.NodeType != XmlNodeType.XmlDeclaration && XmlReader.NodeType != XmlNodeType.Element && XmlReader.Read())
+            {
+            }
         }
 
         /// <summary>

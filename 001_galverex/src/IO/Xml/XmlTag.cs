@@ -21,10 +21,11 @@ namespace galverex.IO.Xml
             _name = name;
 
             // Advances to the next start tag with this name, skipping anything else, including
-            // other elements. This loop has no end-of-stream check either.
+            // other elements; the end of the input throws.
             while (XmlReader.NodeType != XmlNodeType.Element ||
                    XmlReader.Name != name)
-                XmlReader.Read();
+                if (!XmlReader.Read())
+                    throw new XmlException($"No tag <{name}> before the end of the input.");
         }
 
         /// <summary>

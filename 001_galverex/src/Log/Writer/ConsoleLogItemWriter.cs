@@ -18,6 +18,11 @@ namespace galverex.Log.Writer
         [DllImport("kernel32.dll")]
         public static extern IntPtr GetConsoleWindow();
 
+        /// <summary>
+        /// Off Windows there is no kernel32, and the console is taken as present.
+        /// </summary>
+        private static bool HasConsole => Environment.OSVersion.Platform != PlatformID.Win32NT || GetConsoleWindow() != IntPtr.Zero;
+
 
         private static readonly TypeConverter _consoleColorTypeConverter = TypeDescriptor.GetConverter(typeof(ConsoleColor));
         private static readonly TypeConverter _logItemCatTypeConverter = TypeDescriptor.GetConverter(typeof(LogItemCategory));
@@ -27,8 +32,7 @@ namespace galverex.Log.Writer
 
         public override void Write(LogItem log)
         {
-            // The kernel32 call ties this writer to Windows.
-            if (GetConsoleWindow() == IntPtr.Zero)
+            if (!HasConsole)
             {
                 return;
             }
@@ -171,7 +175,7 @@ namespace galverex.Log.Writer
         {
         }
 
-        public override bool IsReady => GetConsoleWindow() != IntPtr.Zero;
+        public override bool IsReady => HasConsole;
 
     }
 }

@@ -87,9 +87,7 @@ namespace galverex.Serialization.ParameterNodes
         /// <param name="fileSystem">Filesystem to save the file to</param>
         public static void ToFile(this IParameterNode obj, IFileSystem fileSystem, string filePath)
         {
-            // OpenOrCreate does not truncate, so writing shorter content over a longer existing
-            // file can leave trailing bytes from before.
-            using (var fileStream = fileSystem.OpenFile(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+            using (var fileStream = fileSystem.OpenFile(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
                 obj.ToStream(fileStream);
         }
 

@@ -130,9 +130,7 @@ namespace galverex.Serialization.ParameterNodes
         {
             return node.Any(keyval =>
             {
-                // Calls Equals on each stored value, so a null value in the tree throws
-                // NullReferenceException.
-                if (keyval.Value.Equals(value))
+                if (Equals(keyval.Value, value))
                     return true;
 
                 return keyval.Value is ParameterNode pn && IsNodeContainsValueInTree(pn, value);

@@ -170,6 +170,11 @@ namespace galverex.Storage2D.Byte
             return Add(left, right);
         }
 
+        public static Matrix operator +(Matrix left, Matrix right)
+        {
+            return Add(left, right);
+        }
+
         /// <summary>
         /// Right matrix addition operator
         /// </summary>
@@ -309,6 +314,11 @@ namespace galverex.Storage2D.Byte
         /// Left matrix subtraction operator
         /// </summary>
         public static Matrix operator -(Storage2D<byte> left, Matrix right)
+        {
+            return Sub(left, right);
+        }
+
+        public static Matrix operator -(Matrix left, Matrix right)
         {
             return Sub(left, right);
         }
@@ -486,6 +496,11 @@ namespace galverex.Storage2D.Byte
         /// Left matrix multiplication operator
         /// </summary>
         public static Matrix operator *(Matrix left, Storage2D<byte> right)
+        {
+            return _mul(left, right);
+        }
+
+        public static Matrix operator *(Matrix left, Matrix right)
         {
             return _mul(left, right);
         }

@@ -195,9 +195,9 @@ namespace galverex.Storage2D.Double
                 {
                     for (int j = 0; j < cols; ++j)
                     {
-                        // The argument NextRandN() * pi - pi/2 is computed in float before
-                        // widening to double for Tan.
-                        m[i, j] = Math.Tan(Maths.Rand.NextRandN() * pi - pi2);
+                        // The uniform draw maps to an angle in [-pi/2, pi/2), so Tan gives a
+                        // Cauchy-distributed value.
+                        m[i, j] = Math.Tan(Maths.Rand.NextDouble() * pi - pi2);
                     }
                 }
             }
@@ -207,7 +207,7 @@ namespace galverex.Storage2D.Double
                 {
                     for (int j = 0; j < rows; ++j)
                     {
-                        m[j, i] = Math.Tan(Maths.Rand.NextRandN() * pi - pi2);
+                        m[j, i] = Math.Tan(Maths.Rand.NextDouble() * pi - pi2);
                     }
                 });
             }
@@ -217,7 +217,7 @@ namespace galverex.Storage2D.Double
                 {
                     for (int j = 0; j < cols; ++j)
                     {
-                        m[i, j] = Math.Tan(Maths.Rand.NextRandN() * pi - pi2);
+                        m[i, j] = Math.Tan(Maths.Rand.NextDouble() * pi - pi2);
                     }
                 });
             }

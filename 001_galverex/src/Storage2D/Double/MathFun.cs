@@ -404,10 +404,10 @@ namespace galverex.Storage2D.Double
             // the caller. If the columns of m are linearly dependent, mᵀm is singular and what
             // Invert does then decides the outcome.
             mleft.Invert();
-            // The chain of casts turns the product back into a Vector. The result is (mᵀm)⁻¹ mᵀ y,
-            // the least-squares solution of the normal equations, with one coefficient per column
-            // of m.
-            return (Vector)(galverex.Storage2D.Vector<double>)(galverex.Storage2D.Matrix<double>)(mleft * mtrans * (Storage2D<double>)y);
+            // The explicit Matrix-to-Vector operator turns the product into a Vector. The result is
+            // (mᵀm)⁻¹ mᵀ y, the least-squares solution of the normal equations, with one coefficient
+            // per column of m.
+            return (Vector)(mleft * mtrans * (Storage2D<double>)y);
         }
 
 

@@ -11,6 +11,7 @@ namespace galverex.Storage2D.Double
     /// </summary>
     public class Matrix : Matrix<double>
     {
+        public Matrix() : base() { }
         public Matrix(int rows, int cols) : base(rows, cols) { }
         public Matrix(int rows, int cols, double v) : base(rows, cols, v) { }
         public Matrix(int rows, int cols, IEnumerable<double> v) : base(rows, cols, v) { }
@@ -661,5 +662,19 @@ namespace galverex.Storage2D.Double
         }
 
         public override object Clone() => new Matrix(this);
+
+        /// <summary>
+        /// Only a single row or a single column can convert. The Vector is created over the same
+        /// raw data, stride, offset and step size.
+        /// </summary>
+        public static explicit operator Vector(Matrix m)
+        {
+            if (m.Rows != 1 && m.Cols != 1)
+                throw new System.ArgumentException("The given matrix is no vector");
+
+            var v = new Vector();
+            v.Create(m.Rows, m.Cols, m.Stride, m.Offset, m.StepSize, m.RawData);
+            return v;
+        }
     }
 }

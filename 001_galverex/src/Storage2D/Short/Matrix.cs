@@ -60,6 +60,7 @@ namespace galverex.Storage2D.Short
         /// </summary>
         public static Matrix operator +(Matrix left, Storage2D<short> right) => Add(left, right);
         public static Matrix operator +(Storage2D<short> left, Matrix right) => Add(left, right);
+        public static Matrix operator +(Matrix left, Matrix right) => Add(left, right);
         public static Matrix operator +(Matrix left, short right) => Add(left, right);
         /// <summary>
         /// Addition commutes, so the scalar is moved to the right to reuse Add(matrix, scalar).
@@ -70,6 +71,7 @@ namespace galverex.Storage2D.Short
         #region --- - ---
         public static Matrix operator -(Matrix left, Storage2D<short> right) => Sub(left, right);
         public static Matrix operator -(Storage2D<short> left, Matrix right) => Sub(left, right);
+        public static Matrix operator -(Matrix left, Matrix right) => Sub(left, right);
         public static Matrix operator -(Matrix left, short right) => Sub(left, right);
         /// <summary>
         /// Resolves to Sub(short, Storage2D), so the result is v - right per element, not right -
@@ -137,6 +139,7 @@ namespace galverex.Storage2D.Short
         /// </summary>
         public static Matrix operator *(Storage2D<short> left, Matrix right) => Mul(left, right);
         public static Matrix operator *(Matrix left, Storage2D<short> right) => Mul(left, right);
+        public static Matrix operator *(Matrix left, Matrix right) => Mul(left, right);
         public static Matrix operator *(Matrix left, short right) => Mul(left, right);
         /// <summary>
         /// Scalar multiplication commutes, so the operands are swapped to reuse Mul(matrix,

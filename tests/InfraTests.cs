@@ -1,0 +1,353 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using galverex.CollectionExtensions;
+using galverex.Collections;
+using galverex.CommandLine;
+using galverex.Commands;
+using galverex.DataBinding;
+using galverex.Events;
+using galverex.ObjectExtensions;
+using galverex.Threading;
+using galverex.Threading.Tasks;
+using galverex.TypeExtensions;
+using Xunit;
+
+namespace ProofsAndAlgorithms.Tests
+{
+    public class InfraTests
+    {
+        // G22: every pushed item runs, with its own arguments, on the worker threads.
+        [Fact]
+        public void AsyncActionBuffer_RunsAllPushedItemsWithTheirArguments()
+        {
+            var seen = new ConcurrentBag<string>();
+            using (var done = new CountdownEvent(20))
+            {
+                var buffer = new AsyncActionBuffer<int, string>((n, s) => { seen.Add(s + n); done.Signal(); }, 3);
+                for (int i = 0; i < 20; i++) buffer.Push(i, "item");
+                Assert.True(done.Wait(5000));
+                buffer.Kill();
+            }
+            Assert.Equal(Enumerable.Range(0, 20).Select(i => "item" + i).OrderBy(x => x), seen.OrderBy(x => x));
+        }
+
+        // G23: each reader sees only entries newer than its own cursor; old ones are evicted.
+        [Fact]
+        public void CircularTimeBuffer_ReaderReturnsOnlyNewEntries()
+        {
+            var buffer = new CircularTimeBuffer<int, string>(3);
+            var reader = buffer.CreateReader();
+            buffer.Push(1, "a");
+            buffer.Push(2, "b");
+            Assert.Equal(new[] { "a", "b" }, reader.ReadNewData().ToArray());
+            buffer.Push(3, "c");
+            buffer.Push(4, "d");
+            Assert.Equal(new[] { "c", "d" }, reader.ReadNewData().ToArray());
+            Assert.Equal(new[] { "b", "c", "d" }, buffer.CreateReader().ReadNewData().ToArray());
+        }
+
+        // G23: the delete notification names the removed item and its index, once.
+        [Fact]
+        public void AdvancedBindingList_DeleteEventCarriesTheItem()
+        {
+            var list = new AdvancedBindingList<string> { "x", "y", "z" };
+            var events = new List<ListChangedEventArgs>();
+            list.ListChanged += (s, e) => events.Add(e);
+            list.RemoveAt(1);
+            var e1 = Assert.IsType<ListChangedEventArgsWithRemovedItem<string>>(Assert.Single(events));
+            Assert.Equal(ListChangedType.ItemDeleted, e1.ListChangedType);
+            Assert.Equal(1, e1.NewIndex);
+            Assert.Equal("y", e1.RemovedItem);
+        }
+
+        // G23: a read-only wrapper follows its observable source and refuses edits.
+        [Fact]
+        public void BindingListWrapper_ReadonlyWrapperFollowsSource()
+        {
+            var source = new ObservableCollection<string> { "a" };
+            var ro = new ReadOnlyObservableCollection<string>(source);
+            var bl = ro.AsBindingList<ReadOnlyObservableCollection<string>, string>();
+            var events = new List<ListChangedEventArgs>();
+            bl.ListChanged += (s, e) => events.Add(e);
+            source.Add("b");
+            Assert.Equal(2, bl.Count);
+            Assert.Equal(ListChangedType.ItemAdded, Assert.Single(events).ListChangedType);
+            Assert.True(bl.IsReadOnly);
+            Assert.ThrowsAny<Exception>(() => bl.Add("c"));
+        }
+
+        // Slip 8: a read-only wrapper over an observable source that is not an IList.
+        [Fact]
+        public void BindingListWrapper_NonListSourceIsReadOnly()
+        {
+            var bl = new ObservableSet { "a" }.AsBindingList<ObservableSet, string>();
+            Assert.True(bl.IsReadOnly);
+            Assert.False(bl.AllowNew);
+        }
+
+        private sealed class ObservableSet : HashSet<string>, INotifyCollectionChanged
+        {
+            public event NotifyCollectionChangedEventHandler CollectionChanged { add { } remove { } }
+        }
+
+        private sealed class Ping : ICommand
+        {
+            public int Id;
+        }
+
+        private sealed class PingHandler : ICommandHandler<Ping>
+        {
+            public readonly ICommandQueue Queue;
+            public readonly List<int> Handled = new List<int>();
+            public PingHandler(ICommandQueue queue) { Queue = queue; }
+            public Task<bool> CanHandleCommandAsync(Ping command, CancellationToken cancellationToken = default) => Task.FromResult(true);
+            public Task HandleCommandAsync(Ping command, CancellationToken cancellationToken = default)
+            {
+                Handled.Add(command.Id);
+                // A handler may push a follow-up command (slip 7: the queue was locked while a command was handled).
+                if (command.Id == 1) Queue.Push(new Ping { Id = 2 });
+                return Task.CompletedTask;
+            }
+        }
+
+        // G24 (+ slip 7): pushed commands reach their handler, including one pushed by a handler.
+        [Fact]
+        public async Task CommandQueue_PushedCommandReachesHandler()
+        {
+            var queue = new InMemoryCommandQueue();
+            var handler = new PingHandler(queue);
+            queue.Push(new Ping { Id = 1 });
+            using (var cts = new CancellationTokenSource(5000))
+            {
+                await foreach (var command in queue.ReceiveAsync(cts.Token))
+                {
+                    if (command is Ping ping && await handler.CanHandleCommandAsync(ping))
+                        await handler.HandleCommandAsync(ping);
+                    if (handler.Handled.Count == 2) break;
+                }
+            }
+            Assert.Equal(new[] { 1, 2 }, handler.Handled);
+        }
+
+        // G25: an option with a value, a flag, and a missing required option.
+        [Fact]
+        public void ParameterSet_ParsesOptionAndFlag_AndRejectsMissingRequired()
+        {
+            var count = new Option<int>("count", new[] { "n" });
+            var verbose = new Flag("verbose", new[] { "v" });
+            var output = new Option<string>("output", new[] { "o" });
+            var set = new ParameterSet { count, verbose, output };
+
+            set.Parse(new[] { "-n", "5", "/v" });
+            Assert.Equal(5, count.Value);
+            Assert.Equal(true, verbose.Value);
+            var ex = Assert.Throws<ArgumentException>(() => set.Validate());
+            Assert.Contains("output", ex.Message);
+
+            set.Parse(new[] { "-o", "file.txt", "-n", "1" });
+            set.Validate();
+            Assert.Equal("file.txt", output.Value);
+            Assert.Equal(false, verbose.Value);
+        }
+
+        private sealed class Model : NotifyPropertyChanged
+        {
+            private int _a;
+            private string _b;
+            public int A { get => _a; set => ChangeProperty(ref _a, value); }
+            public string B { get => _b; set => ChangeProperty(ref _b, value); }
+        }
+
+        // G26: a change is raised with old and new value; a batch is raised at EndUpdate.
+        [Fact]
+        public void NotifyPropertyChanged_RaisesOldAndNew_AndBatches()
+        {
+            var m = new Model { A = 1 };
+            var events = new List<PropertyChangedEventArgs>();
+            m.PropertyChanged += (s, e) => events.Add(e);
+
+            m.A = 2;
+            m.A = 2;
+            var single = Assert.IsType<PropValueChangedEventArgs>(Assert.Single(events));
+            Assert.Equal(("A", (object)1, (object)2), (single.PropertyName, single.OldValue, single.NewValue));
+
+            events.Clear();
+            m.BeginUpdate();
+            m.A = 3;
+            m.B = "x";
+            Assert.Empty(events);
+            m.EndUpdate(NotifyPropertyChanged.NotifyEventRaiseMode.Merged);
+            var merged = Assert.IsType<MultiplePropertyChangedEventArgs>(Assert.Single(events));
+            Assert.Equal(new[] { "A", "B" }, merged.PropertyNames);
+        }
+
+        public class Source
+        {
+            public event EventHandler<ValueChangedEventArgs<int>> Changed;
+            public void Raise(int v) => Changed?.Invoke(this, new ValueChangedEventArgs<int>(v));
+            public int HandlerCount => Changed?.GetInvocationList().Length ?? 0;
+        }
+
+        private sealed class Listener
+        {
+            public readonly List<int> Values = new List<int>();
+        }
+
+        // G27: a weak subscription forwards events, and stops after Deregister.
+        [Fact]
+        public void WeakEventHandler_ForwardsUntilDeregistered()
+        {
+            var source = new Source();
+            var listener = new Listener();
+            var handle = WeakEventHandler<ValueChangedEventArgs<int>>.Register(source,
+                (s, h) => s.Changed += h, (s, h) => s.Changed -= h, listener,
+                (l, sender, e) => l.Values.Add(e.NewValue));
+
+            source.Raise(7);
+            handle.Deregister();
+            source.Raise(8);
+
+            Assert.Equal(new[] { 7 }, listener.Values);
+            Assert.Equal(0, source.HandlerCount);
+        }
+
+        // G27: EventWaiter returns the args of the awaited event.
+        [Fact]
+        public void EventWaiter_ReturnsTheEventArgs()
+        {
+            var source = new Source();
+            using (var waiter = new EventWaiter<ValueChangedEventArgs<int>>(source, nameof(Source.Changed)))
+            {
+                Task.Run(() => source.Raise(42));
+                Assert.Equal(42, waiter.Join(5000).NewValue);
+            }
+        }
+
+        // G28: WithTimeout passes a result through and faults a task that runs too long.
+        [Fact]
+        public async Task WithTimeout_PassesResultOrTimesOut()
+        {
+            Assert.Equal(3, await Task.FromResult(3).WithTimeout(TimeSpan.FromSeconds(5)));
+            var never = new TaskCompletionSource<int>().Task;
+            await Assert.ThrowsAsync<TimeoutException>(() => never.WithTimeout(TimeSpan.FromMilliseconds(50)));
+        }
+
+        // G28: Throttling paces calls to the target frequency.
+        [Fact]
+        public async Task Throttling_PacesCalls()
+        {
+            var throttling = new Throttling(20, 5);
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < 5; i++) await throttling.ThrottleAsync();
+            Assert.InRange(sw.ElapsedMilliseconds, 150, 2000);
+        }
+
+        // Slip 4: a live but uncancelled token must not cancel the shared task; cancelling it does.
+        [Fact]
+        public async Task ReEnterableAsyncAction_CancelsOnlyWhenTokenIsCancelled()
+        {
+            int runs = 0;
+            var action = new ReEnterableAsyncAction(() => Interlocked.Increment(ref runs), null, 20);
+            using (var cts = new CancellationTokenSource())
+            {
+                var t1 = action.InvokeAsync(cts.Token);
+                var t2 = action.InvokeAsync();
+                await Task.WhenAll(t1, t2);
+                Assert.Equal(1, runs);
+
+                var t3 = action.InvokeAsync(cts.Token);
+                cts.Cancel();
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => t3);
+            }
+        }
+
+        private class Base
+        {
+            [Description("b")] private int _hidden = 1;
+            [Description("p")] public int Shown = 2;
+        }
+
+        private sealed class Derived : Base
+        {
+            public int Extra { get; set; } = 3;
+            public static int Counter = 4;
+            public static int Total { get; set; }
+        }
+
+        // G30: members are found across the hierarchy and state is copied between objects.
+        [Fact]
+        public void ObjectExtensions_ReflectAndCopyState()
+        {
+            var source = new Derived { Shown = 20, Extra = 30 };
+            var target = new Derived();
+            target.CopyStateFrom(source);
+            Assert.Equal((20, 30), (target.Shown, target.Extra));
+
+            var names = source.GetDataMembers(includePrivateMembers: true).Select(m => m.Name).ToList();
+            Assert.Contains("_hidden", names);
+            Assert.Contains("Extra", names);
+            Assert.Equal("List<int>", typeof(List<int>).GetPrettyName());
+            Assert.True(typeof(List<int>).IsAssignableTo(typeof(IEnumerable<>)));
+        }
+
+        // Slip 6: includePrivateFields=false leaves private fields out.
+        [Fact]
+        public void GetFields_HonoursIncludePrivate()
+        {
+            Assert.Equal(new[] { "_hidden", "Shown" }, typeof(Derived).GetFields<DescriptionAttribute>().Select(x => x.item.Name).OrderBy(x => x));
+            Assert.Equal(new[] { "Shown" }, typeof(Derived).GetFields<DescriptionAttribute>(true, false).Select(x => x.item.Name));
+        }
+
+        // G30 + slip 5: Field<T>/Property<T> read and write; an instance given for a static member is an ArgumentException on 'instance'.
+        [Fact]
+        public void FieldAndProperty_AccessAndArgumentErrors()
+        {
+            var d = new Derived();
+            var field = new Field<int>(d, typeof(Base).GetField(nameof(Base.Shown)));
+            field.Value = 9;
+            Assert.Equal(9, d.Shown);
+            var prop = new Property<int>(d, typeof(Derived).GetProperty(nameof(Derived.Extra)));
+            Assert.Equal(3, prop.Value);
+
+            var f = Assert.Throws<ArgumentException>(() => new Field<int>(d, typeof(Derived).GetField(nameof(Derived.Counter))));
+            Assert.Equal("instance", f.ParamName);
+            var p = Assert.Throws<ArgumentException>(() => new Property<int>(d, typeof(Derived).GetProperty(nameof(Derived.Total))));
+            Assert.Equal("instance", p.ParamName);
+        }
+
+        // Slip 2: Except(predicate) keeps duplicates that do not match.
+        [Fact]
+        public void Except_Predicate_KeepsDuplicates()
+        {
+            Assert.Equal(new[] { 1, 1, 3 }, new[] { 1, 1, 2, 3 }.Except(x => x == 2).ToArray());
+        }
+
+        // Slip 3: an unset variable can be appended to and queried.
+        [Fact]
+        public void Env_UnsetVariable_AppendAndContains()
+        {
+            var name = "INFRA_TEST_" + Guid.NewGuid().ToString("N");
+            var v = new galverex.Env.EnvironmentVariable(name, ";");
+            try
+            {
+                Assert.False(v.Contains("a"));
+                v.Append("a");
+                v.Append("b");
+                Assert.True(v.Contains("B"));
+                Assert.Equal(new[] { "a", "b" }, v.Value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(name, null);
+            }
+        }
+    }
+}
