@@ -30,7 +30,8 @@ namespace Quanorix.API.Hardware
         public event EventHandler NewTriggeredMeasurementPointReceived;
 
         /// <summary>
-        /// Link to the encoder; nothing is sent until the caller sets one.
+        /// Link to the encoder; nothing is sent until the caller sets one. A new link starts with
+        /// the encoder's Z0 count off.
         /// </summary>
         public IEncoderCommmunication Communicator
         {
@@ -39,6 +40,7 @@ namespace Quanorix.API.Hardware
             {
                 if (_communicator != null) _communicator.TriggeredMeasurementPointsReceived -= onTriggeredMeasurementPoint;
                 _communicator = value;
+                _resetUponIndex = false;
                 if (_communicator != null) _communicator.TriggeredMeasurementPointsReceived += onTriggeredMeasurementPoint;
             }
         }

@@ -47,10 +47,11 @@ namespace galverex.IO.Xml
                 // An empty tag like <a/> has no end tag, so the reader stays where it is.
                 if (!XmlReader.IsEmptyElement)
                 {
-                    // Stops at the first end tag of any element; in nested content this may be a
-                    // child's end tag rather than this element's.
-                    while (XmlReader.NodeType != XmlNodeType.EndElement)
-                        XmlReader.Read();
+                    // Stops at the first end tag of any element, or at the end of the input; in
+                    // nested content this may be a child's end tag rather than this element's.
+                    while (XmlReader.NodeType != XmlNodeType.EndElement && XmlReader.Read())
+                    {
+                    }
                 }
             }
         }
