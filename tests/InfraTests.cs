@@ -14,7 +14,9 @@ using galverex.CommandLine;
 using galverex.Commands;
 using galverex.DataBinding;
 using galverex.Events;
+using galverex.Exceptions;
 using galverex.ObjectExtensions;
+using galverex.Repeater;
 using galverex.Threading;
 using galverex.Threading.Tasks;
 using galverex.TypeExtensions;
@@ -321,6 +323,91 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("instance", f.ParamName);
             var p = Assert.Throws<ArgumentException>(() => new Property<int>(d, typeof(Derived).GetProperty(nameof(Derived.Total))));
             Assert.Equal("instance", p.ParamName);
+        }
+
+        public sealed class Hello : IEvent
+        {
+            public string Text;
+        }
+
+        // G27: a subscribed handler receives the published event; after unsubscribing it does not.
+        [Fact]
+        public async Task EventHub_SubscribeAndPublish()
+        {
+            var received = new ConcurrentQueue<string>();
+            Action<Hello> handler = e => received.Enqueue(e.Text);
+            Assert.True(EventHub.Instance.Subscribe(handler));
+            await EventHub.Instance.PublishAsync(new Hello { Text = "hi" });
+            Assert.True(EventHub.Instance.Unsubscribe(handler));
+            await EventHub.Instance.PublishAsync(new Hello { Text = "gone" });
+            Assert.Equal(new[] { "hi" }, received.ToArray());
+        }
+
+        // G28: a SafeThread returns its result, and a failing one reports its exception.
+        [Fact]
+        public void SafeThread_ResultAndFailure()
+        {
+            var ok = new SafeThread<int>(() => 6 * 7, "ok");
+            ok.Start();
+            ok.Join();
+            Assert.Equal(42, ok.Result);
+
+            var bad = new SafeThread(() => throw new InvalidOperationException("boom"), "bad");
+            bad.Start();
+            bad.Join();
+            Assert.True(bad.Failed);
+            Assert.Equal("boom", bad.Exception.Message);
+        }
+
+        // G28: the timer calls its handler repeatedly until stopped.
+        [Fact]
+        public void CooperativeTimer_TicksUntilStopped()
+        {
+            using (var ticks = new CountdownEvent(3))
+            {
+                var timer = new CooperativeTimer((s, e) => { if (ticks.CurrentCount > 0) ticks.Signal(); }, 10);
+                timer.Start();
+                Assert.True(ticks.Wait(5000));
+                timer.Stop();
+                Assert.False(timer.Running);
+            }
+        }
+
+        // G29: a call that fails twice then succeeds returns its result; one that always fails
+        // reports every failure.
+        [Fact]
+        public void Repeater_RetriesThenSucceeds_AndReportsAllFailures()
+        {
+            int calls = 0;
+            var repeater = new FunctionRepeater<int>(() => ++calls < 3 ? throw new InvalidOperationException("try " + calls) : 5, 3, 0);
+            Assert.Equal(5, repeater.Execute());
+            Assert.Equal(3, calls);
+
+            int n = 0;
+            var failing = new ActionRepeater(() => throw new InvalidOperationException("fail " + ++n), 3, 0, ExceptionBehavior.ThrowMultipleException);
+            var ex = Assert.Throws<MultipleException>(() => failing.Execute());
+            Assert.Equal(new[] { "fail 1", "fail 2", "fail 3" }, ex.InnerException.Select(e => e.Message));
+        }
+
+        // G30: an ExceptionWrapper chain becomes an exception chain and a readable text.
+        [Fact]
+        public void ExceptionWrapper_ChainToExceptionAndText()
+        {
+            var wrapper = new ExceptionWrapper("outer", new ExceptionWrapper("inner"));
+            var ex = wrapper.ToException();
+            Assert.Equal(("outer", "inner"), (ex.Message, ex.InnerException.Message));
+            Assert.Contains("-> Inner exception: inner", wrapper.ToString());
+        }
+
+        // Slip 1: char and bool arrays keep their values when made jagged.
+        [Fact]
+        public void ConvertToJaggedArray_KeepsCharAndBool()
+        {
+            var chars = new[,] { { 'a', 'b' }, { 'c', 'd' } }.ConvertToJaggedArray();
+            Assert.Equal(new[] { 'c', 'd' }, chars[1]);
+            var dst = new[] { new bool[2], new bool[2] };
+            new[,] { { true, false }, { false, true } }.FillJaggedArray(dst);
+            Assert.Equal(new[] { false, true }, dst[1]);
         }
 
         // Slip 2: Except(predicate) keeps duplicates that do not match.

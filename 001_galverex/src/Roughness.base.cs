@@ -180,7 +180,8 @@ namespace galverex.Log
     {
         PROGRAMMER = 0,
         USER = 1,
-        USER_GUI = 2
+        USER_GUI = 2,
+        Exception = 3
     }
     #endregion
 

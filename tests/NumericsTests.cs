@@ -1,0 +1,207 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using galverex;
+using galverex.Imaging;
+using galverex.Maths;
+using galverex.Matrices;
+using Xunit;
+using S2 = galverex.Storage2D;
+
+namespace ProofsAndAlgorithms.Tests
+{
+    public class NumericsTests
+    {
+        // G15: typed matrix arithmetic, comparison masks, parsing and element-type conversion.
+        [Fact]
+        public void TypedMatrices_ArithmeticMasksParseAndConversion()
+        {
+            // Data is column-major: [1 2; 3 4].
+            var a = new S2.Integer.Matrix(2, 2, new[] { 1, 3, 2, 4 });
+            var sum = a + S2.Integer.Factory.Ones(2, 2);
+            Assert.Equal(new[] { 2, 4, 3, 5 }, sum.ToArray());
+            S2.Bool.Matrix mask = a > S2.Integer.Factory.Ones(2, 2);
+            Assert.Equal(new[] { false, true, true, true }, mask.ToArray());
+
+            var s = new S2.Short.Matrix(2, 2, new short[] { 1, 2, 3, 4 });
+            Assert.Equal(new short[] { 2, 4, 6, 8 }, (s + s).ToArray());
+            Assert.Equal(new short[] { 0, 0, 0, 0 }, (s - s).ToArray());
+            var b = new S2.Byte.Matrix(2, 2, new byte[] { 1, 2, 3, 4 });
+            Assert.Equal(new byte[] { 2, 4, 6, 8 }, (b + b).ToArray());
+            Assert.Equal(new[] { true, true, true, true }, (b == new S2.Byte.Matrix(b)).ToArray());
+
+            var p = S2.Float.Matrix.Parse("[1 2;3 4]'");
+            Assert.Equal(1f, p[0, 0]);
+            Assert.Equal(3f, p[0, 1]);
+            Assert.Equal(2f, p[1, 0]);
+
+            var i = p.Convert<S2.Integer.Matrix>();
+            Assert.Equal(new[] { 1, 2, 3, 4 }, i.ToArray());
+            var d = p.Convert(v => v * 0.5);
+            Assert.Equal(1.5, d[0, 1]);
+        }
+
+        // G16: column statistics, a histogram, element-wise maths and LinReg.
+        [Fact]
+        public void Statistics_ColumnsHistogramAndLinReg()
+        {
+            // [1 10; 2 20; 3 30; 4 40]
+            var m = new S2.Double.Matrix(4, 2, new double[] { 1, 2, 3, 4, 10, 20, 30, 40 });
+            Assert.Equal(new[] { 2.5, 25.0 }, S2.Double.Stat.Mean(m).ToArray());
+            Assert.Equal(new[] { 4.0, 40.0 }, S2.Double.Stat.Max(m).ToArray());
+
+            var hist = S2.Float.Stat.Hist(Enumerable.Range(0, 10).Select(x => (float)x), 5);
+            Assert.Equal(5, hist.Size);
+            Assert.All(hist.PDF.ToArray(), v => Assert.Equal(0.2f, v, 5));
+            Assert.Equal(0.9f, hist.BinCenters[0], 4);
+            Assert.Equal(1f, hist.CDF[4], 4);
+
+            var sin = S2.Double.MathFun.Sin(new S2.Double.Matrix(1, 2, new[] { 0.0, Math.PI / 2 }));
+            Assert.Equal(1.0, sin[0, 1], 9);
+
+            // y = 2x + 1 on x = 0..4; columns [x, 1].
+            var design = new S2.Double.Matrix(5, 2, new double[] { 0, 1, 2, 3, 4, 1, 1, 1, 1, 1 });
+            var y = new S2.Double.Vector(new double[] { 1, 3, 5, 7, 9 });
+            var coeff = S2.Double.MathFun.LinReg(design, y);
+            Assert.Equal(2.0, coeff[0], 6);
+            Assert.Equal(1.0, coeff[1], 6);
+        }
+
+        // G17: MatrixD from text with a range, string indexing, inversion and conv2.
+        [Fact]
+        public void MatrixD_RangeTextIndexInvertConv2()
+        {
+            var m = new MatrixD("[0:2, 5]");
+            Assert.Equal(new[] { 0.0, 1, 2, 5 }, m.ToArray());
+            Assert.Equal(new[] { 1.0, 2, 5 }, m["0", "1:3"].ToArray());
+
+            MatrixD a = "[4 7;2 6]";
+            Assert.True(a.Inv());
+            Assert.Equal(0.6, a[0, 0], 9);
+            Assert.Equal(-0.7, a[0, 1], 9);
+            Assert.Equal(-0.2, a[1, 0], 9);
+            Assert.Equal(0.4, a[1, 1], 9);
+
+            // The separable conv2 must equal the full conv2 with the outer-product kernel.
+            MatrixD img = "[1 2 3;4 5 6]";
+            VectorD r = new VectorD(1.0, 1.0);
+            VectorD c = new VectorD(1.0, 2.0);
+            var sep = MathFunc.conv2(r, c, img);
+            var full = MathFunc.conv2(img, (MatrixD)"[1 1;2 2]");
+            Assert.Equal(3, sep.Rows);
+            Assert.Equal(4, sep.Cols);
+            Assert.Equal(full.ToArray(), sep.ToArray());
+        }
+
+        // G18: a formula with two variables through each parser, and a syntax error.
+        [Fact]
+        public void Formulas_TwoVariablesEachParserAndSyntaxError()
+        {
+            var simple = new SimpleFormularParser("x*y+2");
+            simple.AddVariable("x", 3);
+            simple.AddVariable("y", 4);
+            Assert.Equal(14.0, simple.Calculate());
+            simple.SetVariable("y", 5);
+            Assert.Equal(17.0, simple.Calculate());
+
+            var formular = new FormularParser("x^2+y");
+            formular.AddVariable("x", 3.0);
+            formular.AddVariable("y", 1.5);
+            Assert.Equal(10.5, (double)formular.Calculate());
+
+            var expression = new ExpressionParser("a-b");
+            expression["a"] = 10.0;
+            expression["b"] = 4.0;
+            Assert.Equal(6.0, (double)(dynamic)expression.Execute());
+
+            var bad = new SimpleFormularParser("x*+)");
+            bad.AddVariable("x", 1);
+            Assert.Equal("Syntax Error in formular.", Assert.Throws<Exception>(() => bad.Calculate()).Message);
+        }
+
+        // G19: a range "1:2:9" and numeric extensions.
+        [Fact]
+        public void RangesAndNumericExtensions()
+        {
+            var range = galverex.Maths.Integer.Range.Parse("1:2:9");
+            Assert.Equal(new[] { 1, 3, 5, 7, 9 }, range.ToArray());
+            Assert.Equal("1:2:9", range.ToString());
+
+            Assert.Equal("0000 0101", ((byte)5).ToBinaryString());
+            Assert.Equal(12, 8.SetBit(2));
+            Assert.Equal(1, 6.GetBit(1));
+            Assert.Equal(2, new[] { 1.0, 3.0, 7.0, 2.0 }.MaxIndex());
+            Assert.Equal(5.0, new[] { 3.0, 4.0 }.Norm(), 9);
+        }
+
+        // G20: colour-map lookup and an image resize.
+        [Fact]
+        public void ColorMapAndImageResize()
+        {
+            var map = new ColorMap(3, Color.FromArgb(0, 0, 0), Color.FromArgb(200, 100, 50));
+            map.SetValRange(0f, 10f);
+            Assert.Equal(Color.FromArgb(100, 50, 25).ToArgb(), map.GetColor(5f).ToArgb());
+            Assert.Equal(Color.FromArgb(200, 100, 50).ToArgb(), map.GetColor(99f).ToArgb());
+
+            using (var bmp = new Bitmap(40, 20))
+            {
+                using (var g = Graphics.FromImage(bmp))
+                    g.Clear(Color.Red);
+                using (var small = (Bitmap)bmp.Resize(10, 5))
+                {
+                    Assert.Equal(10, small.Width);
+                    Assert.Equal(5, small.Height);
+                    Assert.Equal(Color.Red.ToArgb(), small.GetPixel(5, 2).ToArgb());
+                }
+            }
+        }
+
+        // G21: profiler statistics after timed sections, and the high-resolution clock.
+        [Fact]
+        public void ProfilerStatisticsAndHighResClock()
+        {
+            var profiler = new ExecutionTimeProfiler();
+            for (int i = 0; i < 3; i++)
+            {
+                using (profiler.CreateTimer())
+                    Thread.Sleep(20);
+            }
+            var stat = profiler.GetStatistic();
+            Assert.Equal(3, stat.TotalCount);
+            Assert.InRange(stat.Min.ValueSI, 0.015, 1.0);
+            Assert.InRange(stat.Mean.ValueSI, stat.Min.ValueSI, stat.Max.ValueSI);
+
+            var diff = HighResClock.UtcNow - DateTime.UtcNow;
+            Assert.InRange(Math.Abs(diff.TotalMilliseconds), 0, 100);
+        }
+        // Slips: invalid matrix text is rejected, and fields after a range keep their place.
+        [Fact]
+        public void MatrixText_InvalidRejectedAndRangesKeepLaterFields()
+        {
+            Assert.Throws<ArgumentException>(() => S2.Float.Matrix.Parse("1 2"));
+
+            Assert.Equal(new[] { 0.0, 1, 5, 6, 9 }, new MatrixD("[0:1 5:6 9]").ToArray());
+            var f = new MatrixF("[0:1 5:6 9]");
+            Assert.Equal(5, f.Cols);
+            Assert.Equal(new[] { 0f, 1, 5, 6, 9 }, Enumerable.Range(0, 5).Select(i => f[0, i]).ToArray());
+
+            MatrixF row = "[1 2]";
+            MatrixF longer = "[1 2 3]";
+            Assert.False(row == longer);
+            Assert.True(row == (MatrixF)"[1 2]");
+        }
+
+        // Slips: converting a row vector, and the first element in the max helpers.
+        [Fact]
+        public void RowVectorConvertAndMaxHelpersSeeFirstElement()
+        {
+            var rowVec = new S2.Vector<int>(new[] { 1, 2, 3 }, true);
+            Assert.Equal(new[] { 2, 4, 6 }, rowVec.Convert(x => x * 2).ToArray());
+
+            Assert.Equal(9.0, galverex.Maths.Utilities.GetMaxWithoutInfinity(9, 1, double.PositiveInfinity));
+            Assert.Equal(0, galverex.Maths.Utilities.GetIndexOfMaxWithoutInfinity(9, 1, double.PositiveInfinity));
+        }
+    }
+}
