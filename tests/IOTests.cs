@@ -241,10 +241,13 @@ namespace ProofsAndAlgorithms.Tests
             var values = db.AddChild<double[]>("Run/Values");
             values.AddItem("first", new[] { 1.5, 2.5 });
             values.AddItem("second", new[] { 3.5 });
-            Assert.True(values.Size > 0);
+            var loaded = values.Size;
+            Assert.True(loaded > 0);
 
             Assert.True(values.TryReleaseMemory(1, true) > 0);
-            values.GetItem("first").FreeMemory();
+            Assert.True(values.Size < loaded);
+            foreach (var item in values.Items)
+                item.FreeMemory();
             Assert.Equal(0, values.Size);
             Assert.Equal(new[] { 1.5, 2.5 }, values.GetValue("first"));
             Assert.Same(values, db["Run/Values"]);

@@ -1,7 +1,6 @@
 // Stand-in for the LMDotNet package, which is not served: only the members LinearisationBase
 // calls. The Levenberg-Marquardt fit itself is done by MathNet.Numerics.
 using System;
-using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.Optimization;
 

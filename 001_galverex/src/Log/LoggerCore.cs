@@ -35,6 +35,9 @@ namespace galverex.Log
 
         private bool _isClosing;
 
+        // Items pushed to the buffer that Write has not taken yet, the one being handed over included.
+        private int _pendingItems;
+
         private LoggerCore()
         {
             // Created disarmed so nothing fires before the first item arrives; Write arms it per
@@ -97,13 +100,14 @@ namespace galverex.Log
             var s = Stopwatch.StartNew();
             // Waits at most 4 seconds for queued items; whatever remains is dropped by Clear
             // below.
-            while (this._writerActionBuffer.Count > 0 && s.ElapsedMilliseconds < 4000 ) // MaxWaiting = 4 sec
+            while (this._pendingItems > 0 && s.ElapsedMilliseconds < 4000 ) // MaxWaiting = 4 sec
             {
                 Thread.Sleep(100);
             }
 
             // An item still held for merging in _oldLog is flushed before the writers close.
             this._writerActionBuffer.Clear();
+            this._pendingItems = 0;
             AggregationTimoutTimerHandler(null);
             foreach (var liw in LogItemWriter)
             {
@@ -125,6 +129,7 @@ namespace galverex.Log
             // With no writers nothing is queued, so merging and the timer are skipped entirely.
             if (!this._isClosing && LogItemWriter.Count > 0)
             {
+                Interlocked.Increment(ref this._pendingItems);
                 this._writerActionBuffer.Push(li);
             }
         }
@@ -139,6 +144,7 @@ namespace galverex.Log
         {
             lock (_mutex)
             {
+                Interlocked.Decrement(ref _pendingItems);
                 if (_oldLog == null)
                 {
                     _oldLog = li;

@@ -30,7 +30,10 @@ namespace Quanorix.API.Hardware
             get { return _activeProduct; }
             set
             {
-                ChangeProperty(ref _activeProduct, value);
+                // Products compare by database ID (every unsaved one has -1), so the new object is
+                // taken even when it counts as equal to the old one.
+                _activeProduct = value;
+                RaisePropertyChanged();
                 ActiveChip = DefaultActiveChip;
             }
         }

@@ -434,7 +434,7 @@ namespace Quanorix.API.Linearisation
 
 			stw.Start();
 
-			while (Status < LinearisationStatus.CANCELING)
+			while (Status < LinearisationStatus.FINISHING)
 			{
 				if (InterfaceBoard.Instance?.ActiveConfiguration != null)
 				{
@@ -482,6 +482,8 @@ namespace Quanorix.API.Linearisation
 					{
 						if (counterResult is CounterRefResult refRes)
 						{
+							// lastRefCount keeps the first sample's count, so dif below is the travel
+							// since the start and its sign gives the direction.
 							if (lastRefCount == int.MinValue)
 								lastRefCount = counterResult.ABCounter;
 
