@@ -33,9 +33,9 @@ namespace Quanorix.API.FileImport
 
                     default:
                         var columns = readline.Split('\t');
-                        // Column 2 holds the RAM address; each chip has a pair of columns starting
-                        // at 3, with its OTP data at 3+2i and RAM data at 4+2i. The RAM data column
-                        // may be missing, so chip 1 needs at least 6 columns.
+                        // Each chip has a pair of columns starting at 3, with page at 3+2i and max
+                        // offset at 4+2i. The max offset column may be missing, so chip 1 needs at
+                        // least 6 columns.
                         if (columns.Length >= 4 + chipIndex * 2)
                         {
                             // The 0xFF/0xFFFF defaults remain when a cell is empty.
@@ -89,7 +89,7 @@ namespace Quanorix.API.FileImport
                             {
                                 // Entries are keyed by OTP address, so a duplicate address is
                                 // rejected. If the file is empty, mapping is null.
-                                mapping.MemoryEntries.Add(otpAddr, new MemoryEntry(columns[0], otpAddr, ramAddress: otpLength, data: page, ramData: maxOffset));
+                                mapping.MemoryEntries.Add(otpAddr, new MemoryEntry(columns[0], otpAddr, otpLength, page, maxOffset));
                             }
                             catch (Exception e)
                             {
