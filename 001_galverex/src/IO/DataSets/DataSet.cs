@@ -74,14 +74,7 @@ namespace galverex.IO.DataSets
             }
         }
 
-        public IEnumerable<object> Childs
-        {
-            get
-            {
-                lock (_mutex)
-                    return _childs.Values.ToArray();
-            }
-        }
+        public IEnumerable<object> Childs => ChildSets;
 
         /// <summary>
         /// Name of a child data set, a path of names, or an item key; "" is this data set.

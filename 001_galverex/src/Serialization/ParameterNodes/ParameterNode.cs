@@ -407,8 +407,7 @@ namespace galverex.Serialization.ParameterNodes
 
         public static T Clone<T>(T obj) where T : IParameterNode
         {
-            var node = FromString(GetConfigAll(obj).ToString())[0];
-            return (T)BuildObject(node, obj.GetType());
+            return (T)BuildObject((ParameterNode)GetConfigAll(obj).Clone(), obj.GetType());
         }
 
         private static ParameterNodeAttribute GetNodeAttribute(Type t)
