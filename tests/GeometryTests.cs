@@ -170,6 +170,9 @@ namespace ProofsAndAlgorithms.Tests
             RoundTrip(new Rectangle(-5, -6, 7, 8), "(-5,-6)[7x8]");
             RoundTrip(T3.RotX(Math.PI / 2), "90°");
             RoundTrip(new Point<Distance>("1 mm", "2 mm", "3 mm"), "X=1 mm Y=2 mm Z=3 mm");
+            RoundTrip(new Version(2, 1), "2.1");
+            RoundTrip(new Version(2, 1, 0), "2.1.0");
+            RoundTrip(new Version(2, 1, 0, 5), "2.1.0.5");
         }
     }
 }

@@ -41,6 +41,12 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { 1, 2, 3, 4 }, i.ToArray());
             var d = p.Convert(v => v * 0.5);
             Assert.Equal(1.5, d[0, 1]);
+
+            var wide = new S2.Matrix<double>(1, 3, new[] { 1.23456789, 16777217, 2.99999999 });
+            Assert.Equal("1.23456789", wide.Convert<S2.Matrix<string>>()[0, 0]);
+            Assert.Equal(new[] { 1, 16777217, 2 }, wide.Convert<S2.Integer.Matrix>().ToArray());
+            Assert.Equal(new[] { 1, 16777217, 2 }, wide.Convert<S2.Matrix<int>>().ToArray());
+            Assert.Equal(new short[] { 2, 2 }, new[] { wide.Convert<S2.Short.Matrix>()[0, 2], wide.Convert<S2.Matrix<short>>()[0, 2] });
         }
 
         // G16: column statistics, a histogram, element-wise maths and LinReg.
@@ -198,7 +204,9 @@ namespace ProofsAndAlgorithms.Tests
         public void RowVectorConvertAndMaxHelpersSeeFirstElement()
         {
             var rowVec = new S2.Vector<int>(new[] { 1, 2, 3 }, true);
-            Assert.Equal(new[] { 2, 4, 6 }, rowVec.Convert(x => x * 2).ToArray());
+            var converted = rowVec.Convert(x => x * 2);
+            Assert.Equal(new[] { 2, 4, 6 }, converted.ToArray());
+            Assert.Equal(1, converted.Rows);
 
             Assert.Equal(9.0, galverex.Maths.Utilities.GetMaxWithoutInfinity(9, 1, double.PositiveInfinity));
             Assert.Equal(0, galverex.Maths.Utilities.GetIndexOfMaxWithoutInfinity(9, 1, double.PositiveInfinity));

@@ -51,13 +51,16 @@ namespace ProofsAndAlgorithms.Tests
         [ParameterNodeProperty(SerializeAsAttribute = true)]
         public int Id { get; private set; }
 
+        [ParameterNodeProperty]
+        public Version Firmware { get; set; }
+
         public static SerSettings Sample()
         {
             return new SerSettings
             {
                 Gain = 1.25, Title = "Axis <1> & \"2\"", Colour = SerColour.Blue, Length = new Distance(3, Distance.Unit.mm),
                 Part = new SerPart {Count = 7, Label = "inner"}, Values = new List<int> {3, 1, 2},
-                Parts = new Dictionary<string, SerPart> {{"a", new SerPart {Count = 1, Label = "A"}}, {"b", new SerPart {Count = 2}}}, Id = 42
+                Parts = new Dictionary<string, SerPart> {{"a", new SerPart {Count = 1, Label = "A"}}, {"b", new SerPart {Count = 2}}}, Id = 42, Firmware = new Version(2, 1)
             };
         }
 
@@ -74,6 +77,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(expected.Parts["a"].Label, actual.Parts["a"].Label);
             Assert.Null(actual.Parts["b"].Label);
             Assert.Equal(expected.Id, actual.Id);
+            Assert.Equal(expected.Firmware, actual.Firmware);
         }
     }
 
@@ -190,6 +194,13 @@ namespace ProofsAndAlgorithms.Tests
             var copy = new SerSettings();
             copy.InitializeFrom(clone);
             Assert.True(copy.ParameterNodeEquals(clone));
+            clone.Part.Count = 0;
+            clone.Values.Add(5);
+            clone.Parts["a"].Count = 5;
+            Assert.Equal(new[] {7, 4, 100}, new[] {copy.Part.Count, copy.Values.Count, copy.Parts["a"].Count});
+
+            var locked = new ParameterNodeCollection(copy.GetConfigAll()) {Password = "pw"};
+            Assert.True(copy.ParameterNodeEquals(((ParameterNodeCollection)locked.Clone())[0].GetValue<SerSettings>()));
         }
 
         [Fact]

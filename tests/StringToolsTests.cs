@@ -1,4 +1,6 @@
+using System.IO;
 using System.Text;
+using galverex.StringExtensions;
 using galverex.StringManipulations;
 using galverex.StringManipulations.Separators;
 using Xunit;
@@ -40,6 +42,9 @@ namespace ProofsAndAlgorithms.Tests
             var purged = XmlSpecialCharConverter.Purge(text);
             Assert.Equal("W&amp;R &lt;&quot;&#196;&apos;&#214;&quot;&gt;", purged);
             Assert.Equal(text, XmlSpecialCharConverter.Restore(purged));
+
+            var absolute = Path.Combine(Path.GetTempPath(), "logs", "report 7.txt");
+            Assert.Equal(absolute, absolute.ToValidFileName());
         }
     }
 }

@@ -65,12 +65,12 @@ namespace galverex.Storage2D
 
         #region METHODS
         /// <summary>
-        /// The result is always built untransposed from Size, so a row vector converts into a
-        /// column vector with the same elements.
+        /// The result keeps the orientation: a row vector converts into a row vector with the
+        /// same elements.
         /// </summary>
         public Vector<TResult> Convert<TResult>(Func<T, TResult> conv)
         {
-            Vector<TResult> ret = new Vector<TResult>(Size);
+            Vector<TResult> ret = new Vector<TResult>(Size, IsRowVector);
             for (int k = 0; k < Size; k++)
                 ret[k] = conv(this[k]);
             return ret;

@@ -38,11 +38,11 @@ namespace galverex.StringExtensions
                 var dir = Path.GetDirectoryName(s);
                 if(!string.IsNullOrWhiteSpace(dir)){
                     var invalidPathChars = Path.GetInvalidPathChars();
-                    var parts = dir.Split(Path.DirectorySeparatorChar);
+                    var parts = dir.Substring(Path.GetPathRoot(s).Length).Split(Path.DirectorySeparatorChar);
                     for(int i=0;i<parts.Length;++i)
                         parts[i] = String.Join(string.Empty, parts[i].ToCharArray().Select(o => o.IsInSet(invalidPathChars) ? replaceChar : o));
 
-                    return Path.Combine(Path.Combine(parts), filename);
+                    return Path.Combine(Path.GetPathRoot(s), Path.Combine(parts), filename);
                 }
 
                 return filename;

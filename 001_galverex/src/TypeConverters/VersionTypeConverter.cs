@@ -37,7 +37,7 @@ namespace galverex.TypeConverters
         public override string Convert(Version obj)
         {
             if (obj != null)
-                return $"{obj.Major}.{obj.Minor}.{obj.Build}.{obj.Revision}";
+                return obj.ToString();
 
             return null;
         }

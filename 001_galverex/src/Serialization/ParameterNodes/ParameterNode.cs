@@ -70,7 +70,7 @@ namespace galverex.Serialization.ParameterNodes
         /// <summary>
         /// The type the node was made from or is built into; null when unknown.
         /// </summary>
-        public Type Type
+        private Type Type
         {
             get => _type;
             set
@@ -86,8 +86,6 @@ namespace galverex.Serialization.ParameterNodes
         public Dictionary<string, string> Tags { get; } = new Dictionary<string, string>();
 
         public Version NodeVersion { get; set; } = Version._210;
-
-        public int Count => _items.Count;
 
         public object this[string key] => _index[key].Value;
 
@@ -547,6 +545,10 @@ namespace galverex.Serialization.ParameterNodes
             var type = Nullable.GetUnderlyingType(target) ?? target;
             if (value == null)
                 return type == target && target.IsValueType ? Activator.CreateInstance(target) : null;
+            // Live objects, tuples, lists and arrays are rebuilt from their own nodes, so no instance is shared.
+            var live = value.GetType();
+            if (!(value is ParameterNode) && (GetTypeConverter(live) == null || live.IsArray))
+                value = IsNodeCapable(live) ? GetConfigAll(value) : IsConstructorBuilt(live) ? ToTupleNode(value) : IsCollectionType(live) ? ToCollectionNode((IEnumerable)value) : value;
             if (value is ParameterNode node && target != typeof(ParameterNode) && (node.Type != null || node.IsCollection || !target.IsInstanceOfType(node)))
                 return BuildObject(node, type);
             if (type.IsInstanceOfType(value))

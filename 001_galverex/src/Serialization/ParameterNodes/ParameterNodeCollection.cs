@@ -180,7 +180,7 @@ namespace galverex.Serialization.ParameterNodes
             {
                 ParameterNode.ToStream(this, ms);
                 ms.Seek(0, SeekOrigin.Begin);
-                return ParameterNode.FromStream(ms);
+                return ParameterNode.FromStream(ms, Password);
             }
         }
 

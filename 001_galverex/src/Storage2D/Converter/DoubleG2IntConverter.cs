@@ -12,10 +12,8 @@ namespace galverex.Storage2D.Converter
             int cnt = 0;
             foreach (double d in src)
             {
-                // Casts through float first, so large doubles are rounded before being truncated
-                // toward zero.
-                float f = (float)d;
-                arr[cnt++] = (int)f;
+                // Truncates the double toward zero.
+                arr[cnt++] = (int)d;
             }
 
             return new IntMatrix(src.Rows, src.Cols, arr);

@@ -12,10 +12,8 @@ namespace galverex.Storage2D.Converter
             int cnt = 0;
             foreach (double d in src)
             {
-                // Rounds to float, then truncates toward zero. For example, 2.9 becomes 2 and -2.9
-                // becomes -2.
-                float f = (float)d;
-                arr[cnt++] = (int)f;
+                // Truncates toward zero. For example, 2.9 becomes 2 and -2.9 becomes -2.
+                arr[cnt++] = (int)d;
             }
 
             return new Matrix<int>(src.Rows, src.Cols, arr);

@@ -12,10 +12,8 @@ namespace galverex.Storage2D.Converter
             int cnt = 0;
             foreach (double d in src)
             {
-                // Rounds through float, then truncates to short. Out-of-range results follow the
-                // unchecked cast rules.
-                float f = (float)d;
-                arr[cnt++] = (short)f;
+                // Truncates to short. Out-of-range results follow the unchecked cast rules.
+                arr[cnt++] = (short)d;
             }
 
             return new IntMatrix(src.Rows, src.Cols, arr);

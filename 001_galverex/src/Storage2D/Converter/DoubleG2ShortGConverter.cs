@@ -11,10 +11,8 @@ namespace galverex.Storage2D.Converter
             int cnt = 0;
             foreach (double d in src)
             {
-                // Passes through float, then truncates to short, exactly as the specialised short
-                // converter does.
-                float f = (float)d;
-                arr[cnt++] = (short)f;
+                // Truncates to short, exactly as the specialised short converter does.
+                arr[cnt++] = (short)d;
             }
 
             return new Matrix<short>(src.Rows, src.Cols, arr);

@@ -11,11 +11,10 @@ namespace galverex.Storage2D.Converter
         {
             string[] arr = new string[src.Size];
             int cnt = 0;
-            foreach (double d1 in src)
+            foreach (double d in src)
             {
-                // Formats the float rounding rather than the full double, using the invariant
-                // culture so the decimal point is always '.'.
-                float d = (float)d1;
+                // Formats the full double, using the invariant culture so the decimal point is
+                // always '.'.
                 arr[cnt++] = d.ToString(CultureInfo.InvariantCulture);
             }
 
