@@ -35,6 +35,8 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(0.0015, t.ValueSI, 12);
             Assert.Equal("1.5 msec", t.ToString());
             Assert.Equal(TimeSpan.FromMilliseconds(1500), (TimeSpan)(Duration)"1500 ms");
+            Assert.Equal(TimeSpan.FromMilliseconds(2300), (TimeSpan)(Duration)"2.3 s");
+            Assert.Equal(0.007, ((Ratio)"7‰").ValueSI, 12);
             Duration n = "12 ns";
             Assert.Equal(12e-9, n.ValueSI, 15);
 
@@ -96,6 +98,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(0, d.Z, 9);
             var back = T3.Inv(t) * p;
             Assert.Equal(1, back.X, 9);
+            Assert.Equal(2, (T3.Perspective(2) * new VectorD3D(1, 2, 4)).W, 9);
         }
 
         // G10
@@ -121,6 +124,8 @@ namespace ProofsAndAlgorithms.Tests
 
             graph.SetTransformStack("b", false, T3.RotZ(Math.PI / 2));
             Assert.Throws<SystemException>(() => graph.TransformPoint("b", new Point3D(1, 0, 0), "world", true));
+            graph.Remove("b");
+            Assert.False(graph.IsLinked);
         }
 
         // G11

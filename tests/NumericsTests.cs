@@ -36,6 +36,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(1f, p[0, 0]);
             Assert.Equal(3f, p[0, 1]);
             Assert.Equal(2f, p[1, 0]);
+            Assert.Empty(S2.Integer.Matrix.Parse("[5:2]").ToArray());
 
             var i = p.Convert<S2.Integer.Matrix>();
             Assert.Equal(new[] { 1, 2, 3, 4 }, i.ToArray());
@@ -102,7 +103,11 @@ namespace ProofsAndAlgorithms.Tests
             var simple = new SimpleFormularParser("x*y+2");
             simple.AddVariable("x", 3);
             simple.AddVariable("y", 4);
-            Assert.Equal(14.0, simple.Calculate());
+            // Started from another folder, the compiler must still find galverex.
+            var cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetTempPath();
+            try { Assert.Equal(14.0, simple.Calculate()); }
+            finally { Environment.CurrentDirectory = cwd; }
             simple.SetVariable("y", 5);
             Assert.Equal(17.0, simple.Calculate());
 
@@ -128,6 +133,9 @@ namespace ProofsAndAlgorithms.Tests
             var range = galverex.Maths.Integer.Range.Parse("1:2:9");
             Assert.Equal(new[] { 1, 3, 5, 7, 9 }, range.ToArray());
             Assert.Equal("1:2:9", range.ToString());
+            Assert.Empty(galverex.Maths.Integer.Range.Parse("5:2"));
+            Assert.Empty(galverex.Maths.Double.Range.Parse("5:2"));
+            Assert.False(galverex.Maths.Float.Range.Parse("5:2").Contains(3f));
 
             Assert.Equal("0000 0101", ((byte)5).ToBinaryString());
             Assert.Equal(12, 8.SetBit(2));

@@ -24,7 +24,7 @@ namespace galverex.Maths
 		{
 			{ "CompilerVersion", "v4.0" }
 		};
-		public static readonly string LibPath = typeof(ExpressionParser).Assembly.GetName().Name + ".dll";
+		public static readonly string LibPath = typeof(ExpressionParser).Assembly.Location;
 		
 		private readonly CompilerParameters _compArgs;
 		

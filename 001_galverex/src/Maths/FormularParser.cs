@@ -33,7 +33,7 @@ namespace galverex.Maths
 
         private static readonly Regex _floatRegEx = new Regex(@"\b([-+]?[0-9]*\.?[0-9]+([eE][-+]?[0-9]+)?)d?");
         // ReSharper disable once InconsistentNaming
-        public static readonly string LibPath = Assembly.GetAssembly(typeof(SimpleFormularParser)).GetName().Name + ".dll";
+        public static readonly string LibPath = Assembly.GetAssembly(typeof(SimpleFormularParser)).Location;
         // ReSharper disable once InconsistentNaming
         private CompilerParameters _compArgs = new CompilerParameters();
         private string _className = string.Empty;

@@ -33,7 +33,7 @@ namespace galverex.Maths
     private readonly string _footer = string.Empty;
     private string _formular = "0";
     private string _setFormular = string.Empty;
-    public static readonly string LibPath = Assembly.GetAssembly(typeof(SimpleFormularParser)).GetName().Name + ".dll";
+    public static readonly string LibPath = Assembly.GetAssembly(typeof(SimpleFormularParser)).Location;
 
     #endregion
 

@@ -38,7 +38,7 @@ namespace galverex.TypeConverters
             if (obj is SizeF)
                 size = (SizeF)obj;
             else
-                throw new ArgumentException("PointF expected");
+                throw new ArgumentException("SizeF expected");
 
             return string.Format("[{0}x{1}]",
                                  size.Width.ToString(CultureInfo.InvariantCulture),

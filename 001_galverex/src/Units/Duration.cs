@@ -272,7 +272,7 @@ namespace galverex.Units
         {
             // Splits the seconds into whole days, hours, minutes, seconds and milliseconds,
             // subtracting each part in turn. Example: 90061.5 s -> 1 d, 1 h, 1 min, 1 s, 500 ms.
-            // Anything below one millisecond is dropped.
+            // The milliseconds are rounded, so anything below half a millisecond is dropped.
             double TotalTicks = value.ValueSI;
             // The int casts truncate toward zero, so a negative duration gives negative parts that
             // TimeSpan adds back together.
@@ -283,7 +283,7 @@ namespace galverex.Units
             int Minutes = (int)(TotalTicks / 60);
             TotalTicks -= Minutes * 60;
             int Seconds = (int)TotalTicks;
-            int Milliseconds = (int)((TotalTicks - Seconds) * 1000);
+            int Milliseconds = (int)Math.Round((TotalTicks - Seconds) * 1000);
             return new TimeSpan(Days, Hours, Minutes, Seconds, Milliseconds);
         }
 

@@ -62,9 +62,8 @@ namespace galverex.Units
             _unitScalings.Add(Unit.ppm, 1e6);
             var conversionStrings = new StringBuilder();
             conversionStrings.AppendRange(_unitScalings.Keys, "|");
-            // This adds the percent sign as a unit token. "‰" is not added to the alternation, so
-            // it cannot reach its switch case through this regex.
-            conversionStrings.Append("|%");
+            // This adds the percent and per-mille signs as unit tokens.
+            conversionStrings.Append("|%|‰");
 
             //initialize ratio regular expression
             _stringToPercentageRegex = new Regex(

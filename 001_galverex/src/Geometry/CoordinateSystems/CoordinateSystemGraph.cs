@@ -351,6 +351,7 @@ namespace galverex.Geometry.CoordinateSystems
                 }
 
                 // The event handlers attached in Add are not detached here.
+                IsLinked = false;
                 _coordinateSystems.Remove(csName);
                 _graphLinks.RemoveKey(cs.Name);
                 OnGraphChanged(this, new ValueChangedEventArgs<CoordinateSystemStatus>(new CoordinateSystemStatus(this)));

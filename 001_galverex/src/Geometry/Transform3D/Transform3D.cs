@@ -131,9 +131,9 @@ namespace galverex.Geometry.Transform3D
             if (d.IsNaN() || d == 0)
                 throw new ArgumentException("Perspective must not be NaN or zero.");
 
-            // [3,3] stays zero, so a point's new W is z/d; dividing by W projects it. Zero d would
-            // divide by zero and is refused.
-            return new Transform3D { [0, 0] = 1, [1, 1] = 1, [3, 2] = (1 / d) };
+            // [3,3] is set to zero, so a point's new W is z/d; dividing by W projects it. Zero d
+            // would divide by zero and is refused.
+            return new Transform3D { [0, 0] = 1, [1, 1] = 1, [3, 2] = (1 / d), [3, 3] = 0 };
         }
 
         #endregion helpers

@@ -91,12 +91,12 @@ namespace galverex.Maths.Double
         }
 
         /// <summary>
-        /// This is an inclusive interval test only. Values between grid points still count as
-        /// contained.
+        /// This is an inclusive interval test, empty when the end lies against the step. Values
+        /// between grid points still count as contained.
         /// </summary>
         public bool Contains(double value)
         {
-            return value >= this.Min && value <= this.Max;
+            return (_to - _from) / _stepsize >= 0 && value >= this.Min && value <= this.Max;
         }
        
         public override double this[int i]
@@ -115,7 +115,7 @@ namespace galverex.Maths.Double
         {
             get
             {
-                return 1 + (int)Math.Abs((_to - _from) / _stepsize);
+                return (_to - _from) / _stepsize < 0 ? 0 : 1 + (int)((_to - _from) / _stepsize);
             }
 
         }

@@ -111,17 +111,17 @@ namespace galverex.Maths.Float
         {
             get
             {
-                return 1 + (int)Math.Abs((_to - _from) / _stepsize);
+                return (_to - _from) / _stepsize < 0 ? 0 : 1 + (int)((_to - _from) / _stepsize);
             }
 
         }
         /// <summary>
-        /// This checks only the interval between Min and Max, with inclusive ends. The step grid is
-        /// ignored, unlike the integer Range.
+        /// This checks the interval between Min and Max, with inclusive ends, empty when the end
+        /// lies against the step. The step grid is ignored, unlike the integer Range.
         /// </summary>
         public bool Contains(float value)
         {
-            return value >= this.Min && value <= this.Max;
+            return (_to - _from) / _stepsize >= 0 && value >= this.Min && value <= this.Max;
         }
         public override float this[int i]
         {

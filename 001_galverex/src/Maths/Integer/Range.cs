@@ -108,7 +108,7 @@ namespace galverex.Maths.Integer
         {
             get
             {
-                return 1 + Math.Abs((_to - _from) / _stepsize);
+                return Math.Sign(_to - _from) * Math.Sign(_stepsize) < 0 ? 0 : 1 + (_to - _from) / _stepsize;
             }
 
         }
