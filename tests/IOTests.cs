@@ -133,6 +133,13 @@ namespace ProofsAndAlgorithms.Tests
             xsl.Transform(logFile, null, html);
             Assert.Contains("<td>G5</td>", html.ToString());
             Assert.Contains("pressure", html.ToString());
+
+            // The folder of the same month a year ago is archived; too few values are refused.
+            var lastYear = DateTime.Now.AddYears(-1);
+            Directory.CreateDirectory(Tmp(lastYear.ToString("yyMMdd")));
+            xmlWriter.ArchiveOldLogs(new Logger("G5"), _dir + Path.DirectorySeparatorChar);
+            Assert.True(Directory.Exists(Tmp("Archive_" + lastYear.ToString("yyMM"), lastYear.ToString("yyMMdd"))));
+            Assert.Throws<ArgumentException>(() => new BufferedDataLogger("g5", Tmp("g5.csv"), 4, "a", "b").Add(1.0));
         }
 
         // G31: AES (password) and DPAPI protectors round-trip; another key or entropy fails.
@@ -195,6 +202,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(Tmp("log01.txt"), FileNameGenerator.CreateFilename(_dir, "log.txt", 2));
         }
 
+        [Serializable]
         private class Sample : ICustomXml
         {
             public string Name = string.Empty;
@@ -251,6 +259,9 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(0, values.Size);
             Assert.Equal(new[] { 1.5, 2.5 }, values.GetValue("first"));
             Assert.Same(values, db["Run/Values"]);
+            var samples = db.AddChild<Sample>("Run/Samples");
+            samples.AddItem("s", new Sample { Count = 2 });
+            Assert.Equal(2, samples.GetValue("s").Count);
 
             var reopened = new DataBase(_dir, "db");
             reopened.AddChild<DataSetInformation>("Run");
@@ -288,6 +299,11 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("ann", logIns["bench"].Key);
             Assert.Equal(LogInLevels.ADMIN, logIns["bench"].Value);
             Assert.Throws<UserManagerException>(() => logIns.LogIn("bench", "ann", "pässwort", LogInLevels.PROGRAMMER));
+
+            users.AddUser("chloé", "pässwörd-3", LogInLevels.ADMIN);
+            var readBack = new UsersManager();
+            readBack.FromString(users.ToXmlString());
+            Assert.True(readBack.IsLogInValid("chloé", "pässwörd-3", LogInLevels.ADMIN));
         }
 
         // G38: a .dic file translates a key with an argument and a link to another key.

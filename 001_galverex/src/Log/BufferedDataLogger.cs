@@ -107,13 +107,14 @@ namespace galverex.Log
 
         public void Add(params object[] data)
         {
-            DataLogItem logEntry = new DataLogItem(DateTime.Now, _curveNames, data);
+            DataLogItem logEntry;
             lock (_mutex)
             {
                 if (data.Length != _curveNames.Length)
                 {
                     throw new ArgumentException("Invalid number of data items");
                 }
+                logEntry = new DataLogItem(DateTime.Now, _curveNames, data);
                 _dataBuffer.Write(logEntry);
             }
 

@@ -46,7 +46,7 @@ namespace galverex.LogInManagement
         void IParameterNodeSerializable.SetConfig(ParameterNode node)
         {
             string cryptedContent = node.GetValue<string>("CryptedContent");
-            ParameterNode uncryptedNode = ParameterNode.FromString(StringEncrypter.DecryptString(cryptedContent, CRYPTING_PWD, Encoding.ASCII))[0];
+            ParameterNode uncryptedNode = ParameterNode.FromString(StringEncrypter.DecryptString(cryptedContent, CRYPTING_PWD, Encoding.UTF8))[0];
             _usersDico.Clear();
             int nbOfUsers = uncryptedNode.GetValue<int>("NbOfUsers");
             for (int i = 0; i < nbOfUsers; i++)
@@ -77,7 +77,7 @@ namespace galverex.LogInManagement
                     };
                 uncryptedNode.Add(string.Format("User{0}", i), user);
             }
-            string cryptedContent = StringEncrypter.EncryptString(uncryptedNode.ToString(), CRYPTING_PWD, Encoding.ASCII);
+            string cryptedContent = StringEncrypter.EncryptString(uncryptedNode.ToString(), CRYPTING_PWD, Encoding.UTF8);
             node.Add("CryptedContent", cryptedContent);
             return node;
         }

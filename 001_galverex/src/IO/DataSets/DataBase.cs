@@ -104,9 +104,7 @@ namespace galverex.IO.DataSets
             {
                 parent = this[string.Empty];
             }
-            // The parent is dynamic, so the matching DataSet constructor is chosen at run time
-            // from the parent's actual type.
-            DataSet<T> child = new DataSet<T>((dynamic)parent, name, extension);
+            DataSet<T> child = new DataSet<T>((DataSetBase)parent, name, extension);
             if (init) child.Init();
             return child;
         }
@@ -148,16 +146,16 @@ namespace galverex.IO.DataSets
                     // The value is shown in MBytes from 10 MiB upwards and in KBytes from 10 KiB
                     // upwards, for example 20971520 bytes as "20.00 MBytes".
                     if (freed >= 10 * 1024 * 1024)
-                        sFreed = $"{freed / 1024 / 1024:0.00} MBytes";
+                        sFreed = $"{freed / 1024.0 / 1024:0.00} MBytes";
                     else if (freed >= 10 * 1024)
-                        sFreed = $"{freed / 1024:0.00} KBytes";
+                        sFreed = $"{freed / 1024.0:0.00} KBytes";
                     else
                         sFreed = $"{freed:0} Bytes";
 
                     if (dsSize - freed >= 10 * 1024 * 1024)
-                        sSize = $"{(dsSize - freed) / 1024 / 1024:0.00} MBytes";
+                        sSize = $"{(dsSize - freed) / 1024.0 / 1024:0.00} MBytes";
                     else if (dsSize - freed >= 10 * 1024)
-                        sSize = $"{(dsSize - freed) / 1024:0.00} KBytes";
+                        sSize = $"{(dsSize - freed) / 1024.0:0.00} KBytes";
                     else
                         sSize = $"{dsSize - freed:0} Bytes";
 

@@ -166,7 +166,7 @@ namespace galverex.Log.Writer
                             int year = int.Parse(subDir.Substring(0, 2));
                             int month = int.Parse(subDir.Substring(2, 2));
                             _ = int.Parse(subDir.Substring(4, 2));
-                            if (timeNow.Month != month)
+                            if (timeNow.Year % 100 != year || timeNow.Month != month)
                             {
                                 string archivePath = string.Format("{0}Archive_{1:00}{2:00}", rootPath, year, month);
                                 archivedPaths.Add(new KeyValuePair<string, string>(fullDir, archivePath));
