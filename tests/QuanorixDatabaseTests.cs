@@ -60,6 +60,10 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { "Scale20um", "Wheel500" }, product.Targets.Select(t => t.Name));
             Assert.IsType<Codewheel>(product.Targets[1]);
             Assert.Equal(500.0, product.Targets[1].PeriodValue);
+
+            // A name the database does not hold adds nothing.
+            string unknown = File.ReadAllText(Data("product_1chip.prod")).Replace("Wheel500", "Wheel500, NoSuchTarget");
+            Assert.Equal(2, new ProductFileReader().Read(System.Text.Encoding.UTF8.GetBytes(unknown)).Targets.Count);
         }
 
         [Fact]

@@ -161,6 +161,15 @@ namespace ProofsAndAlgorithms.Tests
             Assert.True(WaitFor(() => lin.Status == LinearisationStatus.DONE, 10), lin.Status + ": " + lin.Result.Message);
             Assert.Equal(ResultStatus.Success, lin.Result.Status);
             Assert.True(lin.NonLinearityPost < lin.NonLinearityPrior, $"prior {lin.NonLinearityPrior}, post {lin.NonLinearityPost}");
+            // The run puts the caller's index settings back: the counter no longer restarts at the index.
+            Assert.Equal((false, 255), (InterfaceBoard.Instance.ResetUponIndex, (int)EncoderManager.Instance.DefaultActiveChip.MemoryMap.RAMConfigEntries[17].RAMData));
+
+            // A cancelled run ends cancelled and computes no LUT: the RAM keeps the default one Start loaded.
+            var cancelled = StartLinearisation(sim, mode, index);
+            Thread.Sleep(500);
+            cancelled.Cancel();
+            WaitFor(() => InterfaceBoard.Instance.MeasurementMode == MeasurementModeEnum.NORMAL, 2);
+            Assert.Equal((LinearisationStatus.CANCELED, new EncoderLUT(ConfigurationLocation.RAM)), (cancelled.Status, EncoderManager.Instance.DefaultActiveChip.MemoryMap.ConfigurationRAM.LUT));
         }
 
         [Fact]
@@ -168,10 +177,15 @@ namespace ProofsAndAlgorithms.Tests
         {
             var sim = Connect(out _);
             var lin = new ManualLinearisation();
+            // A new linearisation loads the shipped neutral LUT into the chip's RAM configuration.
+            lin.Configuration.Goal = GoalEnum.NEW_LINEARISATION;
+            lin.Start();
+            Assert.Equal((LinearisationStatus.READY, new EncoderLUT(ConfigurationLocation.RAM)), (lin.Status, EncoderManager.Instance.ActiveChip.MemoryMap.ConfigurationRAM.LUT));
             lin.Configuration.Goal = GoalEnum.VERIFICATION;
             lin.Start();
 
-            var positions = new[] { 3.0, 7.5, 12.25 };
+            // Points past one or more indexes read in the reference's frame too.
+            var positions = new[] { 3.0, 7.5, 12.25, 47.5, 87.5 };
             foreach (var x in positions)
             {
                 sim.Position = x;

@@ -217,7 +217,7 @@ namespace Quanorix.API.FileImport
                             // Comma-separated target names are looked up in the database, and
                             // names not found are skipped.
                             var target = Target.FromDatabase(tName.Trim());
-                            if(target!=null)
+                            if(!(target is null))
                                 _product.Targets.Add(target);
                         }
                         break;

@@ -327,6 +327,7 @@ namespace Quanorix.API.Linearisation
 			try
 			{
 				InterfaceBoard.Instance.StopEncoder();
+				restoreIndexSettings();
 			}
 			catch (AssistNoCumminicatorException e)
 			{
@@ -334,7 +335,7 @@ namespace Quanorix.API.Linearisation
 			}
 
 			// A cancel during the run leaves the table untouched.
-			if (Status != LinearisationStatus.CANCELING)
+			if (Status < LinearisationStatus.CANCELING)
 			{
 				if (Configuration.Goal == GoalEnum.NEW_LINEARISATION)
 				{
@@ -352,6 +353,16 @@ namespace Quanorix.API.Linearisation
 				Status = LinearisationStatus.CANCELED;
 				Stop();
 			}
+		}
+
+		// Restores the index reset, the index position bytes and the reset code that Start changed,
+		// in every outcome of the run.
+		private void restoreIndexSettings()
+		{
+			InterfaceBoard.Instance.ResetUponIndex = _oldResetUponIndex;
+			EncoderManager.Instance.DefaultActiveChip.MemoryMap.RAMConfigEntries[17].RAMData = _oldIndexPosition[0];
+			EncoderManager.Instance.DefaultActiveChip.MemoryMap.RAMConfigEntries[18].RAMData = _oldIndexPosition[1];
+			EncoderManager.Instance.DefaultActiveChip.MemoryMap.RAMConfigEntries[6].RAMData = 255;
 		}
 
 		private void stop()
@@ -717,12 +728,7 @@ namespace Quanorix.API.Linearisation
 			if (InterfaceBoard.Instance != null)
 			{
 				InterfaceBoard.Instance.StopEncoder();
-				// Restores the index reset, the index position bytes and the reset code that Start
-				// changed, in every outcome of the poll loop.
-				InterfaceBoard.Instance.ResetUponIndex = _oldResetUponIndex;
-				EncoderManager.Instance.DefaultActiveChip.MemoryMap.RAMConfigEntries[17].RAMData = _oldIndexPosition[0];
-				EncoderManager.Instance.DefaultActiveChip.MemoryMap.RAMConfigEntries[18].RAMData = _oldIndexPosition[1];
-				EncoderManager.Instance.DefaultActiveChip.MemoryMap.RAMConfigEntries[6].RAMData = 255;
+				restoreIndexSettings();
 
 				if (Status != LinearisationStatus.CANCELING)
 				{

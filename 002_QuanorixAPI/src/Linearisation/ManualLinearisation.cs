@@ -29,7 +29,7 @@ namespace Quanorix.API.Linearisation
 
             // Clears earlier clusters so a new run does not mix with old data.
             MeasurementClusters.Clear();
-            InterfaceBoard.Instance.ResetUponIndex = true;
+            InterfaceBoard.Instance.ResetUponIndex = false;
 
             switch (Configuration.Goal)
             {
