@@ -70,7 +70,8 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("y", e1.RemovedItem);
         }
 
-        // G23: a read-only wrapper follows its observable source and refuses edits.
+        // G23: a read-only wrapper follows its observable source and refuses edits; a writable one
+        // reports removes and writes into its source, also after a Replace.
         [Fact]
         public void BindingListWrapper_ReadonlyWrapperFollowsSource()
         {
@@ -84,6 +85,13 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(ListChangedType.ItemAdded, Assert.Single(events).ListChangedType);
             Assert.True(bl.IsReadOnly);
             Assert.ThrowsAny<Exception>(() => bl.Add("c"));
+
+            var rw = source.AsBindingList<ObservableCollection<string>, string>();
+            var rwEvents = new List<ListChangedType>();
+            rw.ListChanged += (s, e) => rwEvents.Add(e.ListChangedType);
+            source.Remove("a"); source[0] = "x"; rw[0] = "y";
+            Assert.Equal(new[] { ListChangedType.ItemDeleted, ListChangedType.Reset, ListChangedType.Reset }, rwEvents.ToArray());
+            Assert.Equal("y", source[0]);
         }
 
         // Slip 8: a read-only wrapper over an observable source that is not an IList.
@@ -139,14 +147,17 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { 1, 2 }, handler.Handled);
         }
 
-        // G25: an option with a value, a flag, and a missing required option.
+        // G25: an option with a value, a flag, and a missing required option; a dependency counts
+        // only for an option that was given.
         [Fact]
         public void ParameterSet_ParsesOptionAndFlag_AndRejectsMissingRequired()
         {
             var count = new Option<int>("count", new[] { "n" });
             var verbose = new Flag("verbose", new[] { "v" });
             var output = new Option<string>("output", new[] { "o" });
-            var set = new ParameterSet { count, verbose, output };
+            var log = new Option<string>("log", "none", new[] { "l" });
+            log.Dependencies.Add(verbose);
+            var set = new ParameterSet { count, verbose, output, log };
 
             set.Parse(new[] { "-n", "5", "/v" });
             Assert.Equal(5, count.Value);
@@ -158,6 +169,8 @@ namespace ProofsAndAlgorithms.Tests
             set.Validate();
             Assert.Equal("file.txt", output.Value);
             Assert.Equal(false, verbose.Value);
+            set.Parse(new[] { "-o", "file.txt", "-l", "x" });
+            Assert.Throws<ArgumentException>(() => set.Validate());
         }
 
         private sealed class Model : NotifyPropertyChanged
@@ -253,6 +266,7 @@ namespace ProofsAndAlgorithms.Tests
         }
 
         // Slip 4: a live but uncancelled token must not cancel the shared task; cancelling it does.
+        // G28: AsyncAction hands the caller's token to an action that takes one.
         [Fact]
         public async Task ReEnterableAsyncAction_CancelsOnlyWhenTokenIsCancelled()
         {
@@ -264,6 +278,9 @@ namespace ProofsAndAlgorithms.Tests
                 var t2 = action.InvokeAsync();
                 await Task.WhenAll(t1, t2);
                 Assert.Equal(1, runs);
+                var seen = default(CancellationToken);
+                await new AsyncAction(ct => { seen = ct; }, null, 0).InvokeAsync(cts.Token);
+                Assert.Equal(cts.Token, seen);
 
                 var t3 = action.InvokeAsync(cts.Token);
                 cts.Cancel();
@@ -330,20 +347,24 @@ namespace ProofsAndAlgorithms.Tests
             public string Text;
         }
 
-        // G27: a subscribed handler receives the published event; after unsubscribing it does not.
+        // G27: a subscribed handler receives the published event, also after a higher-priority
+        // handler threw; after unsubscribing it does not.
         [Fact]
         public async Task EventHub_SubscribeAndPublish()
         {
             var received = new ConcurrentQueue<string>();
             Action<Hello> handler = e => received.Enqueue(e.Text);
+            Action<Hello> failing = e => throw new InvalidOperationException("handler fails");
+            Assert.True(EventHub.Instance.Subscribe(failing, priority: EventHandlerPriority.High));
             Assert.True(EventHub.Instance.Subscribe(handler));
             await EventHub.Instance.PublishAsync(new Hello { Text = "hi" });
-            Assert.True(EventHub.Instance.Unsubscribe(handler));
+            Assert.True(EventHub.Instance.Unsubscribe(handler) && EventHub.Instance.Unsubscribe(failing));
             await EventHub.Instance.PublishAsync(new Hello { Text = "gone" });
             Assert.Equal(new[] { "hi" }, received.ToArray());
         }
 
-        // G28: a SafeThread returns its result, and a failing one reports its exception.
+        // G28: a SafeThread returns its result, refuses a second start, and a failing one reports
+        // its exception.
         [Fact]
         public void SafeThread_ResultAndFailure()
         {
@@ -351,6 +372,7 @@ namespace ProofsAndAlgorithms.Tests
             ok.Start();
             ok.Join();
             Assert.Equal(42, ok.Result);
+            Assert.Throws<ThreadStateException>(() => ok.Start());
 
             var bad = new SafeThread(() => throw new InvalidOperationException("boom"), "bad");
             bad.Start();
@@ -359,7 +381,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("boom", bad.Exception.Message);
         }
 
-        // G28: the timer calls its handler repeatedly until stopped.
+        // G28: the timer calls its handler repeatedly until stopped, or until a handler stops it.
         [Fact]
         public void CooperativeTimer_TicksUntilStopped()
         {
@@ -371,6 +393,9 @@ namespace ProofsAndAlgorithms.Tests
                 timer.Stop();
                 Assert.False(timer.Running);
             }
+            var once = new CooperativeTimer((s, e) => e.StopTimer = true, 10);
+            once.Start();
+            Assert.True(SpinWait.SpinUntil(() => !once.Running, 5000));
         }
 
         // G29: a call that fails twice then succeeds returns its result; one that always fails

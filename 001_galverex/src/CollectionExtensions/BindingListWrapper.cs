@@ -109,6 +109,14 @@ namespace galverex.CollectionExtensions
                         case NotifyCollectionChangedAction.Add:
                         case NotifyCollectionChangedAction.Remove:
                             {
+                                // A source that is its own tracker already holds the change, so the
+                                // event's own items and indices are reported.
+                                if (ReferenceEquals(_tracker, _source))
+                                {
+                                    e.OldItems?.Cast<TItem>().ForEach(x => { if (RaisesItemChangedEvents) UnregisterObserver(x); ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.ItemDeleted, e.OldStartingIndex)); });
+                                    e.NewItems?.Cast<TItem>().ForEach((x, i) => { if (RaisesItemChangedEvents) RegisterObserver(x); ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.ItemAdded, e.NewStartingIndex + i)); });
+                                    break;
+                                }
                                 // Both differences are computed before the tracker changes. Except
                                 // uses default equality and yields each item once, so duplicates
                                 // collapse.
@@ -140,9 +148,9 @@ namespace galverex.CollectionExtensions
                                 break;
                             }
                         default:
-                            // Replace, Move and Reset rebuild the tracker as a fresh copy and
-                            // report one Reset.
-                            _tracker = new List<TItem>(_source);
+                            // Replace, Move and Reset rebuild a copied tracker afresh (a source that
+                            // is its own tracker stays so) and report one Reset.
+                            if (!ReferenceEquals(_tracker, _source)) _tracker = new List<TItem>(_source);
                             ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.Reset, -1));
                             break;
                     }

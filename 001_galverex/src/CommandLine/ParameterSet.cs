@@ -60,9 +60,9 @@ namespace galverex.CommandLine
 
         public void Validate()
         {
-            // Any option whose dependencies were not all given on the command line fails
+            // Any option given on the command line whose dependencies were not all given fails
             // validation.
-            if (this.Any(option => option.Dependencies.Any(d => !d.HasValueChanged)))
+            if (this.Any(option => option.HasValueChanged && option.Dependencies.Any(d => !d.HasValueChanged)))
             {                
                 throw new ArgumentException();
             }

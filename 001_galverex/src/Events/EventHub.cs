@@ -326,7 +326,9 @@ namespace galverex.Events
                             }
                         }
 
-                        Task Invoke() => _method.Invoke(instance, new object[] { arg }) as Task;
+                        // A handler that throws gives a faulted task, so its failure is logged below
+                        // like that of an async handler.
+                        Task Invoke() { try { return _method.Invoke(instance, new object[] { arg }) as Task; } catch (TargetInvocationException ex) { return Task.FromException(ex.InnerException); } }
                     }
                     else
                     {

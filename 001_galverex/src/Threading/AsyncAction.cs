@@ -20,7 +20,7 @@ namespace galverex.Threading
 		{
 		}
 
-		public AsyncAction(Func<CancellationToken> action, SynchronizationContext synchronizationContext = null, int delayMilliseconds = 10)
+		public AsyncAction(Action<CancellationToken> action, SynchronizationContext synchronizationContext = null, int delayMilliseconds = 10)
 			: this(action as Delegate, synchronizationContext, delayMilliseconds)
 		{
 		}
@@ -103,7 +103,7 @@ namespace galverex.Threading
 		{
 		}
 
-		public AsyncAction(Func<T, CancellationToken> action, SynchronizationContext synchronizationContext = null, int delayMilliseconds = 10)
+		public AsyncAction(Action<T, CancellationToken> action, SynchronizationContext synchronizationContext = null, int delayMilliseconds = 10)
 			: this(action as Delegate, synchronizationContext, delayMilliseconds)
 		{
 		}

@@ -311,7 +311,7 @@ namespace galverex.Threading
 			StopTimer = stopTimer;
 		}
 
-		public bool StopTimer { get; }
+		public bool StopTimer { get; set; }
 	}
 
 	public class CooperativeTimerErrorEventArgs : ExceptionEventArgs, ICooperativeTimerEventArgs
@@ -327,7 +327,7 @@ namespace galverex.Threading
 			StopTimer = stopTimer;
 		}
 
-		public bool StopTimer { get; }
+		public bool StopTimer { get; set; }
 	}
 
 	public class CooperativeTimerOverloadEventArgs : EventArgs, ICooperativeTimerEventArgs
@@ -341,7 +341,7 @@ namespace galverex.Threading
 			StopTimer = stopTimer;
 		}
 
-		public bool StopTimer { get; }
+		public bool StopTimer { get; set; }
 	}
 	#endregion
 }

@@ -114,13 +114,13 @@ namespace galverex.Threading
         }
 
         /// <summary>
-        /// Blocks until the previous run has signalled the start handle, so a caller cannot start a
-        /// second run while one is still working. In loop mode a running thread is woken through
-        /// the run handle instead of being started again.
+        /// In loop mode, blocks until the previous run has signalled the start handle, so a caller
+        /// cannot start a second run while one is still working, and wakes a running thread through
+        /// the run handle instead of starting it again. Only a loop signals that handle.
         /// </summary>
         public virtual void Start()
         {
-            _startWaitHandle.WaitOne();
+            if (_loopMode) _startWaitHandle.WaitOne();
             lock (_mutex)
             {
                 // Reset before starting so that Join waits for the run being started, not one that
@@ -134,7 +134,7 @@ namespace galverex.Threading
                 {                                 
                     _running = true;
                     // A Thread object can only be started once, so without loop mode a second
-                    // Start after the first run ended throws from here.
+                    // Start throws from here.
                     _thread.Start();
                     ThreadMonitor.BindThreadName(_thread.ManagedThreadId, _thread.Name);
                 }
@@ -442,7 +442,7 @@ namespace galverex.Threading
         public void Start(T parameter)
         {
 
-            _startWaitHandle.WaitOne();
+            if (LoopMode) _startWaitHandle.WaitOne();
             lock (_mutex)
             {
                 _finishedWaitHandle.Reset();
