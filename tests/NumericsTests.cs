@@ -83,6 +83,11 @@ namespace ProofsAndAlgorithms.Tests
             var m = new MatrixD("[0:2, 5]");
             Assert.Equal(new[] { 0.0, 1, 2, 5 }, m.ToArray());
             Assert.Equal(new[] { 1.0, 2, 5 }, m["0", "1:3"].ToArray());
+            // A range whose end lies against its step is empty.
+            Assert.Empty(new MatrixD("[5:2]").ToArray());
+            Assert.Empty(new MatrixD("[5:1:4.5]").ToArray());
+            Assert.Equal(new[] { 3.0, 9 }, new MatrixD("[3 5:2 9]").ToArray());
+            Assert.Equal(new[] { 5.0, 4, 3, 2 }, new MatrixD("[5:-1:2]").ToArray());
 
             MatrixD a = "[4 7;2 6]";
             Assert.True(a.Inv());

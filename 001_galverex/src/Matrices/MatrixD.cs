@@ -393,10 +393,9 @@ namespace galverex.Matrices
                 default: throw new ArgumentException();
             }
 
-            // The element count is floor(|end - start| / |step|) + 1. For example, 0:0.5:2 gives
-            // floor(4) + 1 = 5. The sign of the step is ignored here, but it is respected in the
-            // fill loop.
-            int count = (int)Math.Floor(Math.Abs(Math.Abs(dTdist - dTodd) / dStep)) + 1;
+            // The element count is floor((end - start) / step) + 1. For example, 0:0.5:2 gives
+            // floor(4) + 1 = 5. A range whose end lies against its step, such as 5:2, is empty.
+            int count = Math.Max(0, (int)Math.Floor((dTdist - dTodd) / dStep) + 1);
 
             MatrixD range = new MatrixD(1, count);
             int n = 0;
@@ -410,8 +409,6 @@ namespace galverex.Matrices
                     range._m[0, n++] = d;
 
             // When that happens, the missing last element is extrapolated from the one before it.
-            // The conditional only tests n < count, so a one-element range that is still short is
-            // not handled here.
             if (n < count)
                 range._m[0, count - 1] = range._m[0, count - 2] + dStep;
 

@@ -83,7 +83,6 @@ namespace galverex.Threading
 					Name = "CooperativeTimer"
 				};
 				_thread.Start();
-				ThreadMonitor.BindThreadName(_thread.ManagedThreadId, _thread.Name);
 			}
 		}
 
@@ -181,6 +180,8 @@ namespace galverex.Threading
 
 		private void _runThread()
 		{
+			// Bound on the thread itself, the only place its operating-system id is known.
+			ThreadMonitor.BindThreadName(AppDomain.GetCurrentThreadId(), Thread.CurrentThread.Name);
 			try
 			{
 				if (Wait(_delay)) return;

@@ -136,7 +136,6 @@ namespace galverex.Threading
                     // A Thread object can only be started once, so without loop mode a second
                     // Start throws from here.
                     _thread.Start();
-                    ThreadMonitor.BindThreadName(_thread.ManagedThreadId, _thread.Name);
                 }
             }
         }
@@ -172,6 +171,8 @@ namespace galverex.Threading
         /// </summary>
         private void _run()
         {
+            // Bound on the thread itself, the only place its operating-system id is known.
+            ThreadMonitor.BindThreadName(AppDomain.GetCurrentThreadId(), Thread.CurrentThread.Name);
 
             try
             {
@@ -325,6 +326,7 @@ namespace galverex.Threading
 
         protected void Run()
         {
+            ThreadMonitor.BindThreadName(AppDomain.GetCurrentThreadId(), Thread.CurrentThread.Name);
             try
             {
                 do {
@@ -457,7 +459,6 @@ namespace galverex.Threading
                 {
                     _running = true;
                     InnerThread.Start();
-                    ThreadMonitor.BindThreadName(InnerThread.ManagedThreadId, InnerThread.Name);
                 }
             }
         }
@@ -468,6 +469,7 @@ namespace galverex.Threading
 
         protected void Run()
         {
+            ThreadMonitor.BindThreadName(AppDomain.GetCurrentThreadId(), Thread.CurrentThread.Name);
             try
             {
                 do

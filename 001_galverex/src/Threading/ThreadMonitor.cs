@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;   
+using System.Linq;
 using System.Text;
 using System.Threading;
 
@@ -79,10 +80,13 @@ namespace galverex.Threading
                 // The stopwatch spans the sleep, so usage is CPU ms over about 1000 wall ms.
                 // Example: 250 ms of CPU time gives 0.25.
                 Thread.Sleep(1000);
-                // Process.Threads is a snapshot taken when the process object was created unless
-                // Refresh is called.
+                // Process.Threads is a snapshot, so it is refreshed on every poll. Entries seen by an
+                // earlier poll whose thread is gone now are removed after the loop.
+                _process.Refresh();
+                var seen = new HashSet<int>();
                 foreach (ProcessThread thread in _process.Threads)
                 {
+                    seen.Add(thread.Id);
                     try
                     {
                         if (thread.ThreadState != System.Diagnostics.ThreadState.Terminated)
@@ -125,6 +129,11 @@ namespace galverex.Threading
                             }
                         }
                     }             
+                }
+                lock (_mutex)
+                {
+                    foreach (int id in _threadInfo.Where(p => p.Value.Running && !seen.Contains(p.Key)).Select(p => p.Key).ToList())
+                        _threadInfo.Remove(id);
                 }
             }
         }
