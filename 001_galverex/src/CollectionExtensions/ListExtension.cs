@@ -15,7 +15,7 @@ namespace galverex.CollectionExtensions
 		/// <summary>
 		/// Natural-order comparison from the Windows shell library; this only resolves on Windows.
 		/// </summary>
-		[DllImport("shlwapi.dll", EntryPoint = "StrCmpLogicalW", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("shlwapi.dll", EntryPoint = "StrCmpLogicalW", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
 		private static extern int StrCmpLogicalW(string strA, string strB);
 
 		/// <summary>
