@@ -209,7 +209,14 @@ namespace galverex.Collections
                 {
                     // Tuple items become the delegate's arguments in order; an exception here ends
                     // this worker thread.
-                    _func.DynamicInvoke(data?.ToArray());
+                    try
+                    {
+                        _func.DynamicInvoke(data?.ToArray());
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
                 }
             }
         }
