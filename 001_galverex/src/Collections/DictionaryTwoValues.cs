@@ -118,11 +118,19 @@ namespace galverex.Collections
 
         public void SetValue1(TKey key, TValue1 newValue1)
         {
+            if (!dico2.ContainsKey(key))
+            {
+                dico2[key] = default(TValue2);
+            }
             dico1[key] = newValue1;
         }
 
         public void SetValue2(TKey key, TValue2 newValue2)
         {
+            if (!dico1.ContainsKey(key))
+            {
+                dico1[key] = default(TValue1);
+            }
             dico2[key] = newValue2;
         }
 
