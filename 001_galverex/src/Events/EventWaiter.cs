@@ -28,6 +28,7 @@ namespace galverex.Events
         private bool _isDisposed;
         private Delegate _eventDelegate;
         private EventInfo _eventInfo;
+        private readonly object _sync = new object();
 
         public EventWaiter(object obj, string eventName)
         {
@@ -54,8 +55,11 @@ namespace galverex.Events
         protected virtual void onEventFired(object sender, T e)
         {
             // The args are stored before Set so a woken waiter reads this raise's data.
-            _eventArgs = e;
-            _waitHandle.Set();
+            lock (_sync)
+            {
+                _eventArgs = e;
+                _waitHandle.Set();
+            }
         }
 
         public string EventName { get; }
@@ -68,12 +72,18 @@ namespace galverex.Events
 
         public T WaitForCondition(Func<T, bool> predicate)
         {
-            // Each failed check clears the handle, so the next Join blocks until a new raise.
-            while (!predicate(Join()))
+            // Each failed check clears the handle unless a newer raise has already replaced the
+            // args, so the next Join blocks until a raise the predicate has not seen.
+            T args;
+            while (!predicate(args = Join()))
             {
-                Reset();
+                lock (_sync)
+                {
+                    if (ReferenceEquals(_eventArgs, args))
+                        Reset();
+                }
             }
-            return _eventArgs;
+            return args;
         }
 
         public T WaitForCondition(Func<T,bool>predicate, int millisecondsTimeout)
@@ -84,14 +94,19 @@ namespace galverex.Events
             // The timeout applies to each single wait, and the stopwatch is checked only after a
             // wait returns. With a 1000 ms timeout and a failing raise at 900 ms, the next wait
             // may last until about 1900 ms.
-            while (!predicate(Join(millisecondsTimeout)))
+            T args;
+            while (!predicate(args = Join(millisecondsTimeout)))
             {
                 if (timer.ElapsedMilliseconds > millisecondsTimeout)
                     throw new TimeoutException();
 
-                Reset();
+                lock (_sync)
+                {
+                    if (ReferenceEquals(_eventArgs, args))
+                        Reset();
+                }
             }
-            return _eventArgs;
+            return args;
         }
 
         public T Join()
