@@ -284,7 +284,7 @@ namespace galverex
 			result.Mean /= samples.Length;
 			// Population deviation sqrt(E[x^2] - mean^2); samples 0.5 and 0.7 give mean 0.6 and
 			// std sqrt(0.37 - 0.36) = 0.1.
-			result.Std = Math.Sqrt(result.Std / samples.Length - (double) result.Mean * (double) result.Mean);
+			result.Std = Math.Sqrt(Math.Max(0.0, result.Std / samples.Length - (double) result.Mean * (double) result.Mean));
 			result.Last = samples.Last();
 
 			return result;
@@ -403,8 +403,7 @@ namespace galverex
 					return;
 				// Stop is skipped when this thread is already stopped; Dispose clears the
 				// profiler, so a second call does nothing.
-				if (_profiler.State != ExecutionTimeStatisticState.STOPPED)
-					_profiler.Stop();
+				_profiler.TryStop();
 				_profiler = null;
 			}
 
