@@ -383,15 +383,29 @@ namespace galverex.Geometry.CoordinateSystems
             _lock.EnterWriteLock();
             try
             {
-                // Replaces the stored frame but keeps its existing link entry. The new instance
-                // does not get the event subscriptions that Add makes.
-                _coordinateSystems[coordinateSystem.Name] = coordinateSystem;
+                Replace(coordinateSystem);
                 LinkCoordinateSystems();
             }
             finally
             {
                 _lock.ExitWriteLock();
             }
+        }
+
+        /// <summary>
+        /// Replaces the stored frame but keeps its existing link entry. A replacing instance
+        /// takes over the event subscriptions of the frame it replaces.
+        /// </summary>
+        private void Replace(BaseCoordinateSystem coordinateSystem)
+        {
+            if (_coordinateSystems.TryGetValue(coordinateSystem.Name, out var previous) && !ReferenceEquals(previous, coordinateSystem))
+            {
+                previous.IsCalibratedChanged -= coordinateSystem_IsCalibratedChanged;
+                previous.TransformDefinitionChanged -= coordinateSystem_TransformDefinitionChanged;
+                coordinateSystem.IsCalibratedChanged += coordinateSystem_IsCalibratedChanged;
+                coordinateSystem.TransformDefinitionChanged += coordinateSystem_TransformDefinitionChanged;
+            }
+            _coordinateSystems[coordinateSystem.Name] = coordinateSystem;
         }
 
         public void Update(IEnumerable<BaseCoordinateSystem> coordinateSystems)
@@ -402,7 +416,7 @@ namespace galverex.Geometry.CoordinateSystems
                 // Every frame's name must already have a link entry, otherwise the
                 // LinkCoordinateSystems call below throws a KeyNotFoundException.
                 foreach (var coordinateSystem in coordinateSystems)
-                    _coordinateSystems[coordinateSystem.Name] = coordinateSystem;
+                    Replace(coordinateSystem);
                 LinkCoordinateSystems();
             }
             finally
@@ -481,11 +495,18 @@ namespace galverex.Geometry.CoordinateSystems
                             _graphLinks[csName].FullName = csName;
                             var parentName = csName;
                             // Builds the dotted path from the root down. Example: C under B under
-                            // root R gives the name R.B.C. A cycle among non-root frames makes
-                            // this loop never end.
+                            // root R gives the name R.B.C. A cycle among non-root frames is
+                            // reported and ends the walk.
+                            var visited = new HashSet<string> { csName };
                             while (!string.IsNullOrEmpty(_graphLinks[parentName].ParentName))
                             {
                                 parentName = _graphLinks[parentName].ParentName;
+                                if (!visited.Add(parentName))
+                                {
+                                    msgs.Add("Unlikable coordinate system found (" + csName +
+                                             "), parent chain forms a cycle");
+                                    break;
+                                }
                                 _graphLinks[csName].FullName = parentName + "." + _graphLinks[csName].FullName;
                             }
                         }
