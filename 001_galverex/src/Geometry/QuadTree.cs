@@ -302,7 +302,8 @@ namespace galverex.Geometry
             while (node.ChildNodes != null)
             {
                 // If no child contains the point, for example because of float rounding at an
-                // edge, node stays the same and this loop never ends.
+                // edge, the search stops at this node and returns its items.
+                QuadTreeNode<T> parent = node;
                 for (int i = 0; i < 4; ++i)
                 {
                     if (node.ChildNodes[i].Region.Contains(new VectorF2D(p.X, p.Y)))
@@ -311,6 +312,9 @@ namespace galverex.Geometry
                         break;
                     }
                 }
+
+                if (node == parent)
+                    break;
             }
 
             return node._items.ToArray<T>();
