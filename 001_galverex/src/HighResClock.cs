@@ -82,7 +82,7 @@ namespace galverex
 		/// This property contains the current date and time, expressed as the local time,
 		/// with enhanced precision. 
 		/// </summary>
-		public DateTime Now => MakeHighResolution(DateTime.Now);
+		public DateTime Now => UtcNow.ToLocalTime();
 
 		private DateTime MakeHighResolution(DateTime dt)
 		{
@@ -147,7 +147,7 @@ namespace galverex
 				}
 
 				// Return the adjusted clock time.
-				return new DateTime(estimatedTicks);
+				return new DateTime(estimatedTicks, dt.Kind);
 			}
 
 		}
