@@ -173,7 +173,7 @@ namespace galverex.IO.DataSets
         /// <summary>
         /// When the value is swapped out, this reads Value and so may load the file from disk.
         /// </summary>
-        public Type ItemType { get { return _value?.GetType() ?? Value.GetType(); } }
+        public Type ItemType { get { return _value?.GetType() ?? ((object)Value)?.GetType() ?? typeof(T); } }
         
         /// <summary>
         /// Gets or Sets the value. The copy of its value is returned
@@ -331,7 +331,7 @@ namespace galverex.IO.DataSets
 
             // Writes only when the value is marked dirty or its state is unknown; an item that is
             // UpToDate or ToBePulled is not written again.
-            if (_fileStatus == SyncStatus.ToBePushed || _fileStatus == SyncStatus.Unknown)
+            if ((_fileStatus == SyncStatus.ToBePushed || _fileStatus == SyncStatus.Unknown) && _value != null)
             {
                 lock (_mutex)
                 {
@@ -381,6 +381,10 @@ namespace galverex.IO.DataSets
         {
             lock (_mutex)
             {
+                // Nothing is held in memory, so there is nothing to write or release.
+                if (_value == null)
+                    return 0;
+
                 // Unsaved changes are written first so that dropping _value loses no data.
                 if (_fileStatus == SyncStatus.ToBePushed || _fileStatus == SyncStatus.Unknown)
                     Push();
