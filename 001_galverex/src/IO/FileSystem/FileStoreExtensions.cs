@@ -100,11 +100,16 @@ namespace galverex.IO.FileSystem
             this IFileSystem fileSystem,
             string filename)
         {
-            // The stream is disposed as soon as the constructor returns, so the Bitmap must be
-            // able to decode everything it needs during construction.
+            // The file stream is disposed as soon as it has been copied, so the Bitmap keeps an
+            // in-memory copy of the data for its whole lifetime.
             using (var target = fileSystem.OpenFile(
                 filename, FileMode.Open, FileAccess.Read, FileShare.None))
-                return new Bitmap(target);
+            {
+                var memory = new MemoryStream();
+                target.CopyTo(memory);
+                memory.Position = 0;
+                return new Bitmap(memory);
+            }
         }
 
         public static void FileWriteAllText(
