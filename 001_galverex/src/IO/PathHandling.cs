@@ -21,13 +21,13 @@ namespace galverex.IO
         public static string GetRelativePath(string refPath, string path)
         {
             // normalize paths
-            if (!Path.IsPathRooted(path))
-                path = Path.GetFullPath(path.Trim(Path.DirectorySeparatorChar));
+            path = Path.GetFullPath(Path.IsPathRooted(path) ? path : path.Trim(Path.DirectorySeparatorChar));
+            if (path.Length > Path.GetPathRoot(path).Length)
+                path = path.TrimEnd(Path.DirectorySeparatorChar);
 
             // Relative inputs are made absolute against the current directory, so both paths are
             // compared on the same footing.
-            if (!Path.IsPathRooted(refPath))
-                refPath = Path.GetFullPath(refPath.Trim(Path.DirectorySeparatorChar));
+            refPath = Path.GetFullPath(Path.IsPathRooted(refPath) ? refPath : refPath.Trim(Path.DirectorySeparatorChar));
 
             string[] pathDirectories = path.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
             string[] refPathDirectories = refPath.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
