@@ -188,16 +188,18 @@ namespace galverex.IO.Stream
 
                     try
                     {
-                        // If LocateMatch throws, ranges keeps its previous value.
+                        // If LocateMatch throws, ranges is cleared and the next chunk is awaited.
                         ranges = LocateMatch(buffer.ToArray());
                     }
                     catch (Exception e)
                     {
+                        ranges = null;
                         _logger.Error(e, "LocateMatch throw an exception...ignoring!", LogItemCategory.PROGRAMMER);
                     }
                     if (ranges != null)
                     {
                         // extract Object
+                        int removed = 0;
                         foreach (Range range in ranges)
                         {
                             // An empty or inverted range discards the bytes before StartPosition
@@ -205,15 +207,15 @@ namespace galverex.IO.Stream
                             if (range.EndPositon <= range.StartPosition)
                             {
                                 // remove cr lf from stream
-                                buffer.RemoveRange(0, range.StartPosition);
+                                buffer.RemoveRange(0, range.StartPosition - removed);
+                                removed = range.StartPosition;
                             }
                             else
                             {
-                                // Positions are relative to the buffer start, and each range
-                                // removes bytes from the front, so later ranges in the same array
-                                // would point at shifted data; implementations in this file return
-                                // one range.
-                                List<byte> rawInput = buffer.Cut<byte, List<byte>>(range.StartPosition, range.Length);
+                                // Positions are relative to the original buffer start, and each
+                                // range removes bytes from the front, so positions are shifted by
+                                // the number of bytes already removed.
+                                List<byte> rawInput = buffer.Cut<byte, List<byte>>(range.StartPosition - removed, range.Length);
                                 try
                                 {
                                     // delegate cutout to Object Observers
@@ -232,7 +234,8 @@ namespace galverex.IO.Stream
                                 }
 
                                 // remove current item from stream
-                                buffer.RemoveRange(0, range.EndPositon);
+                                buffer.RemoveRange(0, range.EndPositon - removed);
+                                removed = range.EndPositon;
                             }
                         }
                     }
