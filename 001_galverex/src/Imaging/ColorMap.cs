@@ -420,7 +420,7 @@ namespace galverex.Imaging
         #region Visualization
 
         /// <summary>
-        /// Draws only a black frame and tick marks, not the colour gradient itself. The result is
+        /// Draws the colour gradient with a black frame and tick marks. The result is
         /// cached in _visualizationImage.
         /// </summary>
         void UpdateVisualization(Rectangle rect, bool horizontal)
@@ -432,6 +432,9 @@ namespace galverex.Imaging
                 int w = rect.Width;
                 image = new Bitmap(w, h);
                 Graphics g = Graphics.FromImage(image);
+                for (int x = 0; x < w; x++)
+                    using (var pen = new Pen(GetColor(x * _size / w)))
+                        g.DrawLine(pen, x, 0, x, h - 1);
                 g.DrawRectangle(Pens.Black, 0, 0, w - 1, h - 1);
 
                 // Places one tick about every 40 pixels. A width under 40 makes numNots zero, so
@@ -451,6 +454,9 @@ namespace galverex.Imaging
                 int h = rect.Height;
                 image = new Bitmap(w, h);
                 Graphics g = Graphics.FromImage(image);
+                for (int y = 0; y < h; y++)
+                    using (var pen = new Pen(GetColor((h - 1 - y) * _size / h)))
+                        g.DrawLine(pen, 0, y, w - 1, y);
                 g.DrawRectangle(Pens.Black, 0, 0, w - 1, h - 1);
 
                 // The + 1 means a height under 40 still gives one interval and no divide by zero.
