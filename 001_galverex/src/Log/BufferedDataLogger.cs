@@ -24,6 +24,7 @@ namespace galverex.Log
         private Thread _thread;
         private Queue<DataLogItem> _logItems = new Queue<DataLogItem>();
         private bool _isDisposed = false;
+        private bool _stopRequested = false;
 
         public BufferedDataLogger(string name, String filename, int bufferSize, bool startCapture, params String[] curveNames)
         {
@@ -185,7 +186,7 @@ namespace galverex.Log
 
         private void logger_thread()
         {
-            // Any exception, including writing after Dispose has closed the file, ends this thread
+            // An I/O error while writing a row drops that row; any other exception ends this thread
             // without being reported.
             try
             {
@@ -194,13 +195,23 @@ namespace galverex.Log
                     DataLogItem item = null;
                     lock (_writeMutex)
                     {
-                        while (_logItems.Count <= 0)
+                        while (_logItems.Count <= 0 && !_stopRequested)
                         {
                             Monitor.Wait(_writeMutex);
                         }
+                        if (_stopRequested)
+                        {
+                            break;
+                        }
                         item = _logItems.Dequeue();
                     }
-                    AddToStream(_writer, item);
+                    try
+                    {
+                        AddToStream(_writer, item);
+                    }
+                    catch (IOException)
+                    {
+                    }
                 }
             }
             catch
@@ -226,10 +237,15 @@ namespace galverex.Log
                     {
                         System.Threading.Thread.Sleep(100);
                     }
+                    lock (_writeMutex)
+                    {
+                        _stopRequested = true;
+                        Monitor.Pulse(_writeMutex);
+                    }
+                    _thread.Join();
                     _writer.Flush();
                     _writer.Close();
                     _writer = null;
-                    _thread.Join(1000);
                     _thread = null;
                 }
                 _isDisposed = true;
