@@ -164,7 +164,7 @@ namespace galverex.Log.Writer
 
         private bool IsLogItemCategoryTag(string logTag)
         {
-            return _logItemCatTypeConverter.IsValid(logTag);
+            return logTag != null && _logItemCatTypeConverter.IsValid(logTag);
         }
 
         public override void Open()
