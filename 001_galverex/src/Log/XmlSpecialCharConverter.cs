@@ -110,6 +110,11 @@ namespace galverex.Log
                 else
                 {
                     sb.Append(org.Substring(start, i - start));
+                    if (char.IsHighSurrogate(org[i]) && i + 1 < len && char.IsLowSurrogate(org[i + 1]))
+                    {
+                        ch = char.ConvertToUtf32(org[i], org[i + 1]);
+                        i++;
+                    }
                     sb.Append($"&#x{ch:X};");
                     start = i+1;
                 }                 
