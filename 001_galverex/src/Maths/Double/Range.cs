@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using galverex.TypeConverters;
 
 namespace galverex.Maths.Double
@@ -19,8 +20,8 @@ namespace galverex.Maths.Double
         }
 
         /// <summary>
-        /// The format matches the integer Range. double.Parse uses the current culture, while
-        /// ToString writes invariant text.
+        /// The format matches the integer Range. double.Parse uses the invariant culture, matching
+        /// the invariant text ToString writes.
         /// </summary>
         public static Range Parse(string str)
         {
@@ -35,30 +36,30 @@ namespace galverex.Maths.Double
 
             if (splittedStr.Length == 1)
             {
-                var val = double.Parse(splittedStr[0]);
+                var val = double.Parse(splittedStr[0], CultureInfo.InvariantCulture);
                 return new Range(val, val);
             }
             else if (splittedStr.Length == 2)
             {
-                var from = double.Parse(splittedStr[0]);
+                var from = double.Parse(splittedStr[0], CultureInfo.InvariantCulture);
 
                 if (splittedStr[1] == "end")
                     return new Range(from, double.MaxValue) { _type = RangeType.OpenEnd };
 
-                var to = double.Parse(splittedStr[1]);
+                var to = double.Parse(splittedStr[1], CultureInfo.InvariantCulture);
                 return new Range(from, to);
 
             }
             else if (splittedStr.Length == 3)
             {
-                var from = double.Parse(splittedStr[0]);
+                var from = double.Parse(splittedStr[0], CultureInfo.InvariantCulture);
                 // The middle field is the step, and it goes into the second constructor argument.
-                var sz = double.Parse(splittedStr[1]);
+                var sz = double.Parse(splittedStr[1], CultureInfo.InvariantCulture);
 
                 if (splittedStr[2] == "end")
                     return new Range(from, sz, double.MaxValue) { _type = RangeType.OpenEnd };
 
-                var to = double.Parse(splittedStr[2]);
+                var to = double.Parse(splittedStr[2], CultureInfo.InvariantCulture);
 
                 return new Range(from, sz, to);
             }
