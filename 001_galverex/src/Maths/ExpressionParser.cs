@@ -75,7 +75,7 @@ namespace galverex.Maths
 				return f;
 			}
 
-			const string delims = "+-*/^|&~%";
+			const string delims = "+-*/^|&~%,";
 
 			var left = f.Substring( 0, i2 );
 			var right = f.Substring( i2 + 1 );
@@ -96,7 +96,7 @@ namespace galverex.Maths
 				} else if( c == ')' ) {
 					k--;
 				}
-				if( delims.Contains( c.ToString() ) && k == 0 || k < 0 ) {
+				if( delims.Contains( c.ToString() ) && k == 0 && i > 0 || k < 0 ) {
 					r = right.Substring( 0, i );
 					ro = i2 + i;
 					found = false;
