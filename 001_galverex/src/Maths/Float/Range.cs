@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using galverex.TypeConverters;
 
 namespace galverex.Maths.Float
@@ -23,9 +24,8 @@ namespace galverex.Maths.Float
         }
 
         /// <summary>
-        /// The format matches the integer Range. Numbers are parsed with float.Parse, which uses
-        /// the current culture, while ToString always writes invariant text, so in some cultures
-        /// round-trips can fail.
+        /// The format matches the integer Range. Numbers are parsed with float.Parse using
+        /// the invariant culture, matching the invariant text that ToString writes.
         /// </summary>
         public static Range Parse(string str)
         {
@@ -41,30 +41,30 @@ namespace galverex.Maths.Float
 
             if (splittedStr.Length == 1)
             {
-                var val = float.Parse(splittedStr[0]);
+                var val = float.Parse(splittedStr[0], CultureInfo.InvariantCulture);
                 return new Range(val, val);
             }
             else if (splittedStr.Length == 2)
             {
-                var from = float.Parse(splittedStr[0]);
+                var from = float.Parse(splittedStr[0], CultureInfo.InvariantCulture);
 
                 if (splittedStr[1] == "end")
                     return new Range(from, float.MaxValue) { _type = RangeType.OpenEnd };
 
-                var to = float.Parse(splittedStr[1]);
+                var to = float.Parse(splittedStr[1], CultureInfo.InvariantCulture);
                 return new Range(from, to);
 
             }
             else if (splittedStr.Length == 3)
             {
-                var from = float.Parse(splittedStr[0]);
+                var from = float.Parse(splittedStr[0], CultureInfo.InvariantCulture);
                 // The middle field is the step, passed here as the second argument.
-                var sz = float.Parse(splittedStr[1]);
+                var sz = float.Parse(splittedStr[1], CultureInfo.InvariantCulture);
 
                 if (splittedStr[2] == "end")
                     return new Range(from, sz, float.MaxValue) { _type = RangeType.OpenEnd };
 
-                var to = float.Parse(splittedStr[2]);
+                var to = float.Parse(splittedStr[2], CultureInfo.InvariantCulture);
 
                 return new Range(from, sz, to);
             }
