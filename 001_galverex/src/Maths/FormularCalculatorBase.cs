@@ -115,7 +115,7 @@ namespace galverex.Maths
 				throw new ArgumentException( "fac: Argument must be greater than zero" );
 			}
 			var n = (long)Math.Round( x );
-			long prod = 1;
+			double prod = 1;
 			for( var i = 2L; i <= n; i++ ) {
 				prod *= i;
 			}
