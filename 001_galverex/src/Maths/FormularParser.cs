@@ -74,7 +74,7 @@ namespace galverex.Maths
                 return f;
             }
 
-            var operators = "+-*/^|&~%";
+            var operators = "+-*/^|&~%,";
             var leftTree = f.Substring(0, powerIndex);
             var rightTree = f.Substring(powerIndex + 1);
 
@@ -93,7 +93,7 @@ namespace galverex.Maths
                 var k = rightTree[i];
                 if (k == '(') nk++;
                 else if (k == ')') nk--;
-                if ((operators.Contains(k.ToString()) && nk == 0)
+                if ((operators.Contains(k.ToString()) && nk == 0 && !(i == 0 && k == '-'))
                     || nk < 0)
                 {
                     powerString = rightTree.Substring(0, i);
