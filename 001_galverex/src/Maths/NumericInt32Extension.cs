@@ -46,7 +46,7 @@ namespace galverex.Maths
 
     public static int GetBit(this Int32 val, int bit)
     {
-      return (val & (1 << bit)) >> bit;
+      return (val >> bit) & 1;
     }
 
     public static Int32 SetBit(this Int32 val, int bit, bool bitValue = true)
