@@ -28,7 +28,7 @@ namespace galverex.Maths
     private readonly Dictionary<string, double> _var = new Dictionary<string, double>();
     private readonly CSharpCodeProvider _compiler = new CSharpCodeProvider();
     private readonly CompilerParameters _compArgs = new CompilerParameters();
-    private readonly static Regex _floatRegEx = new Regex(@"[^a-zA-Z_]([-+]?[0-9]*\.?[0-9]+([eE][-+]?[0-9]+)?)d?");
+    private readonly static Regex _floatRegEx = new Regex(@"[^a-zA-Z_0-9]([-+]?[0-9]*\.?[0-9]+([eE][-+]?[0-9]+)?)d?");
     private readonly string _header = string.Empty;
     private readonly string _footer = string.Empty;
     private string _formular = "0";
@@ -343,7 +343,7 @@ namespace galverex.Maths
       {
         return f;
       }
-      string delimiters = "+-*/^|&~%";
+      string delimiters = "+-*/^|&~%,";
       // leftbase = everything before '^' 
       string leftbase = f.Substring(0, posPower);
       // rightright = everything behind '^'
@@ -363,7 +363,7 @@ namespace galverex.Maths
         var c = rightright[i];
         if (c == '(') braceCount++;
         else if (c == ')') braceCount--;
-        if ((delimiters.Contains(c.ToString()) && braceCount == 0) || braceCount < 0)
+        if ((delimiters.Contains(c.ToString()) && braceCount == 0 && !(i == 0 && c == '-')) || braceCount < 0)
         {
           rightrightPart = rightright.Substring(0, i);
           endpos = posPower + i;
