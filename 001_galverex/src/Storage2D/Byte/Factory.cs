@@ -143,22 +143,22 @@ namespace galverex.Storage2D.Byte
             if (_cpuCount <= 1 || m.Size < 2500 / _cpuCount) {
                 for (int i = 0; i < rows; i++) {
                     for (int j = 0; j < cols; j++) {
-                        // Next excludes its upper bound, so max itself is never produced, which
-                        // differs from the inclusive range in the summary. min equal to max always
+                        // Next excludes its upper bound, so max + 1 makes max reachable, matching
+                        // the inclusive range in the summary. min equal to max always
                         // gives min.
-                        m[i, j] = (byte)Maths.Rand.Next(min, max);
+                        m[i, j] = (byte)Maths.Rand.Next(min, max + 1);
                     }
                 }
             } else if (cols >= rows) {
                 Parallel.For(0, cols, i => {
                     for (int j = 0; j < rows; j++) {
-                        m[j, i] = (byte)Maths.Rand.Next(min, max);
+                        m[j, i] = (byte)Maths.Rand.Next(min, max + 1);
                     }
                 });
             } else {
                 Parallel.For(0, rows, j => {
                     for (int i = 0; i < cols; i++) {
-                        m[j, i] = (byte)Maths.Rand.Next(min, max);
+                        m[j, i] = (byte)Maths.Rand.Next(min, max + 1);
                     }
                 });
             }
