@@ -210,8 +210,8 @@ namespace galverex.Storage2D.Double
         #region Std
 
         /// <summary>
-        /// Repeats the Var sums inline rather than calling Var, so there is no clamp to zero before
-        /// the square root.
+        /// Repeats the Var sums inline rather than calling Var, and clamps a small negative result to
+        /// zero before the square root.
         /// </summary>
         public static Vector Std(IStorage2D<double> m)
         {
@@ -229,7 +229,7 @@ namespace galverex.Storage2D.Double
                     sumsq += v * v;
                 }
 
-                result[c] = Math.Sqrt((sumsq - sum * sum / rows) / (rows - 1));
+                result[c] = Math.Sqrt(Math.Max(0.0, (sumsq - sum * sum / rows) / (rows - 1)));
             }
 
             return new Vector(result, true);
@@ -457,8 +457,7 @@ namespace galverex.Storage2D.Double
                                       Storage2D<double> hist, out Vector binCenters)
         {
             double d = max - min;
-            // d of zero, as when all values are equal, makes the bin index a cast of NaN or
-            // infinity, and that index is not range-checked.
+            // d of zero, as when all values are equal, puts every value into the first bin.
             double binSize = d / binCnt;
             // The extra slot catches f == max, where the index equals binCnt. For min 0, max 10
             // and 5 bins, f=10 gives index 5.
@@ -466,7 +465,7 @@ namespace galverex.Storage2D.Double
             int valCnt = 0;
             foreach (double f in v)
             {
-                int c = (int)(binCnt * (f - min) / d);
+                int c = d == 0 ? 0 : (int)(binCnt * (f - min) / d);
                 count[c]++;
                 valCnt++;
             }
