@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
+using System.Globalization;
 using System.Threading.Tasks;
 
 using galverex.TypeConverters;
@@ -930,7 +931,7 @@ namespace galverex.Storage2D.Float
 
         /// <summary>
         /// An item containing ':' is expanded into a sequence through Maths.Float.Range.Parse. Any
-        /// other item is a single float.Parse value and uses the current culture.
+        /// other item is a single float.Parse value and uses the invariant culture.
         /// </summary>
         protected override IEnumerable<float> ParseItem(string item)
         {
@@ -938,7 +939,7 @@ namespace galverex.Storage2D.Float
                 foreach (var c in Maths.Float.Range.Parse(item))
                     yield return c;
             else
-               yield return float.Parse(item);
+               yield return float.Parse(item, CultureInfo.InvariantCulture);
         }
 
 
