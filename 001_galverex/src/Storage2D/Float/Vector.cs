@@ -71,9 +71,8 @@ namespace galverex.Storage2D.Float
                     }
                 });
             }
-            // The result is always constructed untransposed, whatever the orientation of the
-            // operands.
-            return new Vector(sum);
+            // The result keeps the orientation of the operands.
+            return new Vector(sum, rows == 1 && cols != 1);
         }
 
         private static Vector Add(Storage2D<float> left, float v)
@@ -116,7 +115,7 @@ namespace galverex.Storage2D.Float
                     }
                 });
             }
-            return new Vector(sum);
+            return new Vector(sum, rows == 1 && cols != 1);
         }
 
         private static Vector Sub(Storage2D<float> left, Storage2D<float> right)
@@ -167,7 +166,7 @@ namespace galverex.Storage2D.Float
                     }
                 });
             }
-            return new Vector(sum);
+            return new Vector(sum, rows == 1 && cols != 1);
         }
 
         private static Vector Sub(Storage2D<float> left, float v)
@@ -210,7 +209,7 @@ namespace galverex.Storage2D.Float
                     }
                 });
             }
-            return new Vector(diff);
+            return new Vector(diff, rows == 1 && cols != 1);
         }
 
         private static Vector Sub(float v, Storage2D<float> right)
@@ -253,7 +252,7 @@ namespace galverex.Storage2D.Float
                     }
                 });
             }
-            return new Vector(diff);
+            return new Vector(diff, rows == 1 && cols != 1);
         }
 
         private static Vector Mul(Storage2D<float> left, float v)
@@ -296,7 +295,7 @@ namespace galverex.Storage2D.Float
                     }
                 });
             }
-            return new Vector(mul);
+            return new Vector(mul, rows == 1 && cols != 1);
         }
 
         private static Bool.Vector Greater(Storage2D<float> left, Storage2D<float> right)
@@ -347,7 +346,7 @@ namespace galverex.Storage2D.Float
                     }
                 });
             }
-            return new Bool.Vector(grt);
+            return new Bool.Vector(grt, rows == 1 && cols != 1);
         }
         
         private static Bool.Vector Smaller(Storage2D<float> left, Storage2D<float> right)
@@ -398,7 +397,7 @@ namespace galverex.Storage2D.Float
                     }
                 });
             }
-            return new Bool.Vector(smaller);
+            return new Bool.Vector(smaller, rows == 1 && cols != 1);
         }
         
         /// <summary>
@@ -486,7 +485,7 @@ namespace galverex.Storage2D.Float
                     }
                 });
             }
-            return new Vector(neg);
+            return new Vector(neg, rows == 1 && cols != 1);
         }
 
         public static Vector operator *(Vector left, float right)
