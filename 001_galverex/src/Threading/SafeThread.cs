@@ -116,7 +116,8 @@ namespace galverex.Threading
         /// <summary>
         /// In loop mode, blocks until the previous run has signalled the start handle, so a caller
         /// cannot start a second run while one is still working, and wakes a running thread through
-        /// the run handle instead of starting it again. Only a loop signals that handle.
+        /// the run handle instead of starting it again. The thread signals that handle at each loop
+        /// pass and when it ends.
         /// </summary>
         public virtual void Start()
         {
@@ -244,6 +245,7 @@ namespace galverex.Threading
                     // Cleared on every exit so that a later Start begins a fresh thread instead of
                     // signalling one that has ended.
                     _running = false;
+                    _startWaitHandle.Set();
                 }
             }
         }
@@ -389,6 +391,7 @@ namespace galverex.Threading
                 lock (_mutex)
                 {
                     _running = false;
+                    _startWaitHandle.Set();
                 }
             }
         }
@@ -530,6 +533,7 @@ namespace galverex.Threading
                 lock (_mutex)
                 {
                     _running = false;
+                    _startWaitHandle.Set();
                 }
             }
         }
