@@ -30,13 +30,13 @@ namespace galverex.TypeConverters
 				// Sub-millisecond ticks are dropped when the millisecond is 0, e.g. 12:00:00 plus
 				// 5000 ticks is written as "12:00:00".
 				if (dt.Millisecond == 0)
-					return dt.ToString("MM/dd/yyyy HH:mm:ss");
+					return dt.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
 				// Truncating to whole milliseconds leaves the remainder, e.g. .1234567s gives .123
 				// and "#4567".
 				DateTime date = new DateTime(dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second, dt.Millisecond);
 				TimeSpan ticks = dt - date;
-				string text = dt.ToString("MM/dd/yyyy HH:mm:ss.fff");
+				string text = dt.ToString("MM/dd/yyyy HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture);
 				if (ticks.Ticks != 0)
 					text += "#" + ticks.Ticks.ToString();
 
