@@ -6,8 +6,8 @@ namespace galverex.TypeConverters
 	public class FontTypeConverter : TypeConverter
 	{
 		/// <summary>
-		/// Uses the framework Font converter; reading goes through the invariant culture, writing
-		/// through the current one.
+		/// Uses the framework Font converter; reading and writing both go through the invariant
+		/// culture.
 		/// </summary>
 		private System.ComponentModel.TypeConverter tc = System.ComponentModel.TypeDescriptor.GetConverter(typeof(Font));
 
@@ -21,7 +21,7 @@ namespace galverex.TypeConverters
 
 		public override string ConvertToString(object obj)
 		{
-			if (obj is Font font) return tc.ConvertToString(font);
+			if (obj is Font font) return tc.ConvertToInvariantString(font);
 			else throw new ArgumentException("Font expected");
 		}
 	}
