@@ -40,8 +40,8 @@ namespace galverex.TypeConverters
 		{
 			if (value is string s)
 			{
-				// Destination is the edited property's type; a null context throws here.
-				Type destType = context.PropertyDescriptor?.PropertyType ?? typeof(double);
+				// Destination is the edited property's type; without a context it is double.
+				Type destType = context?.PropertyDescriptor?.PropertyType ?? typeof(double);
 
 				// Empty text gives a double NaN whatever the destination type.
 				if (s == null || s.Length == 0)
