@@ -16,7 +16,7 @@ namespace galverex.TypeConverters
             var str = value as string;
             if (str != null)
             {
-                if (context.PropertyDescriptor != null && context.Instance != null)
+                if (context != null && context.PropertyDescriptor != null && context.Instance != null)
                 {
                     var swd = (StringWithDefault) context.PropertyDescriptor.GetValue(context.Instance);
                     swd.Value = str;
