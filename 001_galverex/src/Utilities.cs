@@ -28,9 +28,16 @@ namespace galverex
                 // Matching the executable path as well means an unrelated process that happens to
                 // share the name is not counted. MainModule can throw for processes this one
                 // cannot inspect.
-                if (process.Id != currentProcess.Id && process.MainModule.FileName == currentProcess.MainModule.FileName)
+                try
                 {
-                    return process;
+                    if (process.Id != currentProcess.Id && process.MainModule.FileName == currentProcess.MainModule.FileName)
+                    {
+                        return process;
+                    }
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // This process cannot be inspected, so it is skipped.
                 }
             }
             return null;
