@@ -46,9 +46,11 @@ namespace Quanorix.API.FileImport
 
                             if (columns[1].StartsWith("0x"))
                             {
-                                 // The TryParse result is ignored, so invalid hex after "0x"
-                                 // leaves the value at 0 instead of the default.
-                                 UInt16.TryParse(columns[1].Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out otpAddr);
+                                 // Invalid hex after "0x" is rejected.
+                                 if (!UInt16.TryParse(columns[1].Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out otpAddr))
+                                 {
+                                     throw new FileReaderException("Hex number representation awaited but not found.");
+                                 }
                             }
                             else
                             {
@@ -57,7 +59,10 @@ namespace Quanorix.API.FileImport
 
                             if (columns[2].StartsWith("0x"))
                             {
-                                 UInt16.TryParse(columns[2].Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out otpLength);
+                                 if (!UInt16.TryParse(columns[2].Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out otpLength))
+                                 {
+                                     throw new FileReaderException("Hex number representation awaited but not found.");
+                                 }
                             }
                             else if(columns[2]!="")
                             {
@@ -66,7 +71,10 @@ namespace Quanorix.API.FileImport
 
                             if (columns[3 + chipIndex * 2].StartsWith("0x"))
                             {
-                                 byte.TryParse(columns[3 + chipIndex * 2].Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out page);
+                                 if (!byte.TryParse(columns[3 + chipIndex * 2].Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out page))
+                                 {
+                                     throw new FileReaderException("Hex number representation awaited but not found.");
+                                 }
                             }
                             else if (columns[3+chipIndex * 2] != "")
                             {
@@ -77,7 +85,10 @@ namespace Quanorix.API.FileImport
                             {
                                 if (columns[4 + chipIndex * 2].StartsWith("0x"))
                                 {
-                                     byte.TryParse(columns[4+chipIndex * 2].Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out maxOffset);
+                                     if (!byte.TryParse(columns[4+chipIndex * 2].Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out maxOffset))
+                                     {
+                                         throw new FileReaderException("Hex number representation awaited but not found.");
+                                     }
                                 }
                                 else if(columns[4+chipIndex * 2] != "")
                                 {
