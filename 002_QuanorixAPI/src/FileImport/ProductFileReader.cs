@@ -106,8 +106,9 @@ namespace Quanorix.API.FileImport
                         if (values[0] == "CONFIG")
                         {
                             ConfigurationEnum config = ConfigurationEnum.A;
-                            // An unknown CONFIG name silently falls back to A.
-                            Enum.TryParse<ConfigurationEnum>(values[1], out config);
+                            // An unknown CONFIG name throws.
+                            if (!Enum.TryParse<ConfigurationEnum>(values[1], out config))
+                                throw new FileReaderException("Could not parse CONFIG name " + values[1] + " to valid enum value.");
                             ConfigState = config;
                             foreach (var chip in _product.Chips)
                             {
