@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Quanorix.API.Exceptions;
 using Quanorix.API.Hardware;
@@ -45,10 +46,10 @@ namespace Quanorix.API.FileWriter
 
             // Linearisation settings
             CSVStringBuilder.AppendLine($"Target, {result?.Result.Configuration.Core.Target?.Name ?? "Unknown"}");
-            CSVStringBuilder.AppendLine($"{result?.Result.Configuration.Core.Target?.ResolutionDescription ?? "Target Period"}, {result?.Result.Configuration.Core.Target?.PeriodValue.ToString() ?? "Unknown"} [{result?.Result.Configuration.Core.Target?.ResolutionUnit ?? "-"}]");
+            CSVStringBuilder.AppendLine($"{result?.Result.Configuration.Core.Target?.ResolutionDescription ?? "Target Period"}, {result?.Result.Configuration.Core.Target?.PeriodValue.ToString(CultureInfo.InvariantCulture) ?? "Unknown"} [{result?.Result.Configuration.Core.Target?.ResolutionUnit ?? "-"}]");
             // The reference resolution comes from the global board at export time, not from the
             // result.
-            CSVStringBuilder.AppendLine($"Reference Resolution, {InterfaceBoard.Instance?.ReferenceEncoderResolution}");
+            CSVStringBuilder.AppendLine(FormattableString.Invariant($"Reference Resolution, {InterfaceBoard.Instance?.ReferenceEncoderResolution}"));
             CSVStringBuilder.AppendLine($"Sampling, {result?.Configuration?.Mode.ToString() ?? "N/A"}");
             CSVStringBuilder.AppendLine($"Method, {result?.Configuration?.Method.ToString() ?? "N/A"}");
             CSVStringBuilder.AppendLine($"Direction, {result?.Configuration?.Direction.ToString() ?? "N/A"}");
@@ -59,18 +60,18 @@ namespace Quanorix.API.FileWriter
             {
                 // U+00B1 is the plus-minus sign, showing the value as a symmetric band.
                 char plusMinus = '\u00B1';
-                CSVStringBuilder.AppendLine($"Non-linearity before linearisation, {plusMinus}{result?.NonLinearityPrior.ToString("F3") ?? "0.0"} [{result?.Result.Configuration.Core.Target.PositionUnit ?? "N/A"}]");
-                CSVStringBuilder.AppendLine($"Non-linearity after linearisation, {plusMinus}{result?.NonLinearityPost.ToString("F3") ?? "0.0"} [{result?.Result.Configuration.Core.Target.PositionUnit ?? "N/A"}]");
+                CSVStringBuilder.AppendLine($"Non-linearity before linearisation, {plusMinus}{result?.NonLinearityPrior.ToString("F3", CultureInfo.InvariantCulture) ?? "0.0"} [{result?.Result.Configuration.Core.Target?.PositionUnit ?? "N/A"}]");
+                CSVStringBuilder.AppendLine($"Non-linearity after linearisation, {plusMinus}{result?.NonLinearityPost.ToString("F3", CultureInfo.InvariantCulture) ?? "0.0"} [{result?.Result.Configuration.Core.Target?.PositionUnit ?? "N/A"}]");
             }
             else
             {
-                CSVStringBuilder.AppendLine($"Non-linearity evaluation result, {result?.NonLinearityPost.ToString("F3") ?? "0.0"} [{result?.Result.Configuration.Core.Target.PositionUnit ?? "N/A"}]");
+                CSVStringBuilder.AppendLine($"Non-linearity evaluation result, {result?.NonLinearityPost.ToString("F3", CultureInfo.InvariantCulture) ?? "0.0"} [{result?.Result.Configuration.Core.Target?.PositionUnit ?? "N/A"}]");
             }
 
             // fit params
             i = 0;
             // A null result makes this foreach throw.
-            foreach (var p in result?.Parameters) CSVStringBuilder.AppendLine($"Fit Parameter {i++}, {p}");
+            foreach (var p in result?.Parameters) CSVStringBuilder.AppendLine(FormattableString.Invariant($"Fit Parameter {i++}, {p}"));
 
             // Measurements
             i = 0;
@@ -83,7 +84,7 @@ namespace Quanorix.API.FileWriter
             {
                 foreach(var p in c.Points.OrderBy(x => x.ReferencePosition))
                 {
-                    CSVStringBuilder.AppendLine($"{i++},{p.ReferencePosition},{p.QuanorixPosition}, 0, 0");
+                    CSVStringBuilder.AppendLine(FormattableString.Invariant($"{i++},{p.ReferencePosition},{p.QuanorixPosition}, 0, 0"));
                 }
             }
         }
