@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.IO;
+using System.Globalization;
 
 namespace Quanorix.API.FileWriter
 {
@@ -67,8 +68,8 @@ namespace Quanorix.API.FileWriter
             // The label falls back to "Target period" and the unit to "-" when the configuration
             // has no target.
             CSVStringBuilder.AppendLine((result?.Configuration.Core.Target?.ResolutionDescription ?? "Target period") 
-                + ", " + (result?.Configuration.Core.Target?.PeriodValue.ToString() ?? "Unknown") + " [" + (result?.Configuration.Core.Target?.ResolutionUnit.ToString() ?? "-") + "]");
-            CSVStringBuilder.AppendLine(string.Format("Reference Resolution, {0} [{1}]", result?.ReferenceEncoderResolution,
+                + ", " + (result?.Configuration.Core.Target?.PeriodValue.ToString(CultureInfo.InvariantCulture) ?? "Unknown") + " [" + (result?.Configuration.Core.Target?.ResolutionUnit.ToString() ?? "-") + "]");
+            CSVStringBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, "Reference Resolution, {0} [{1}]", result?.ReferenceEncoderResolution,
                 (result?.Configuration.Core.Target?.RefEncResolutionUnit ?? "")));
 
             CSVStringBuilder.AppendLine("Sampling, " + (result?.MeasurementMode.ToString() ?? "N/A"));
@@ -93,7 +94,7 @@ namespace Quanorix.API.FileWriter
                 }
                 // Each row holds the sample index, the elapsed seconds, the reference value and
                 // the three sensor values, taken from tuple items 2 to 5.
-                CSVStringBuilder.AppendLine(string.Format("{0},{1},{2},{3}, {4}, {5}", i++, (point.Item1 - startTime).TotalSeconds, point.Item2, point.Item3, point.Item4, point.Item5));
+                CSVStringBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}, {4}, {5}", i++, (point.Item1 - startTime).TotalSeconds, point.Item2, point.Item3, point.Item4, point.Item5));
 
                 
             }
