@@ -19,8 +19,11 @@ namespace Quanorix.API.FileWriter
       string directory, string inputFileNamePattern, string outputFile)
         {
             // The pattern follows Directory.GetFiles wildcard rules. If outputFile itself matches
-            // the pattern and already exists, it is in this list too.
-            string[] fileNames = Directory.GetFiles(directory, inputFileNamePattern);
+            // the pattern and already exists, it is left out of this list.
+            string outputFullPath = Path.GetFullPath(outputFile);
+            string[] fileNames = Directory.GetFiles(directory, inputFileNamePattern)
+                .Where(f => !string.Equals(Path.GetFullPath(f), outputFullPath, StringComparison.OrdinalIgnoreCase))
+                .ToArray();
 
             using (FileStream outputStream = File.Create(outputFile))
             {
