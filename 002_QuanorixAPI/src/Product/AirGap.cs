@@ -36,7 +36,7 @@ namespace Quanorix.API.Product
             // The period is formatted with the invariant culture so the SQL decimal point does not
             // depend on locale. The match is an exact equality on the stored value.
             DataRow row = ProductDatabase.Instance.SelectFirst($"* FROM TargetAirGap WHERE TargetTypeID = {targetTypeID} AND PeriodValue = {periodValue.ToString(CultureInfo.InvariantCulture)}");
-            // When no row is found, the earlier parameters and ParamsLoaded stay unchanged.
+            // When no row is found, ParamsLoaded is cleared so the earlier parameters are not used.
             if (row != null)
             {
                 _mult_ratio = DatabaseConnector.GetRowValue<double>(row, "mult_ratio", 0.0);
@@ -44,6 +44,7 @@ namespace Quanorix.API.Product
                 _sum_0770 = DatabaseConnector.GetRowValue<double>(row, "sum_0770", 0.0);
                 ParamsLoaded = true;
             }
+            else ParamsLoaded = false;
         }
         public double AirGapFromRatio(double ratio)
         {
