@@ -46,14 +46,14 @@ namespace Quanorix.API.Product
         }
         public static bool operator ==(ConfigurationOption oo1, ConfigurationOption oo2)
         {
-            // A null left side is never equal, even to null, so null == null is false and null !=
-            // null is true.
-            if ((object)oo1 == null) return false;
+            // A null left side is equal only to a null right side, so null == null is true and null !=
+            // null is false.
+            if ((object)oo1 == null) return (object)oo2 == null;
             return oo1.Equals(oo2);
         }
         public static bool operator !=(ConfigurationOption oo1, ConfigurationOption oo2)
         {
-            return !(((object)oo1 != null) ? oo1.Equals(oo2) : false);
+            return !(((object)oo1 != null) ? oo1.Equals(oo2) : (object)oo2 == null);
         }    
     }
 }
