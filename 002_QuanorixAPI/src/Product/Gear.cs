@@ -22,9 +22,9 @@ namespace Quanorix.API.Product
 
         public override string GetMaxSpeedString(byte option, double maxFreq)
         {      
-            // Unlike Codewheel, this multiplies by the period and scales by 1e-6, and shows three
-            // decimals.
-            return String.Format("{0} - {1:F3} [{2}]", option, PeriodValue * maxFreq / (1.0E6), SpeedUnit);
+            // Divides the frequency by the tooth count and scales it to revolutions per minute,
+            // with three decimals. Example: 1000 Hz over 50 teeth gives 1200 RPM.
+            return String.Format("{0} - {1:F3} [{2}]", option, maxFreq / PeriodValue * 60.0, SpeedUnit);
         }
 
         public override string GetResolutionString(byte option)
