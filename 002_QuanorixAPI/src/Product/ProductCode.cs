@@ -61,10 +61,8 @@ namespace Quanorix.API.Product
         /// </summary>
         public override int GetHashCode()
         {
-            if (Chip2Existant)
-                return Package.GetHashCode() ^ Chip1.GetHashCode() ^ Chip2.GetHashCode() ^ IOConfigCtrl1.GetHashCode() ^ IOConfigCtrl2.GetHashCode();
-            else
-                return Package.GetHashCode() ^ Chip1.GetHashCode() ^ IOConfigCtrl1.GetHashCode();
+            // The chip-2 fields are left out too, as codes equal without chip 2 may differ there.
+            return Package.GetHashCode() ^ Chip1.GetHashCode() ^ IOConfigCtrl1.GetHashCode();
         }
 
         public ParameterNode GetConfig()
