@@ -14,7 +14,7 @@ namespace galverex.CollectionExtensions
         /// <summary>
         /// This import ties the natural-order sorting methods to Windows.
         /// </summary>
-        [System.Runtime.InteropServices.DllImport("shlwapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [System.Runtime.InteropServices.DllImport("shlwapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
         private static extern int StrCmpLogicalW(String strA, String strB);
 
         #region Convert sequence of items to another sequence (non enum) of items
