@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using galverex.Maths.Double;
 using galverex.TypeConverters;
@@ -17,7 +18,7 @@ namespace galverex.Storage2D.Double
 
         /// <summary>
         /// An item holding a colon expands into every value of the range, so one token can yield
-        /// many elements. Any other item must parse as a single double.
+        /// many elements. Any other item must parse as a single double in the invariant culture.
         /// </summary>
         protected override IEnumerable<double> ParseItem(string item)
         {
@@ -26,7 +27,7 @@ namespace galverex.Storage2D.Double
                 foreach (var v in Range.Parse(item))
                     yield return v;
             else
-                yield return double.Parse(item);
+                yield return double.Parse(item, CultureInfo.InvariantCulture);
         }
     }
 }
