@@ -199,8 +199,8 @@ namespace galverex.Storage2D.Float
                     sum += tmp;
                     sumSq += tmp * tmp;
                 }
-                // Sqrt of a slightly negative variance from float cancellation yields NaN.
-                retval[col] = (float)Math.Sqrt((sumSq - sum * sum / rows) / (rows - 1));
+                // A slightly negative variance from float cancellation is clamped to zero.
+                retval[col] = (float)Math.Sqrt(Math.Max(0f, (sumSq - sum * sum / rows) / (rows - 1)));
             }
             return new Vector(retval, true);
         }
@@ -214,7 +214,7 @@ namespace galverex.Storage2D.Float
         /// <returns>standard deviation of vector's values</returns>
         public static float Std(IEnumerable<float> v)
         {
-            return (float)Math.Sqrt(Var(v));
+            return (float)Math.Sqrt(Math.Max(0f, Var(v)));
         }
 
         /// <summary> maximum of matrix columns'es values </summary>
@@ -433,7 +433,8 @@ namespace galverex.Storage2D.Float
         {
             // Bin index is binCnt * (f - min) / range, so a sample equal to max lands at index
             // binCnt, the extra slot. Example: min 0, max 10, 5 bins, f = 10 gives index 5, which
-            // is folded into bin 4. If min equals max the range is 0 and the index is not finite.
+            // is folded into bin 4. If min equals max the range is 0 and every sample goes into
+            // bin 0.
             float range = max - min;
             float binWidth = range / binCnt;
             float[] allBins = new float[binCnt + 1];
@@ -443,7 +444,7 @@ namespace galverex.Storage2D.Float
             {
                 // Samples outside [min, max] give an index outside 0..binCnt and throw, so min and
                 // max must bound every sample.
-                int binIndx = (int)((binCnt * (f - min)) / range);
+                int binIndx = range == 0 ? 0 : (int)((binCnt * (f - min)) / range);
                 allBins[binIndx] += 1;
                 ++total;
             }
