@@ -114,7 +114,7 @@ namespace galverex.Storage2D.Double
                 }
             }
 
-            return new Vector(sum);
+            return new Vector(sum, rowCount == 1 && colCount != 1);
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace galverex.Storage2D.Double
                 }
             }
 
-            return new Vector(sum);
+            return new Vector(sum, rowCount == 1 && colCount != 1);
         }
 
         public static Vector operator +(Vector left, Vector right)
@@ -240,7 +240,7 @@ namespace galverex.Storage2D.Double
                 }
             }
 
-            return new Vector(sum);
+            return new Vector(sum, rowCount == 1 && colCount != 1);
         }
 
         private static Vector Sub(Storage2D<double> left, double v)
@@ -285,7 +285,7 @@ namespace galverex.Storage2D.Double
                 }
             }
 
-            return new Vector(diff);
+            return new Vector(diff, rowCount == 1 && colCount != 1);
         }
 
         /// <summary>
@@ -334,7 +334,7 @@ namespace galverex.Storage2D.Double
                 }
             }
 
-            return new Vector(diff);
+            return new Vector(diff, rowCount == 1 && colCount != 1);
         }
 
         public static Vector operator -(Vector left, Vector right)
@@ -397,7 +397,7 @@ namespace galverex.Storage2D.Double
                 }
             }
 
-            return new Vector(neg);
+            return new Vector(neg, rowCount == 1 && colCount != 1);
         }
 
         #endregion Sub
@@ -446,7 +446,7 @@ namespace galverex.Storage2D.Double
                 }
             }
 
-            return new Vector(mul);
+            return new Vector(mul, rowCount == 1 && colCount != 1);
         }
 
         public static Vector operator *(Vector left, double right)
@@ -524,7 +524,7 @@ namespace galverex.Storage2D.Double
                 }
             }
 
-            return new BoolVec(greater);
+            return new BoolVec(greater, rowCount == 1 && colCount != 1);
         }
 
         /// <summary>
@@ -582,7 +582,7 @@ namespace galverex.Storage2D.Double
                 }
             }
 
-            return new BoolVec(smaller);
+            return new BoolVec(smaller, rowCount == 1 && colCount != 1);
         }
 
         public static BoolVec operator >(Vector left, Vector right)

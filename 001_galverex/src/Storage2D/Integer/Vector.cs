@@ -7,8 +7,7 @@ namespace galverex.Storage2D.Integer
 {
     /// <summary>
     /// Integer column vector over the generic storage base. Every arithmetic and comparison result
-    /// is built from a flat int or bool array, so it comes back as an untransposed vector whatever
-    /// shape the operands had.
+    /// is built from a flat int or bool array and keeps the orientation of the operands.
     /// </summary>
     public class Vector : galverex.Storage2D.Vector<int>
     {
@@ -136,7 +135,7 @@ namespace galverex.Storage2D.Integer
             }
             // The result length equals the input element count. Row and column structure is not
             // kept beyond what the vector constructor implies.
-            return new Vector( sum );
+            return new Vector( sum, rows == 1 && cols != 1 );
         }
         /// <summary>
         /// Adds the scalar to every element. No shape check is needed because only one storage is
@@ -191,7 +190,7 @@ namespace galverex.Storage2D.Integer
                     );
                 }
             }
-            return new Vector( sum );
+            return new Vector( sum, rows == 1 && cols != 1 );
         }
         /// <summary>
         /// Element-wise left minus right. Both shapes must match exactly, or an ArgumentException
@@ -247,7 +246,7 @@ namespace galverex.Storage2D.Integer
                     );
                 }
             }
-            return new Vector( sum );
+            return new Vector( sum, rows == 1 && cols != 1 );
         }
         /// <summary>
         /// Subtracts the scalar from each element, computing left - v.
@@ -299,7 +298,7 @@ namespace galverex.Storage2D.Integer
                     );
                 }
             }
-            return new Vector( diff );
+            return new Vector( diff, rows == 1 && cols != 1 );
         }
         /// <summary>
         /// Scalar minus each element, v - right. This is kept separate from the other Sub because
@@ -352,7 +351,7 @@ namespace galverex.Storage2D.Integer
                     );
                 }
             }
-            return new Vector( diff );
+            return new Vector( diff, rows == 1 && cols != 1 );
         }
         /// <summary>
         /// Scales every element by the scalar. Both multiply operators route here with the storage
@@ -406,7 +405,7 @@ namespace galverex.Storage2D.Integer
                     );
                 }
             }
-            return new Vector( mul );
+            return new Vector( mul, rows == 1 && cols != 1 );
         }
         /// <summary>
         /// Element-wise strict comparison. The bool result uses the same column-major slot layout
@@ -461,7 +460,7 @@ namespace galverex.Storage2D.Integer
                     );
                 }
             }
-            return new galverex.Storage2D.Bool.Vector( greater );
+            return new galverex.Storage2D.Bool.Vector( greater, rows == 1 && cols != 1 );
         }
         /// <summary>
         /// Element-wise strict less-than. Equal elements give false.
@@ -515,7 +514,7 @@ namespace galverex.Storage2D.Integer
                     );
                 }
             }
-            return new galverex.Storage2D.Bool.Vector( smaller );
+            return new galverex.Storage2D.Bool.Vector( smaller, rows == 1 && cols != 1 );
         }
         /// <summary>
         /// This static overload takes two Storage2D arguments, so the == operator binds to it
@@ -570,7 +569,7 @@ namespace galverex.Storage2D.Integer
                     );
                 }
             }
-            return new galverex.Storage2D.Bool.Vector( equal );
+            return new galverex.Storage2D.Bool.Vector( equal, rows == 1 && cols != 1 );
         }
         /// <summary>
         /// Element-wise inequality, the exact complement of Equals for every slot.
@@ -624,7 +623,7 @@ namespace galverex.Storage2D.Integer
                     );
                 }
             }
-            return new galverex.Storage2D.Bool.Vector( equals );
+            return new galverex.Storage2D.Bool.Vector( equals, rows == 1 && cols != 1 );
         }
  
         //-------------- end of imple implements
@@ -704,7 +703,7 @@ namespace galverex.Storage2D.Integer
                     );
                 }
             }
-            return new Vector( neg );
+            return new Vector( neg, rows == 1 && cols != 1 );
         }
         public static Vector operator *( Vector left, int right ) { return Mul( left, right ); }
         public static Vector operator *( int left, Vector right ) { return Mul( right, left ); }
