@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Threading.Tasks;
+using galverex.Exceptions;
 using galverex.Geometry;
 using galverex.Geometry.CoordinateSystems;
 using galverex.Geometry.Transform2D;
@@ -126,6 +128,11 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Throws<SystemException>(() => graph.TransformPoint("b", new Point3D(1, 0, 0), "world", true));
             graph.Remove("b");
             Assert.False(graph.IsLinked);
+
+            // Frames whose parents name each other are reported instead of linked for ever.
+            graph.Add("d", new StaticCoordinateSystem("c"));
+            graph.Add("c", new StaticCoordinateSystem("d"));
+            Assert.True(Task.Run(() => Assert.Throws<MultipleException>(() => graph.LinkCoordinateSystems())).Wait(5000));
         }
 
         // G11

@@ -106,7 +106,7 @@ namespace ProofsAndAlgorithms.Tests
             try
             {
                 Logger.Open();
-                new Logger("G5") { Suffix = "unit" }.Warning("pressure <high> & rising");
+                new Logger("G5") { Suffix = "unit" }.Warning("pressure <high> & rising \U0001F600");
                 Logger.Close();
             }
             finally
@@ -126,6 +126,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("W", msg.GetAttribute("level"));
             Assert.Equal("unit", msg.GetAttribute("suffix"));
             Assert.Contains("pressure", msg.InnerText);
+            Assert.Contains("\U0001F600", msg.InnerText);
 
             var xsl = new XslCompiledTransform();
             xsl.Load(Path.Combine(Path.GetDirectoryName(logFile), "xmllog.xsl"));
@@ -194,6 +195,7 @@ namespace ProofsAndAlgorithms.Tests
         {
             Assert.Equal(Path.Combine("..", "c", "d"), PathHandling.GetRelativePath(Tmp("a", "b"), Tmp("a", "c", "d")));
             Assert.Equal(Tmp("a", "c", "d"), PathHandling.GetFullPath(Tmp("a", "b"), Path.Combine("..", "c", "d")));
+            Assert.Equal("c", PathHandling.GetRelativePath(Tmp("a", "b"), Tmp("a", "b", "c") + Path.DirectorySeparatorChar));
 
             File.WriteAllText(Tmp("run0001.csv"), "");
             File.WriteAllText(Tmp("run0003.csv"), "");

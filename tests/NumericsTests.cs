@@ -48,6 +48,11 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { 1, 16777217, 2 }, wide.Convert<S2.Integer.Matrix>().ToArray());
             Assert.Equal(new[] { 1, 16777217, 2 }, wide.Convert<S2.Matrix<int>>().ToArray());
             Assert.Equal(new short[] { 2, 2 }, new[] { wide.Convert<S2.Short.Matrix>()[0, 2], wide.Convert<S2.Matrix<short>>()[0, 2] });
+
+            // Row vectors stay row vectors through arithmetic.
+            var row = new S2.Double.Vector(new[] { 1.0, 2, 3 }, true);
+            Assert.Equal(1, (row + row).Rows);
+            Assert.Equal(1, (-new S2.Float.Vector(new[] { 1f, 2, 3 }, true)).Rows);
         }
 
         // G16: column statistics, a histogram, element-wise maths and LinReg.
@@ -64,6 +69,11 @@ namespace ProofsAndAlgorithms.Tests
             Assert.All(hist.PDF.ToArray(), v => Assert.Equal(0.2f, v, 5));
             Assert.Equal(0.9f, hist.BinCenters[0], 4);
             Assert.Equal(1f, hist.CDF[4], 4);
+            // Equal values fill the first bin, and identical samples have no spread.
+            Assert.Equal(1.0, S2.Double.Stat.Hist(new[] { 2.0, 2, 2 }, 4).PDF.ToArray()[0]);
+            Assert.Equal(1f, S2.Float.Stat.Hist(new[] { 2f, 2, 2 }, 4).PDF.ToArray()[0]);
+            Assert.Equal(0.0, S2.Double.Stat.Std(new S2.Double.Matrix(3, 1, new[] { 0.1, 0.1, 0.1 }))[0]);
+            Assert.Equal(0f, S2.Float.Stat.Std(new[] { 1.1f, 1.1f, 1.1f }));
 
             var sin = S2.Double.MathFun.Sin(new S2.Double.Matrix(1, 2, new[] { 0.0, Math.PI / 2 }));
             Assert.Equal(1.0, sin[0, 1], 9);
@@ -132,6 +142,19 @@ namespace ProofsAndAlgorithms.Tests
             expression["b"] = 4.0;
             Assert.Equal(6.0, (double)(dynamic)expression.Execute());
 
+            // A minus after the power sign belongs to the exponent, a comma ends a power inside
+            // a call, digits stay inside a name, and a large factorial does not wrap.
+            var negative = new FormularParser("x^-1");
+            negative.AddVariable("x", 2.0);
+            Assert.Equal(0.5, (double)negative.Calculate());
+            var inCall = new ExpressionParser("max(1.0,a^2)");
+            inCall["a"] = 3.0;
+            Assert.Equal(9.0, (double)(dynamic)inCall.Execute());
+            var digits = new SimpleFormularParser("x12*2");
+            digits.AddVariable("x12", 3);
+            Assert.Equal(6.0, digits.Calculate());
+            Assert.Equal(51090942171709440000.0, (double)new FormularParser("fac(21)").Calculate());
+
             var bad = new SimpleFormularParser("x*+)");
             bad.AddVariable("x", 1);
             Assert.Equal("Syntax Error in formular.", Assert.Throws<Exception>(() => bad.Calculate()).Message);
@@ -151,6 +174,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("0000 0101", ((byte)5).ToBinaryString());
             Assert.Equal(12, 8.SetBit(2));
             Assert.Equal(1, 6.GetBit(1));
+            Assert.Equal(1, int.MinValue.GetBit(31));
             Assert.Equal(2, new[] { 1.0, 3.0, 7.0, 2.0 }.MaxIndex());
             Assert.Equal(5.0, new[] { 3.0, 4.0 }.Norm(), 9);
         }
@@ -163,6 +187,12 @@ namespace ProofsAndAlgorithms.Tests
             map.SetValRange(0f, 10f);
             Assert.Equal(Color.FromArgb(100, 50, 25).ToArgb(), map.GetColor(5f).ToArgb());
             Assert.Equal(Color.FromArgb(200, 100, 50).ToArgb(), map.GetColor(99f).ToArgb());
+            using (var strip = new Bitmap(40, 10))
+            {
+                using (var g = Graphics.FromImage(strip))
+                    map.DrawColorMap(g, new Rectangle(0, 0, 40, 10), true);
+                Assert.Equal(map.GetColor(1).ToArgb(), strip.GetPixel(20, 5).ToArgb());
+            }
 
             using (var bmp = new Bitmap(40, 20))
             {
@@ -191,6 +221,8 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(3, stat.TotalCount);
             Assert.InRange(stat.Min.ValueSI, 0.015, 1.0);
             Assert.InRange(stat.Mean.ValueSI, stat.Min.ValueSI, stat.Max.ValueSI);
+            using (profiler.CreateTimer())
+                profiler.Reset();
 
             var diff = HighResClock.UtcNow - DateTime.UtcNow;
             Assert.InRange(Math.Abs(diff.TotalMilliseconds), 0, 100);

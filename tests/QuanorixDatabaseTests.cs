@@ -50,6 +50,8 @@ namespace ProofsAndAlgorithms.Tests
             airGap.ParamsFromDb(target.GetType(), target.PeriodValue);
             Assert.True(airGap.ParamsValid);
             Assert.Equal(305.0 - 112.5, airGap.AirGapFromRatio(Math.E), 9);
+            airGap.ParamsFromDb(target.GetType(), 21.0);
+            Assert.False(airGap.ParamsValid);
         }
 
         [Fact]

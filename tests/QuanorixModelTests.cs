@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using galverex.Serialization.ParameterNodes;
 using Quanorix.API.Database;
 using Quanorix.API.Definitions;
@@ -78,6 +80,8 @@ namespace ProofsAndAlgorithms.Tests
 
             var ex = Assert.Throws<FileReaderException>(() => new ProductFileReader().Read(path));
             Assert.Contains("ENC_TYPE", ex.Message);
+            File.WriteAllText(path, File.ReadAllText(Data("product_2chip.prod")).Replace("CONFIG\tCC", "CONFIG\tCX"));
+            Assert.Contains("CX", Assert.Throws<FileReaderException>(() => new ProductFileReader().Read(path)).Message);
         }
 
         [Fact]
@@ -114,6 +118,10 @@ namespace ProofsAndAlgorithms.Tests
             var sc = chip2.MemoryEntries[937];
             Assert.Equal(("SC_CORE_1", 3, 0x05, 0xFF), (sc.Label, (int)sc.RAMAddress, (int)sc.Data, (int)sc.RAMData));
             Assert.False(chip1.MemoryEntries[521].IsRAMAddressValid);
+
+            var bad = Path.Combine(_dir, "bad.mem");
+            File.WriteAllText(bad, File.ReadAllText(Data("memory_2chip.mem")).Replace("0x0209", "0x02G9"));
+            Assert.Throws<FileReaderException>(() => new MemoryFileReader().Read(bad));
         }
 
         [Fact]
@@ -195,6 +203,11 @@ namespace ProofsAndAlgorithms.Tests
             var code = new ProductCode(0x12, 0x05, 0x4A, 0x21, true, 0x09, 0x22);
             Assert.Equal((true, 1), (code.IsITSensor, code.GetDefaultActiveChipIndex()));
             Assert.Equal(code, code.Clone());
+            var single = new ProductCode(0x12, 0x05, 0x4A, 0x21);
+            Assert.Contains(new ProductCode(0x12, 0x05, 0x4A, 0x21, true, 0x09, 0x22), new System.Collections.Generic.HashSet<ProductCode> { single });
+            ConfigurationOption none = null;
+            Assert.True(none == null);
+            Assert.Equal("5 - 1200.000 [RPM]", new Gear("Gear50") { PeriodValue = 50 }.GetMaxSpeedString(5, 1000));
 
             var sn = new SerialNumber(ConfigurationLocation.OTP, new byte[] { 1, 2, 3, 4, 5, 6 });
             Assert.Equal((0x0102, 0x0304, 0x0506), (sn.SN1, sn.SN2, sn.SN3));
@@ -274,6 +287,14 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Contains("BB - MaxSpeed, 5 - 0.040 [m/s]", lines);
             Assert.Contains("Target, Scale20um", lines);
             Assert.Equal("1,1.5,20,20.05, 0, 0", lines.Last());
+
+            // A culture with a decimal comma writes the same numbers.
+            var comma = Path.Combine(_dir, "comma.csv");
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { writer.SaveToFile(result, comma); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal(lines.Last(), File.ReadAllLines(comma).Last());
         }
 
         [Fact]
@@ -289,7 +310,10 @@ namespace ProofsAndAlgorithms.Tests
             }
             var path = Path.Combine(_dir, "lin.csv");
 
-            new LinearisationFileWriter(LinearisationFileWriter.LinearisationCSVVerison.VER_1_0).SaveToFile(lin, path);
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { new LinearisationFileWriter(LinearisationFileWriter.LinearisationCSVVerison.VER_1_0).SaveToFile(lin, path); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
 
             var lines = File.ReadAllLines(path);
             Assert.Equal(new[] { "sep=,", "File Writer, LinearisationFileWriter", "File Version, 1.0" }, lines.Take(3));
