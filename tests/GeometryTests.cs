@@ -17,7 +17,6 @@ namespace ProofsAndAlgorithms.Tests
 {
     public class GeometryTests
     {
-        // G6
         [Fact]
         public void UnitsParseConvertAndPrint()
         {
@@ -50,7 +49,6 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Throws<ArgumentException>(() => { Distance bad = "3 parsec"; });
         }
 
-        // G7
         [Fact]
         public void PointAndSizeArithmeticWithUnits()
         {
@@ -70,7 +68,6 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("Width=2 mm Height=0 mm", new galverex.Units.SizeTypeConverter<Distance>().ConvertToString(s));
         }
 
-        // G8
         [Fact]
         public void CoordinateArithmeticBoundsAndNaN()
         {
@@ -85,7 +82,6 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("X=1 RotZ=90", parsed.ToString());
         }
 
-        // G9
         [Fact]
         public void Transform3DCompositionOnPointAndDirection()
         {
@@ -103,7 +99,6 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(2, (T3.Perspective(2) * new VectorD3D(1, 2, 4)).W, 9);
         }
 
-        // G10
         [Fact]
         public void CoordinateSystemGraphTransformsBothWays()
         {
@@ -135,7 +130,6 @@ namespace ProofsAndAlgorithms.Tests
             Assert.True(Task.Run(() => Assert.Throws<MultipleException>(() => graph.LinkCoordinateSystems())).Wait(5000));
         }
 
-        // G11
         [Fact]
         public void AffineRotationAboutCentreAndInverse()
         {
@@ -148,7 +142,6 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(1, q.Y, 5);
         }
 
-        // G12
         [Fact]
         public void QuadTreeGrowsRootAndQueries()
         {
@@ -165,7 +158,6 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(3, tree.Count());
         }
 
-        // G13
         [Fact]
         public void ConvertersRoundTripThroughParameterNode()
         {

@@ -80,7 +80,7 @@ namespace ProofsAndAlgorithms.Tests
             }
         }
 
-        // G4: objects pushed into each writer variant arrive whole through the matching reader.
+        // Objects pushed into each writer variant arrive whole through the matching reader.
         [Fact]
         public void StreamWritersAndReaders_DeliverObjectsOverLoopbackSocket()
         {
@@ -94,11 +94,11 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("über", coll[0].GetValue<string>("Text"));
         }
 
-        // G5: a logger writes to an XML file that its stylesheet renders, and to a callback.
+        // A logger writes to an XML file that its stylesheet renders, and to a callback.
         [Fact]
         public void Logger_WritesXmlFileWithStylesheetAndCallback()
         {
-            var xmlWriter = new XmlLogItemWriter(_dir, 10000, "g5");
+            var xmlWriter = new XmlLogItemWriter(_dir, 10000, "pressure");
             var items = new BlockingCollection<LogItem>();
             var callback = new CallbackLogItemWriter(items.Add);
             Logger.LogItemWriters.Add(xmlWriter);
@@ -106,7 +106,7 @@ namespace ProofsAndAlgorithms.Tests
             try
             {
                 Logger.Open();
-                new Logger("G5") { Suffix = "unit" }.Warning("pressure <high> & rising \U0001F600");
+                new Logger("Pressure") { Suffix = "unit" }.Warning("pressure <high> & rising \U0001F600");
                 Logger.Close();
             }
             finally
@@ -116,7 +116,7 @@ namespace ProofsAndAlgorithms.Tests
             }
 
             Assert.True(items.TryTake(out var item, 1000));
-            Assert.Equal("G5", item.Prefix);
+            Assert.Equal("Pressure", item.Prefix);
             Assert.Equal(LogLevel._4_Warning, item.LogLevel);
 
             var logFile = xmlWriter.LogFiles.Single();
@@ -132,18 +132,18 @@ namespace ProofsAndAlgorithms.Tests
             xsl.Load(Path.Combine(Path.GetDirectoryName(logFile), "xmllog.xsl"));
             var html = new StringWriter();
             xsl.Transform(logFile, null, html);
-            Assert.Contains("<td>G5</td>", html.ToString());
+            Assert.Contains("<td>Pressure</td>", html.ToString());
             Assert.Contains("pressure", html.ToString());
 
             // The folder of the same month a year ago is archived; too few values are refused.
             var lastYear = DateTime.Now.AddYears(-1);
             Directory.CreateDirectory(Tmp(lastYear.ToString("yyMMdd")));
-            xmlWriter.ArchiveOldLogs(new Logger("G5"), _dir + Path.DirectorySeparatorChar);
+            xmlWriter.ArchiveOldLogs(new Logger("Pressure"), _dir + Path.DirectorySeparatorChar);
             Assert.True(Directory.Exists(Tmp("Archive_" + lastYear.ToString("yyMM"), lastYear.ToString("yyMMdd"))));
-            Assert.Throws<ArgumentException>(() => new BufferedDataLogger("g5", Tmp("g5.csv"), 4, "a", "b").Add(1.0));
+            Assert.Throws<ArgumentException>(() => new BufferedDataLogger("pressure", Tmp("pressure.csv"), 4, "a", "b").Add(1.0));
         }
 
-        // G31: AES (password) and DPAPI protectors round-trip; another key or entropy fails.
+        // AES (password) and DPAPI protectors round-trip; another key or entropy fails.
         [Fact]
         public void DataProtectors_RoundTripAndRejectWrongKey()
         {
@@ -173,7 +173,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("gamma", fs.FileReadAllText(Path.Combine(root, "sub", "b.txt")));
         }
 
-        // G32: the same write, list and read calls work on disk, in a sandbox and in a zip archive.
+        // The same write, list and read calls work on disk, in a sandbox and in a zip archive.
         [Fact]
         public void FileSystems_WriteListAndReadFiles()
         {
@@ -189,7 +189,7 @@ namespace ProofsAndAlgorithms.Tests
                 Assert.NotNull(archive.GetEntry("sub/b.txt"));
         }
 
-        // G33: relative paths between folders, and numbered file names that skip existing ones.
+        // Relative paths between folders, and numbered file names that skip existing ones.
         [Fact]
         public void PathHandlingAndFileNameGenerator_GiveRelativePathsAndNextNumber()
         {
@@ -224,7 +224,7 @@ namespace ProofsAndAlgorithms.Tests
             }
         }
 
-        // G34: an ICustomXml object is written to XML and read back through the same method.
+        // An ICustomXml object is written to XML and read back through the same method.
         [Fact]
         public void CustomXml_ObjectToXmlAndBack()
         {
@@ -241,7 +241,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(1.25, back.Gain);
         }
 
-        // G35: data set items are stored on disk, swapped out of memory and read back, also by a
+        // Data set items are stored on disk, swapped out of memory and read back, also by a
         // new data base on the same folder.
         [Fact]
         public void DataSet_ItemStoredReleasedAndReadBack()
@@ -272,7 +272,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { 3.5 }, stored.GetValue("second"));
         }
 
-        // G36: a resource is written when missing or changed, and left alone when unchanged.
+        // A resource is written when missing or changed, and left alone when unchanged.
         [Fact]
         public void ResourceExtractor_ExtractsOnlyWhenChanged()
         {
@@ -285,7 +285,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("two", File.ReadAllText(Tmp("res", "a.txt")));
         }
 
-        // G37: a new user logs in with the right password and is refused with a wrong one.
+        // A new user logs in with the right password and is refused with a wrong one.
         [Fact]
         public void LogIns_RightPasswordLogsInWrongOneIsRefused()
         {
@@ -308,7 +308,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.True(readBack.IsLogInValid("chloé", "pässwörd-3", LogInLevels.ADMIN));
         }
 
-        // G38: a .dic file translates a key with an argument and a link to another key.
+        // A .dic file translates a key with an argument and a link to another key.
         [Fact]
         public void Translator_DicFileTranslatesKeyWithArgumentAndLink()
         {

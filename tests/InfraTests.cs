@@ -26,7 +26,7 @@ namespace ProofsAndAlgorithms.Tests
 {
     public class InfraTests
     {
-        // G22: every pushed item runs, with its own arguments, on the worker threads.
+        // Every pushed item runs, with its own arguments, on the worker threads.
         [Fact]
         public void AsyncActionBuffer_RunsAllPushedItemsWithTheirArguments()
         {
@@ -41,7 +41,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(Enumerable.Range(0, 20).Select(i => "item" + i).OrderBy(x => x), seen.OrderBy(x => x));
         }
 
-        // G23: each reader sees only entries newer than its own cursor; old ones are evicted.
+        // Each reader sees only entries newer than its own cursor; old ones are evicted.
         [Fact]
         public void CircularTimeBuffer_ReaderReturnsOnlyNewEntries()
         {
@@ -56,7 +56,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { "b", "c", "d" }, buffer.CreateReader().ReadNewData().ToArray());
         }
 
-        // G23: the delete notification names the removed item and its index, once.
+        // The delete notification names the removed item and its index, once.
         [Fact]
         public void AdvancedBindingList_DeleteEventCarriesTheItem()
         {
@@ -70,7 +70,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("y", e1.RemovedItem);
         }
 
-        // G23: a read-only wrapper follows its observable source and refuses edits; a writable one
+        // A read-only wrapper follows its observable source and refuses edits; a writable one
         // reports removes and writes into its source, also after a Replace.
         [Fact]
         public void BindingListWrapper_ReadonlyWrapperFollowsSource()
@@ -122,13 +122,13 @@ namespace ProofsAndAlgorithms.Tests
             public Task HandleCommandAsync(Ping command, CancellationToken cancellationToken = default)
             {
                 Handled.Add(command.Id);
-                // A handler may push a follow-up command (slip 7: the queue was locked while a command was handled).
+                // A handler may push a follow-up command.
                 if (command.Id == 1) Queue.Push(new Ping { Id = 2 });
                 return Task.CompletedTask;
             }
         }
 
-        // G24 (+ slip 7): pushed commands reach their handler, including one pushed by a handler.
+        // Pushed commands reach their handler, including one pushed by a handler.
         [Fact]
         public async Task CommandQueue_PushedCommandReachesHandler()
         {
@@ -147,7 +147,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { 1, 2 }, handler.Handled);
         }
 
-        // G25: an option with a value, a flag, and a missing required option; a dependency counts
+        // An option with a value, a flag, and a missing required option; a dependency counts
         // only for an option that was given.
         [Fact]
         public void ParameterSet_ParsesOptionAndFlag_AndRejectsMissingRequired()
@@ -181,7 +181,7 @@ namespace ProofsAndAlgorithms.Tests
             public string B { get => _b; set => ChangeProperty(ref _b, value); }
         }
 
-        // G26: a change is raised with old and new value; a batch is raised at EndUpdate.
+        // A change is raised with old and new value; a batch is raised at EndUpdate.
         [Fact]
         public void NotifyPropertyChanged_RaisesOldAndNew_AndBatches()
         {
@@ -216,7 +216,7 @@ namespace ProofsAndAlgorithms.Tests
             public readonly List<int> Values = new List<int>();
         }
 
-        // G27: a weak subscription forwards events, and stops after Deregister.
+        // A weak subscription forwards events, and stops after Deregister.
         [Fact]
         public void WeakEventHandler_ForwardsUntilDeregistered()
         {
@@ -234,7 +234,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(0, source.HandlerCount);
         }
 
-        // G27: EventWaiter returns the args of the awaited event.
+        // EventWaiter returns the args of the awaited event.
         [Fact]
         public void EventWaiter_ReturnsTheEventArgs()
         {
@@ -246,7 +246,7 @@ namespace ProofsAndAlgorithms.Tests
             }
         }
 
-        // G28: WithTimeout passes a result through and faults a task that runs too long.
+        // WithTimeout passes a result through and faults a task that runs too long.
         [Fact]
         public async Task WithTimeout_PassesResultOrTimesOut()
         {
@@ -255,7 +255,7 @@ namespace ProofsAndAlgorithms.Tests
             await Assert.ThrowsAsync<TimeoutException>(() => never.WithTimeout(TimeSpan.FromMilliseconds(50)));
         }
 
-        // G28: Throttling paces calls to the target frequency.
+        // Throttling paces calls to the target frequency.
         [Fact]
         public async Task Throttling_PacesCalls()
         {
@@ -266,7 +266,7 @@ namespace ProofsAndAlgorithms.Tests
         }
 
         // Slip 4: a live but uncancelled token must not cancel the shared task; cancelling it does.
-        // G28: AsyncAction hands the caller's token to an action that takes one.
+        // AsyncAction hands the caller's token to an action that takes one.
         [Fact]
         public async Task ReEnterableAsyncAction_CancelsOnlyWhenTokenIsCancelled()
         {
@@ -301,7 +301,7 @@ namespace ProofsAndAlgorithms.Tests
             public static int Total { get; set; }
         }
 
-        // G30: members are found across the hierarchy and state is copied between objects.
+        // Members are found across the hierarchy and state is copied between objects.
         [Fact]
         public void ObjectExtensions_ReflectAndCopyState()
         {
@@ -325,7 +325,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { "Shown" }, typeof(Derived).GetFields<DescriptionAttribute>(true, false).Select(x => x.item.Name));
         }
 
-        // G30 + slip 5: Field<T>/Property<T> read and write; an instance given for a static member is an ArgumentException on 'instance'.
+        // Field<T>/Property<T> read and write; an instance given for a static member is an ArgumentException on 'instance'.
         [Fact]
         public void FieldAndProperty_AccessAndArgumentErrors()
         {
@@ -347,7 +347,7 @@ namespace ProofsAndAlgorithms.Tests
             public string Text;
         }
 
-        // G27: a subscribed handler receives the published event, also after a higher-priority
+        // A subscribed handler receives the published event, also after a higher-priority
         // handler threw; after unsubscribing it does not.
         [Fact]
         public async Task EventHub_SubscribeAndPublish()
@@ -363,7 +363,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { "hi" }, received.ToArray());
         }
 
-        // G28: a SafeThread returns its result, refuses a second start, and a failing one reports
+        // A SafeThread returns its result, refuses a second start, and a failing one reports
         // its exception.
         [Fact]
         public void SafeThread_ResultAndFailure()
@@ -381,7 +381,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("boom", bad.Exception.Message);
         }
 
-        // G28: the timer calls its handler repeatedly until stopped, or until a handler stops it.
+        // The timer calls its handler repeatedly until stopped, or until a handler stops it.
         [Fact]
         public void CooperativeTimer_TicksUntilStopped()
         {
@@ -398,7 +398,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.True(SpinWait.SpinUntil(() => !once.Running, 5000));
         }
 
-        // G29: a call that fails twice then succeeds returns its result; one that always fails
+        // A call that fails twice then succeeds returns its result; one that always fails
         // reports every failure.
         [Fact]
         public void Repeater_RetriesThenSucceeds_AndReportsAllFailures()
@@ -414,7 +414,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { "fail 1", "fail 2", "fail 3" }, ex.InnerException.Select(e => e.Message));
         }
 
-        // G30: an ExceptionWrapper chain becomes an exception chain and a readable text.
+        // An ExceptionWrapper chain becomes an exception chain and a readable text.
         [Fact]
         public void ExceptionWrapper_ChainToExceptionAndText()
         {

@@ -14,7 +14,7 @@ namespace ProofsAndAlgorithms.Tests
 {
     public class NumericsTests
     {
-        // G15: typed matrix arithmetic, comparison masks, parsing and element-type conversion.
+        // Typed matrix arithmetic, comparison masks, parsing and element-type conversion.
         [Fact]
         public void TypedMatrices_ArithmeticMasksParseAndConversion()
         {
@@ -55,7 +55,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(1, (-new S2.Float.Vector(new[] { 1f, 2, 3 }, true)).Rows);
         }
 
-        // G16: column statistics, a histogram, element-wise maths and LinReg.
+        // Column statistics, a histogram, element-wise maths and LinReg.
         [Fact]
         public void Statistics_ColumnsHistogramAndLinReg()
         {
@@ -86,7 +86,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(1.0, coeff[1], 6);
         }
 
-        // G17: MatrixD from text with a range, string indexing, inversion and conv2.
+        // MatrixD from text with a range, string indexing, inversion and conv2.
         [Fact]
         public void MatrixD_RangeTextIndexInvertConv2()
         {
@@ -117,7 +117,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(full.ToArray(), sep.ToArray());
         }
 
-        // G18: a formula with two variables through each parser, and a syntax error.
+        // A formula with two variables through each parser, and a syntax error.
         [Fact]
         public void Formulas_TwoVariablesEachParserAndSyntaxError()
         {
@@ -160,7 +160,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("Syntax Error in formular.", Assert.Throws<Exception>(() => bad.Calculate()).Message);
         }
 
-        // G19: a range "1:2:9" and numeric extensions.
+        // A range "1:2:9" and numeric extensions.
         [Fact]
         public void RangesAndNumericExtensions()
         {
@@ -179,7 +179,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(5.0, new[] { 3.0, 4.0 }.Norm(), 9);
         }
 
-        // G20: colour-map lookup and an image resize.
+        // Colour-map lookup and an image resize.
         [Fact]
         public void ColorMapAndImageResize()
         {
@@ -207,7 +207,7 @@ namespace ProofsAndAlgorithms.Tests
             }
         }
 
-        // G21: profiler statistics after timed sections, and the high-resolution clock.
+        // Profiler statistics after timed sections, and the high-resolution clock.
         [Fact]
         public void ProfilerStatisticsAndHighResClock()
         {

@@ -12,8 +12,8 @@ using Xunit;
 namespace ProofsAndAlgorithms.Tests
 {
     /// <summary>
-    /// The product database made from the shipped SQL: targets and air gaps (job Q4), the targets
-    /// of a product file (Q1) and a product built from the three file texts.
+    /// The product database made from the shipped SQL: targets and air gaps, the targets of a
+    /// product file and a product built from the three file texts.
     /// </summary>
     [Collection("Quanorix singletons")]
     public class QuanorixDatabaseTests : IDisposable

@@ -19,7 +19,7 @@ namespace ProofsAndAlgorithms.Tests
 {
     /// <summary>
     /// Quanorix product, limit and memory files, memory decoding and scripts, codes and the CSV
-    /// writers (jobs Q1-Q3, Q6, Q7, Q10), on the sample files in data/quanorix.
+    /// writers, on the sample files in data/quanorix.
     /// </summary>
     [Collection("Quanorix singletons")]
     public class QuanorixModelTests : IDisposable
