@@ -59,7 +59,7 @@ namespace Quanorix.API.FileImport
                         block.Minimum = Double.Parse(lineSplitted[2], NumberStyles.Any, CultureInfo.InvariantCulture);
                         block.Maximum = Double.Parse(lineSplitted[3], NumberStyles.Any, CultureInfo.InvariantCulture);
 
-                        t.Limits.Add("BLOCK", block);
+                        t.Limits.Add(Test.Test.BLOCK_KEY, block);
 
                     }
                     catch
@@ -137,7 +137,7 @@ namespace Quanorix.API.FileImport
         private Test.Test createTest(string testName, string[] conditions)
         {
 
-            String test = string.Empty;
+            String testClassName = string.Empty;
 
             // Add tests of PanelTestSW here.
             try
@@ -148,22 +148,22 @@ namespace Quanorix.API.FileImport
                     switch (testName)
                     {
                         case "Continuity":
-                            test = "Quanorix.PanelTestSW.Test.ContinuityTest";
+                            testClassName = "Quanorix.PanelTestSW.Test.ContinuityTest";
                             break;
                         case "Supply":
-                            test = "Quanorix.PanelTestSW.Test.PTSWSupplyTest";
+                            testClassName = "Quanorix.PanelTestSW.Test.PTSWSupplyTest";
                             break;
                         case "Communication":
-                            test = "Quanorix.PanelTestSW.Test.PTSWCommunicationTest";
+                            testClassName = "Quanorix.PanelTestSW.Test.PTSWCommunicationTest";
                             break;
                         case "Frequency":
-                            test = "Quanorix.PanelTestSW.Test.FrequencyTest";
+                            testClassName = "Quanorix.PanelTestSW.Test.FrequencyTest";
                             break;
                         case "Offset":
-                            test = "Quanorix.PanelTestSW.Test.OffsetTest";
+                            testClassName = "Quanorix.PanelTestSW.Test.OffsetTest";
                             break;
                         case "OTPProgramAndCheck":
-                            test = "Quanorix.PanelTestSW.Test.OTPProgramAndCheck";
+                            testClassName = "Quanorix.PanelTestSW.Test.OTPProgramAndCheck";
                             break;
                         default:
                             throw new FileReaderException("Test \"" + testName + "\" not implemented or spelled incorrectly.");
@@ -176,10 +176,10 @@ namespace Quanorix.API.FileImport
                     switch (testName)
                     {
                         case "Supply":
-                            test = "Quanorix.API.Test.SupplyTest";
+                            testClassName = "Quanorix.API.Test.SupplyTest";
                             break;
                         case "Communication":
-                            test = "Quanorix.API.Test.CommunicationTest";
+                            testClassName = "Quanorix.API.Test.CommunicationTest";
                             break;
 
 
@@ -193,13 +193,13 @@ namespace Quanorix.API.FileImport
 
             Type t = null;
 
-            if (test != String.Empty)
+            if (testClassName != String.Empty)
             {
                 // Only assemblies already loaded into the AppDomain are searched, so the class is
                 // not found unless its assembly has been loaded.
                 foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
                 {
-                    t = asm.GetType(test);
+                    t = asm.GetType(testClassName);
                     if (t != null)
                         break;
                 }
@@ -237,7 +237,7 @@ namespace Quanorix.API.FileImport
                 return concreteTest;
             }
 
-            throw new FileReaderException("Could not create test instance from FullClassname \"" + test + "\" in database. Database value might be wrong or implementation does not exist (yet).");
+            throw new FileReaderException("Could not create test instance from FullClassname \"" + testClassName + "\" in database. Database value might be wrong or implementation does not exist (yet).");
         }
     }
 }

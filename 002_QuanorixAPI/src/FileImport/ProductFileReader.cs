@@ -142,16 +142,16 @@ namespace Quanorix.API.FileImport
                                             conf = new OrientationOption(otpConfigValue, lineValue);
                                             break;
                                         case ConfigurationEnum.BB:
-                                            Double tv = 0;
+                                            Double maxFreq = 0;
                                             byte exp = 0;
                                             // For BB, column N+2 is the exponent and column N+3 is
                                             // the value. With 2 chips those are columns 4 and 5.
                                             if (values.Length > _product.NumberOfChips+3)
                                             {
-                                                Double.TryParse(values[_product.NumberOfChips + 3], NumberStyles.Float, CultureInfo.InvariantCulture, out tv);
+                                                Double.TryParse(values[_product.NumberOfChips + 3], NumberStyles.Float, CultureInfo.InvariantCulture, out maxFreq);
                                                 Byte.TryParse(values[_product.NumberOfChips + 2], NumberStyles.Any, CultureInfo.InvariantCulture, out exp);
                                             }
-                                            conf = new MaxSpeedOption(otpConfigValue,lineValue,tv,exp);
+                                            conf = new MaxSpeedOption(otpConfigValue,lineValue,maxFreq,exp);
                                             break;
 
                                         case ConfigurationEnum.CC:

@@ -83,14 +83,14 @@ namespace Quanorix.API.FileWriter
             // The first point's timestamp becomes time zero, so a point at 12:00:01.5 after a
             // first point at 12:00:00 is written as 1.5 seconds. The DateTime.Now initial value is
             // always overwritten before use.
-            bool first = false;
+            bool startTimeSet = false;
             DateTime startTime = DateTime.Now;
             foreach (var point in result?.Points)
             {
-                if (!first)
+                if (!startTimeSet)
                 {
                     startTime = point.Item1;
-                    first = true;
+                    startTimeSet = true;
                 }
                 // Each row holds the sample index, the elapsed seconds, the reference value and
                 // the three sensor values, taken from tuple items 2 to 5.

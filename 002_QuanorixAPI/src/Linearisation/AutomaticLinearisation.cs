@@ -173,7 +173,7 @@ namespace Quanorix.API.Linearisation
 
 		void Board_NewTriggeredMeasurementPointReceived(object sender, EventArgs e)
 		{
-			var tmpe = e as Communication.HIDCommunication.TriggeredMeasurementPointReceivedEventArgs;
+			var pointArgs = e as Communication.HIDCommunication.TriggeredMeasurementPointReceivedEventArgs;
 
 			switch (Status)
 			{
@@ -183,19 +183,19 @@ namespace Quanorix.API.Linearisation
 					{
 						// Only a point with flag 6 fixes the start; other points before it are
 						// ignored.
-						if (tmpe.Value.Item3 != 6) break;
+						if (pointArgs.Value.Item3 != 6) break;
 						Configuration.Direction = LinearisationDirectionEnum.POSITIVE;
 
-						_refStartCount = tmpe.Value.Item2;
+						_refStartCount = pointArgs.Value.Item2;
 
 						if (InterfaceBoard.Instance.ActiveConfiguration.Core.Target is Scale)
 							_refEncoderRes = InterfaceBoard.Instance.ReferenceEncoderResolution;
 						else if (InterfaceBoard.Instance.ActiveConfiguration.Core.Target is Codewheel)
 							_refEncoderRes = 360.0 / InterfaceBoard.Instance.ReferenceEncoderResolution;
 
-						_absRefStartPosition = (tmpe.Value.Item2 - _refStartCount) * _refEncoderRes;
+						_absRefStartPosition = (pointArgs.Value.Item2 - _refStartCount) * _refEncoderRes;
 
-						_indexValue = tmpe.Value.Item1;
+						_indexValue = pointArgs.Value.Item1;
 
 						_repetition = 0;
 
@@ -207,7 +207,7 @@ namespace Quanorix.API.Linearisation
 					}
           else
 					{
-						if (tmpe.Value.Item3 == 1)
+						if (pointArgs.Value.Item3 == 1)
 						{
 							Configuration.Direction = LinearisationDirectionEnum.NEGATIVE;
 
@@ -224,8 +224,8 @@ namespace Quanorix.API.Linearisation
 				{
 					// Reference position relative to the start in display units; the sign flips
 					// when Invert is set.
-					double refPos = ((Configuration.Invert ? -1 : 1) * (tmpe.Value.Item2 - _refStartCount) * _refEncoderRes - _absRefStartPosition);
-					if (tmpe.Value.Item3 == 6)
+					double refPos = ((Configuration.Invert ? -1 : 1) * (pointArgs.Value.Item2 - _refStartCount) * _refEncoderRes - _absRefStartPosition);
+					if (pointArgs.Value.Item3 == 6)
 					{
 						if (Configuration.Direction == LinearisationDirectionEnum.POSITIVE)
 							_repetition++;
@@ -237,18 +237,18 @@ namespace Quanorix.API.Linearisation
 					double quanorixPosDisplayUnit;
 					if (Configuration.Direction == LinearisationDirectionEnum.POSITIVE)
 					{
-						index = tmpe.Value.Item1 - _indexValue;
+						index = pointArgs.Value.Item1 - _indexValue;
 					}
 					else
 					{
 						// In the negative direction the index is counted back from the far end of
 						// Repetitions periods.
-						index = Configuration.Repetitions * (EncoderManager.Instance.DefaultActiveChip?.MemoryMap?.ConfigurationRAM?.Core?.IndexCount ?? 0) - (tmpe.Value.Item1 - _indexValue);
+						index = Configuration.Repetitions * (EncoderManager.Instance.DefaultActiveChip?.MemoryMap?.ConfigurationRAM?.Core?.IndexCount ?? 0) - (pointArgs.Value.Item1 - _indexValue);
 					}
 
 					if (_lastTick != 0)
 					{
-						_dirAvg.Write(tmpe.Value.Item2 - _lastRefCount);
+						_dirAvg.Write(pointArgs.Value.Item2 - _lastRefCount);
 
 						var avg = _dirAvg.Average();
 						// detect changes of the direction during the linearization
@@ -263,7 +263,7 @@ namespace Quanorix.API.Linearisation
 							if (_tasks.Count <= 1)
 							{
 								Configuration.Invert = true;
-								refPos = ((Configuration.Invert ? -1 : 1) * (tmpe.Value.Item2 - _refStartCount) * _refEncoderRes - _absRefStartPosition);
+								refPos = ((Configuration.Invert ? -1 : 1) * (pointArgs.Value.Item2 - _refStartCount) * _refEncoderRes - _absRefStartPosition);
 							}
 							else
 							{
@@ -277,13 +277,13 @@ namespace Quanorix.API.Linearisation
 
 						if (!double.IsNaN(_lastAbsRefPos))
 						{
-							var dalPos = Math.Abs(_lastRefCount - tmpe.Value.Item2) * _refEncoderRes;
+							var refDistance = Math.Abs(_lastRefCount - pointArgs.Value.Item2) * _refEncoderRes;
 							// Allowed distance per measured step: one count's length times the
 							// number of counts skipped since the last point.
-							var acceptedTimeBetweenStops = EncoderManager.Instance.DefaultActiveChip?.MemoryMap?.ConfigurationRAM?.Core?.PeriodLength / (EncoderManager.Instance.DefaultActiveChip?.MemoryMap?.ConfigurationRAM?.Core?.IndexCount * Math.Abs(index - _lastQuanorixCount));
+							var acceptedDistancePerStep = EncoderManager.Instance.DefaultActiveChip?.MemoryMap?.ConfigurationRAM?.Core?.PeriodLength / (EncoderManager.Instance.DefaultActiveChip?.MemoryMap?.ConfigurationRAM?.Core?.IndexCount * Math.Abs(index - _lastQuanorixCount));
 							// More than three times that distance between two triggered points
 							// means points were missed.
-							if (dalPos / acceptedTimeBetweenStops > 3)
+							if (refDistance / acceptedDistancePerStep > 3)
 							{
 								Result.Message = "Speed too high for linearisation. Missed point(s) during triggered linearisation. Aborting.";
 								Result.Status = ResultStatus.Failed;
@@ -303,7 +303,7 @@ namespace Quanorix.API.Linearisation
 					}
 
 					_lastAbsRefPos = refPos;
-					_lastRefCount = tmpe.Value.Item2;
+					_lastRefCount = pointArgs.Value.Item2;
 					_lastTick = DateTime.Now.Ticks;
 					break;
 				}
@@ -311,7 +311,7 @@ namespace Quanorix.API.Linearisation
 
 			// Progress counts received points against Repetitions+1 periods of IndexCount points,
 			// the number of points requested from ReadABI.
-			Progress = Math.Abs((double)(tmpe.Value.Item1 + 1) / (_repetitions * InterfaceBoard.Instance.ActiveConfiguration.Core.IndexCount));
+			Progress = Math.Abs((double)(pointArgs.Value.Item1 + 1) / (_repetitions * InterfaceBoard.Instance.ActiveConfiguration.Core.IndexCount));
 			if (Progress >= 1)
 			{
 				stop();
@@ -575,11 +575,11 @@ namespace Quanorix.API.Linearisation
 										else if (InterfaceBoard.Instance.ActiveConfiguration.Core.Target is Codewheel)
 											_absRefStartPosition = refResult.ABCounterRef * 360.0 / InterfaceBoard.Instance.ReferenceEncoderResolution;
 
-										var towidth = InterfaceBoard.Instance.ActiveConfiguration.Core.IndexCount;
+										var indexCount = InterfaceBoard.Instance.ActiveConfiguration.Core.IndexCount;
 										// Maps the count into -width/2 .. width/2 so the offset at
 										// the index is the short distance to it; e.g. width 1000
 										// and count 980 gives -20.
-										var indexToWidth = counterResult.ABCounter < -(towidth / 2) ? counterResult.ABCounter + towidth : (counterResult.ABCounter > (towidth / 2) ? counterResult.ABCounter - towidth : counterResult.ABCounter);
+										var indexToWidth = counterResult.ABCounter < -(indexCount / 2) ? counterResult.ABCounter + indexCount : (counterResult.ABCounter > (indexCount / 2) ? counterResult.ABCounter - indexCount : counterResult.ABCounter);
 										_absRefStartPosition += (Configuration.Invert ? 1 : -1) * InterfaceBoard.Instance.ActiveConfiguration.Core.CalculateDisplayUnitFromCount(indexToWidth);
 
 										// we have a quantized position, but when going up it should be down and vice versa
@@ -599,9 +599,9 @@ namespace Quanorix.API.Linearisation
 										// A count past half a period when the index is seen means
 										// the index was already crossed, so the repetition is
 										// corrected by one.
-										if (counterResult.ABCounter < -(towidth / 2))
+										if (counterResult.ABCounter < -(indexCount / 2))
 											_repetition++;
-										else if (counterResult.ABCounter > (towidth / 2))
+										else if (counterResult.ABCounter > (indexCount / 2))
 											_repetition--;
 
 										Status = LinearisationStatus.ONGOING;

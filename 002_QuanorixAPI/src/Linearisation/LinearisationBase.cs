@@ -64,7 +64,7 @@ namespace Quanorix.API.Linearisation
         {
             get
             {
-                var bs = new List<double>();
+                var clusterMeans = new List<double>();
 
                 foreach (var each_cluster in MeasurementClusters.Values.OrderBy(x => x.QuanorixPosition))
                 {
@@ -75,12 +75,10 @@ namespace Quanorix.API.Linearisation
                         nonLins.Add(each_pnt.QuanorixPosition - each_pnt.ReferencePosition);
                     }
 
-                    bs.Add(nonLins.Average());
+                    clusterMeans.Add(nonLins.Average());
                 }
 
-                var res = (bs.Max() - bs.Min()) / 2;
-
-                return res;
+                return (clusterMeans.Max() - clusterMeans.Min()) / 2;
             }
         }
         /// <summary>
@@ -91,7 +89,7 @@ namespace Quanorix.API.Linearisation
         {
             get
             {
-                List<double> bs = new List<double>();
+                List<double> clusterMeans = new List<double>();
 
                 foreach (var each_cluster in MeasurementClusters.Values.OrderBy(x => x.QuanorixPosition))
                 {
@@ -117,12 +115,10 @@ namespace Quanorix.API.Linearisation
                         nonLins.Add(nonLin);
                     }
 
-                    bs.Add(nonLins.Average());
+                    clusterMeans.Add(nonLins.Average());
                 }
 
-                var res = (bs.Max() - bs.Min()) / 2;
-
-                return res;
+                return (clusterMeans.Max() - clusterMeans.Min()) / 2;
             }
         }
         #endregion

@@ -76,18 +76,18 @@ namespace Quanorix.API.Linearisation
 
             // The encoder position in display units keys the cluster; the reference counter gives
             // the reference position.
-            double nonLin = InterfaceBoard.Instance.ActiveConfiguration.Core.CalculateDisplayUnitFromCount(res.ABCounter);
+            double quanorixPos = InterfaceBoard.Instance.ActiveConfiguration.Core.CalculateDisplayUnitFromCount(res.ABCounter);
             ReferencePosition = res.ABCounterRef * (InterfaceBoard.Instance.ActiveConfiguration.Core.Target is Product.Codewheel ? 360.0 / InterfaceBoard.Instance.ReferenceEncoderResolution : InterfaceBoard.Instance.ReferenceEncoderResolution);
 
-            var posDet = new LinearizationCluster(nonLin);
-            var markPoint = new LinearisationMeasurementPoint(ReferencePosition, nonLin);
+            var cluster = new LinearizationCluster(quanorixPos);
+            var point = new LinearisationMeasurementPoint(ReferencePosition, quanorixPos);
 
-            posDet.AddPoint(markPoint);
+            cluster.AddPoint(point);
 
             // The first point creates the cluster; later points join the existing one.
-            if (!MeasurementClusters.TryAdd(markPoint.QuanorixPosition, posDet))
+            if (!MeasurementClusters.TryAdd(point.QuanorixPosition, cluster))
             {
-                MeasurementClusters[markPoint.QuanorixPosition].AddPoint(markPoint);
+                MeasurementClusters[point.QuanorixPosition].AddPoint(point);
             }
         }
         #endregion

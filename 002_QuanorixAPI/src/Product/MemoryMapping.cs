@@ -132,7 +132,7 @@ namespace Quanorix.API.Product
                         return -1;
                     return ret;
                 }
-                else return (int)-1;
+                else return -1;
             }
         }
         #endregion
@@ -454,9 +454,9 @@ namespace Quanorix.API.Product
                     // Keeps bit 7 of the first byte and the previous ABI control, index MSB and
                     // index LSB before the shadow copy overwrites them.
                     byte dir = (byte)(data[addr[0]].RAMData & 0x80);
-                    byte am = data[addr[4]].RAMData;
-                    byte mt = data[addr[10]].RAMData;
-                    byte ba = data[addr[11]].RAMData;
+                    byte abiCtrl = data[addr[4]].RAMData;
+                    byte indexMsb = data[addr[10]].RAMData;
+                    byte indexLsb = data[addr[11]].RAMData;
 
                     for (int i = 0; i < addr.Length; i++)
                         data[addr[i]].RAMData = ConfigurationRAM.Core.ShadowData[i];
@@ -465,7 +465,7 @@ namespace Quanorix.API.Product
                     data[addr[2]].RAMData = (byte)ConfigurationRAM.Core.MaxSpeed.Code;
                     // ANDs the kept value with the new one, so any bit cleared in either stays
                     // cleared.
-                    data[addr[4]].RAMData = (byte)(am & RAMConfigEntries[addr[4]].RAMData);
+                    data[addr[4]].RAMData = (byte)(abiCtrl & RAMConfigEntries[addr[4]].RAMData);
                     // GetOrientationData returns the bytes high-first: [1] goes to Orientation1
                     // and [0] to Orientation2.
                     byte[] coilCode = ConfigurationRAM.Core.GetOrientationData(this, (byte)ConfigurationRAM.Core.Orientation.Code);
@@ -474,10 +474,10 @@ namespace Quanorix.API.Product
 
                     data[addr[9]].RAMData = (byte)(ConfigurationRAM.Core.Resolution.Code);
                     //enable bits 17 / 18 only if they were programmed
-                    if (mt != 0xFF || ba != 0xFF)
+                    if (indexMsb != 0xFF || indexLsb != 0xFF)
                     {
-                        data[addr[10]].RAMData = (mt);
-                        data[addr[11]].RAMData = ba;
+                        data[addr[10]].RAMData = (indexMsb);
+                        data[addr[11]].RAMData = indexLsb;
                     }
 
                     foreach (UInt16 a in addr)
