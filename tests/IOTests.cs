@@ -392,7 +392,7 @@ namespace ProofsAndAlgorithms.Tests
             {
                 Logger.AggregationTimeout = 60000;
                 Logger.Open();
-                var logger = new Logger("Slips");
+                var logger = new Logger("Flush");
                 logger.Tic("t");
                 logger.Toc(LogLevel._0_All, "t");
                 logger.Info("after toc");
@@ -440,9 +440,9 @@ namespace ProofsAndAlgorithms.Tests
         [Fact]
         public void Translator_FormatsAfterLinksKeepsUnknownEscapesAndStopsCycles()
         {
-            Translator.AddToDictionary(Path.Combine(DataDir, "slips"), "IOTests", Language.English);
-            Assert.Equal("Value {x} in C:\\data", Translator.Translate("Slip.Braces", Language.English, "{x}"));
-            Assert.StartsWith("Ping pong Ping", Translator.Translate("Slip.Ping", Language.English));
+            Translator.AddToDictionary(Path.Combine(DataDir, "links"), "IOTests", Language.English);
+            Assert.Equal("Value {x} in C:\\data", Translator.Translate("Links.Braces", Language.English, "{x}"));
+            Assert.StartsWith("Ping pong Ping", Translator.Translate("Links.Ping", Language.English));
         }
     }
 }

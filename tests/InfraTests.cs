@@ -94,7 +94,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal("y", source[0]);
         }
 
-        // Slip 8: a read-only wrapper over an observable source that is not an IList.
+        // A read-only wrapper over an observable source that is not an IList.
         [Fact]
         public void BindingListWrapper_NonListSourceIsReadOnly()
         {
@@ -265,7 +265,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.InRange(sw.ElapsedMilliseconds, 150, 2000);
         }
 
-        // Slip 4: a live but uncancelled token must not cancel the shared task; cancelling it does.
+        // A live but uncancelled token must not cancel the shared task; cancelling it does.
         // AsyncAction hands the caller's token to an action that takes one.
         [Fact]
         public async Task ReEnterableAsyncAction_CancelsOnlyWhenTokenIsCancelled()
@@ -317,7 +317,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.True(typeof(List<int>).IsAssignableTo(typeof(IEnumerable<>)));
         }
 
-        // Slip 6: includePrivateFields=false leaves private fields out.
+        // IncludePrivateFields=false leaves private fields out.
         [Fact]
         public void GetFields_HonoursIncludePrivate()
         {
@@ -424,7 +424,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Contains("-> Inner exception: inner", wrapper.ToString());
         }
 
-        // Slip 1: char and bool arrays keep their values when made jagged.
+        // Char and bool arrays keep their values when made jagged.
         [Fact]
         public void ConvertToJaggedArray_KeepsCharAndBool()
         {
@@ -435,14 +435,14 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { false, true }, dst[1]);
         }
 
-        // Slip 2: Except(predicate) keeps duplicates that do not match.
+        // Except(predicate) keeps duplicates that do not match.
         [Fact]
         public void Except_Predicate_KeepsDuplicates()
         {
             Assert.Equal(new[] { 1, 1, 3 }, new[] { 1, 1, 2, 3 }.Except(x => x == 2).ToArray());
         }
 
-        // Slip 3: an unset variable can be appended to and queried.
+        // An unset variable can be appended to and queried.
         [Fact]
         public void Env_UnsetVariable_AppendAndContains()
         {

@@ -227,7 +227,7 @@ namespace ProofsAndAlgorithms.Tests
             var diff = HighResClock.UtcNow - DateTime.UtcNow;
             Assert.InRange(Math.Abs(diff.TotalMilliseconds), 0, 100);
         }
-        // Slips: invalid matrix text is rejected, and fields after a range keep their place.
+        // Invalid matrix text is rejected, and fields after a range keep their place.
         [Fact]
         public void MatrixText_InvalidRejectedAndRangesKeepLaterFields()
         {
@@ -244,7 +244,7 @@ namespace ProofsAndAlgorithms.Tests
             Assert.True(row == (MatrixF)"[1 2]");
         }
 
-        // Slips: converting a row vector, and the first element in the max helpers.
+        // Converting a row vector, and the first element in the max helpers.
         [Fact]
         public void RowVectorConvertAndMaxHelpersSeeFirstElement()
         {

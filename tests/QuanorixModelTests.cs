@@ -259,7 +259,7 @@ namespace ProofsAndAlgorithms.Tests
             config.Core.Resolution = new ResolutionOption(0x05, 5, 5, ChipVersion.V3C) { Target = scale };
             config.Core.Voltage = new VoltageOption(0x50, 1);
             config.LUT.LUTOption = LUTOption.Custom;
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < EncoderLUT.NUMBER_OF_ENTRIES; i++)
                 config.LUT.Entries[i].DecValue = (short)(i - 128);
             config.SN.SN1 = 0x1234;
             return config;

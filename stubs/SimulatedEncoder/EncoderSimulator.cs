@@ -42,7 +42,7 @@ namespace SimulatedEncoder
         private bool _z0Count;
         private readonly byte[] _otp = Enumerable.Repeat((byte)0xFF, 1024).ToArray();
         private readonly byte[] _ram = new byte[256];
-        private readonly ushort[] _lut = new ushort[256];
+        private readonly ushort[] _lut = new ushort[EncoderLUT.NUMBER_OF_ENTRIES];
 
         private double _x0, _speed, _t0;
         private long _lastCount, _counterOrigin;
