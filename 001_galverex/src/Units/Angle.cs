@@ -44,7 +44,7 @@ namespace galverex.Units
             // The "°" symbol is accepted in addition to the enum names, so "25.4 °" parses as
             // degrees.
             unitString.Append("|°");
-            _stringToDistanceRegex = new Regex("^(?<val>#f)\\s*(?<unit>#u)?$".Replace("#f", FloatRegEx).Replace("#u", unitString.ToString()),
+            _stringToAngleRegex = new Regex("^(?<val>#f)\\s*(?<unit>#u)?$".Replace("#f", FloatRegEx).Replace("#u", unitString.ToString()),
                 RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
         }
 
@@ -126,7 +126,7 @@ namespace galverex.Units
             this = (Angle)value;
         }
 
-        static readonly Regex _stringToDistanceRegex;
+        static readonly Regex _stringToAngleRegex;
 
         /// <summary>
         /// allows direct asizgnment from string e.g. Angle d = "25.4 °";
@@ -134,7 +134,7 @@ namespace galverex.Units
         /// <param name="value"></param>
         public static implicit operator Angle(string value)
         {
-            Match match = _stringToDistanceRegex.Match(value.Trim());
+            Match match = _stringToAngleRegex.Match(value.Trim());
             if (match.Success)
             {
                 double val = double.Parse(match.Groups["val"].Value, CultureInfo.InvariantCulture);

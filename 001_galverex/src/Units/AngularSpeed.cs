@@ -46,7 +46,7 @@ namespace galverex.Units
             // Adds the description texts and "°/s" as alternatives, so "deg/s" and "°/s" both map
             // to deg_per_sec.
             unitString.Append("|rad/s|mrad/s|urad/s|deg/s|°/s");
-            _stringToDistanceRegex = new Regex("^(?<val>#f)\\s*(?<unit>#u)?$".Replace("#f", FloatRegEx).Replace("#u", unitString.ToString()),
+            _stringToAngularSpeedRegex = new Regex("^(?<val>#f)\\s*(?<unit>#u)?$".Replace("#f", FloatRegEx).Replace("#u", unitString.ToString()),
                 RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
         }
 
@@ -90,12 +90,12 @@ namespace galverex.Units
             this = (AngularSpeed)value;
         }
 
-        static readonly Regex _stringToDistanceRegex;
+        static readonly Regex _stringToAngularSpeedRegex;
 	
         public static implicit operator AngularSpeed(string value)
         {
             // Throws NullReferenceException on null input.
-            Match match = _stringToDistanceRegex.Match(value.Trim());
+            Match match = _stringToAngularSpeedRegex.Match(value.Trim());
             if (match.Success)
             {
                 double val = double.Parse(match.Groups["val"].Value, CultureInfo.InvariantCulture);

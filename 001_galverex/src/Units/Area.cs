@@ -43,7 +43,7 @@ namespace galverex.Units
     /// </summary>
     private const string FloatRegEx = @"[-+]?[0-9]*\.?[0-9]+([eE][-+]?[0-9]+)?|NaN";
     private static readonly Dictionary<Unit, double> _unitScalings;
-    private static readonly Regex? _stringToDistanceRegex; 
+    private static readonly Regex? _stringToAreaRegex; 
 
     #endregion
 
@@ -65,7 +65,7 @@ namespace galverex.Units
       sb.Append("|m²|cm²|mm²|um²|km²|m\\^2|cm\\^2|mm\\^2|um\\^2|km\\^2");
       // IgnoreCase lets "5 CM²" match, but the switch below compares case-sensitively, so such
       // input reaches Enum.Parse.
-      _stringToDistanceRegex = new Regex(@"^(?<val>#f)\s*(?<unit>#u)?$".Replace("#f", FloatRegEx).Replace("#u", (sb.ToString())), RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
+      _stringToAreaRegex = new Regex(@"^(?<val>#f)\s*(?<unit>#u)?$".Replace("#f", FloatRegEx).Replace("#u", (sb.ToString())), RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
     }
 
     public Area(double value, Unit unit = Unit.square_m)
@@ -170,7 +170,7 @@ namespace galverex.Units
     public static implicit operator Area(string value)
     {
       // Throws ArgumentException when no match is found; a null string fails at Trim first.
-      Match match = _stringToDistanceRegex.Match(value.Trim());
+      Match match = _stringToAreaRegex.Match(value.Trim());
       if (match.Success)
       {
         double dVal = double.Parse(match.Groups["val"].Value, CultureInfo.InvariantCulture);

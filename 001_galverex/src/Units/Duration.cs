@@ -33,7 +33,7 @@ namespace galverex.Units
         /// <summary>
         ///     Regex for parsing duration strings
         /// </summary>
-        private static readonly Regex _stringToDistanceRegex;
+        private static readonly Regex _stringToDurationRegex;
 
         /// <summary>
         ///     Default format for string conversion of duration values
@@ -118,7 +118,7 @@ namespace galverex.Units
             // and fails there.
             conversionStrings.Append("|s|ms|us|ns|h|m|d|w|min|day|days|week|weeks");
             //initialize duration regular expression
-            _stringToDistanceRegex = new Regex(
+            _stringToDurationRegex = new Regex(
                 @"^(?<val>#f)\s*(?<unit>#u)?$"
                     .Replace("#f", FloatRegExPattern)
                     .Replace("#u", conversionStrings.ToString()),
@@ -340,7 +340,7 @@ namespace galverex.Units
         public static implicit operator Duration(string value)
         {
             //parse string
-            Match match = _stringToDistanceRegex.Match(value.Trim());
+            Match match = _stringToDurationRegex.Match(value.Trim());
             // The pattern is anchored at both ends, so trailing text or two units make the match
             // fail and fall through to the throw below.
             if (match.Success)

@@ -44,7 +44,7 @@ namespace galverex.Units
         /// <summary>
         ///     Regex for parsing force strings
         /// </summary>
-        private static Regex _stringToDistanceRegex;
+        private static Regex _stringToForceRegex;
 
         #region Constructors
 
@@ -63,7 +63,7 @@ namespace galverex.Units
             var conversionStrings = new StringBuilder();
             conversionStrings.AppendRange(_unitScalings.Keys, "|");
             //initialize force regular expression
-            _stringToDistanceRegex = new Regex(
+            _stringToForceRegex = new Regex(
                 @"^(?<val>#f)\s*(?<unit>#u)?$"
                     .Replace("#f", FloatRegEx)
                     .Replace("#u", conversionStrings.ToString()),
@@ -213,7 +213,7 @@ namespace galverex.Units
         public static implicit operator Force(string value)
         {
             // Whitespace around the input is removed before matching; a null input throws at Trim.
-            Match match = _stringToDistanceRegex.Match(value.Trim());
+            Match match = _stringToForceRegex.Match(value.Trim());
             if (match.Success)
             {
                 var val = double.Parse(match.Groups["val"].Value, CultureInfo.InvariantCulture);

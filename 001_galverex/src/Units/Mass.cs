@@ -36,7 +36,7 @@ namespace galverex.Units
         /// <summary>
         ///     Regex for parsing mass strings
         /// </summary>
-        private static Regex _stringToDistanceRegex;
+        private static Regex _stringToMassRegex;
 
         /// <summary>
         /// The number pattern is filled in before the regex is built in the static constructor.
@@ -65,7 +65,7 @@ namespace galverex.Units
             var conversionStrings = new StringBuilder();
             conversionStrings.AppendRange(_unitScalings.Keys, "|");
             //initialize mass regular expression
-            _stringToDistanceRegex = new Regex(
+            _stringToMassRegex = new Regex(
                 @"^(?<val>#f)\s*(?<unit>#u)?$"
                     .Replace("#f", floatRegEx)
                     .Replace("#u", conversionStrings.ToString()),
@@ -204,7 +204,7 @@ namespace galverex.Units
         public static implicit operator Mass(string value)
         {
             //parse string
-            Match match = _stringToDistanceRegex.Match(value.Trim());
+            Match match = _stringToMassRegex.Match(value.Trim());
             if (match.Success)
             {
                 var val = double.Parse(match.Groups["val"].Value, CultureInfo.InvariantCulture);

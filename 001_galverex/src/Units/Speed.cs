@@ -43,7 +43,7 @@ namespace galverex.Units
       sb.AppendRange(_unitScalings.Keys, "|");
       sb.Append("|m/s|km/h|mm/s|um/s|nm/s|m/h");
 
-      _stringToDistanceRegex = new Regex(@"^(?<val>#f)\s*(?<unit>#u)?$".Replace("#f", FloatRegEx).Replace("#u", sb.ToString()),
+      _stringToSpeedRegex = new Regex(@"^(?<val>#f)\s*(?<unit>#u)?$".Replace("#f", FloatRegEx).Replace("#u", sb.ToString()),
         RegexOptions.CultureInvariant | RegexOptions.IgnoreCase | RegexOptions.Compiled);
     }
 
@@ -127,7 +127,7 @@ namespace galverex.Units
       this = (Speed)value;
     }
 
-    private static readonly Regex _stringToDistanceRegex;
+    private static readonly Regex _stringToSpeedRegex;
     /// <summary>
     /// Leading and trailing whitespace is ignored, and whitespace between number and unit is
     /// optional. The number is parsed with the invariant culture, so '.' is the decimal point. A
@@ -136,7 +136,7 @@ namespace galverex.Units
     public static implicit operator Speed(string value)
     {
 
-      var m = _stringToDistanceRegex.Match(value.Trim());
+      var m = _stringToSpeedRegex.Match(value.Trim());
       if (m.Success)
       {
         var v = double.Parse(m.Groups["val"].Value, CultureInfo.InvariantCulture);
