@@ -70,15 +70,15 @@ namespace galverex.Maths
 		/// <returns></returns>
 		private static string ReplacePower( string f )
 		{
-			var i2 = f.IndexOf( '^' );
-			if( i2 < 0 ) {
+			var powerIndex = f.IndexOf( '^' );
+			if( powerIndex < 0 ) {
 				return f;
 			}
 
 			const string delims = "+-*/^|&~%,";
 
-			var left = f.Substring( 0, i2 );
-			var right = f.Substring( i2 + 1 );
+			var left = f.Substring( 0, powerIndex );
+			var right = f.Substring( powerIndex + 1 );
 			var lenRight = right.Length;
 			var lenLeft = left.Length;
 			var lo = 0;
@@ -87,7 +87,7 @@ namespace galverex.Maths
 			var l = string.Empty;
 			var r = string.Empty;
 			var k = 0;
-			var found = true;
+			var reachedEnd = true;
 
 			for( var i = 0; i < lenRight; i++ ) {
 				var c = right[ i ];
@@ -98,19 +98,19 @@ namespace galverex.Maths
 				}
 				if( delims.Contains( c.ToString() ) && k == 0 && i > 0 || k < 0 ) {
 					r = right.Substring( 0, i );
-					ro = i2 + i;
-					found = false;
+					ro = powerIndex + i;
+					reachedEnd = false;
 					break;
 				}
 			}
 
-			if( found ) {
+			if( reachedEnd ) {
 				r = right;
-				ro = i2 + lenRight;
+				ro = powerIndex + lenRight;
 			}
 
 			k = 0;
-			found = true;
+			reachedEnd = true;
 			for( var i = lenLeft - 1; i >= 0; i-- ) {
 				var c = left[ i ];
 				if( c == ')' ) {
@@ -120,13 +120,13 @@ namespace galverex.Maths
 				}
 				if( delims.Contains( c.ToString() ) && k == 0 || k < 0 ) {
 					l = left.Substring( i + 1 );
-					lo = i2 - lenLeft + i + 1;
-					found = false;
+					lo = powerIndex - lenLeft + i + 1;
+					reachedEnd = false;
 					break;
 				}
 			}
 
-			if( found ) {
+			if( reachedEnd ) {
 				l = left;
 				lo = 0;
 			}

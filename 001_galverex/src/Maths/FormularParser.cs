@@ -87,7 +87,7 @@ namespace galverex.Maths
             var powerString = string.Empty;
 
             int nk = 0;
-            bool found = true;
+            bool reachedEnd = true;
             for (int i = 0; i < rightLength; i++)
             {
                 var k = rightTree[i];
@@ -98,11 +98,11 @@ namespace galverex.Maths
                 {
                     powerString = rightTree.Substring(0, i);
                     endBase = powerIndex + i;
-                    found = false;
+                    reachedEnd = false;
                     break;
                 }
             }
-            if (found)
+            if (reachedEnd)
             {
                 powerString = rightTree;
                 endBase = powerIndex + rightLength;
@@ -110,7 +110,7 @@ namespace galverex.Maths
 
 
             nk = 0;
-            found = true;
+            reachedEnd = true;
             for (int i = leftLength - 1; i >= 0; i--)
             {
                 var k = leftTree[i];
@@ -122,11 +122,11 @@ namespace galverex.Maths
                 {
                     baseString = leftTree.Substring(i + 1);
                     startBase = powerIndex - leftLength + i + 1;
-                    found = false;
+                    reachedEnd = false;
                     break;
                 }
             }
-            if (found)
+            if (reachedEnd)
             {
                 baseString = leftTree;
                 startBase = 0;

@@ -344,60 +344,60 @@ namespace galverex.Maths
         return f;
       }
       string delimiters = "+-*/^|&~%,";
-      // leftbase = everything before '^' 
-      string leftbase = f.Substring(0, posPower);
-      // rightright = everything behind '^'
-      string rightright = f.Substring(posPower + 1);
-      int rightrightLength = rightright.Length;
-      int leftbaseLength = leftbase.Length;
+      // baseText = everything before '^' 
+      string baseText = f.Substring(0, posPower);
+      // exponentText = everything behind '^'
+      string exponentText = f.Substring(posPower + 1);
+      int exponentLength = exponentText.Length;
+      int baseLength = baseText.Length;
       // startpos
       int startpos = 0;
       // endpos
       int endpos = 0;
-      string leftbasePart = string.Empty;
-      string rightrightPart = string.Empty;
+      string basePart = string.Empty;
+      string exponentPart = string.Empty;
       int braceCount = 0;
-      bool breakout = true;
-      for (int i = 0; i < rightrightLength; i++)
+      bool reachedEnd = true;
+      for (int i = 0; i < exponentLength; i++)
       {
-        var c = rightright[i];
+        var c = exponentText[i];
         if (c == '(') braceCount++;
         else if (c == ')') braceCount--;
         if ((delimiters.Contains(c.ToString()) && braceCount == 0 && !(i == 0 && c == '-')) || braceCount < 0)
         {
-          rightrightPart = rightright.Substring(0, i);
+          exponentPart = exponentText.Substring(0, i);
           endpos = posPower + i;
-          breakout = false;
+          reachedEnd = false;
           break;
         }
       }
-      if (breakout)
+      if (reachedEnd)
       {
-        rightrightPart = rightright;
-        endpos = posPower + rightrightLength;
+        exponentPart = exponentText;
+        endpos = posPower + exponentLength;
       }
       braceCount = 0;
-      breakout = true;
-      for (int j = leftbaseLength - 1; j >= 0; j--)
+      reachedEnd = true;
+      for (int j = baseLength - 1; j >= 0; j--)
       {
-        var c = leftbase[j];
+        var c = baseText[j];
         if (c == ')') braceCount++;
         else if (c == '(') braceCount--;
         if ((delimiters.Contains(c.ToString()) && braceCount == 0) || braceCount < 0)
         {
-          leftbasePart = leftbase.Substring(j + 1);
-          // startpos is position of '^' - leftbasePart.Length
-          startpos = posPower - leftbaseLength + j + 1;
-          breakout = false;
+          basePart = baseText.Substring(j + 1);
+          // startpos is position of '^' - basePart.Length
+          startpos = posPower - baseLength + j + 1;
+          reachedEnd = false;
           break;
         }
       }
-      if (breakout)
+      if (reachedEnd)
       {
-        leftbasePart = leftbase;
+        basePart = baseText;
         startpos = 0;
       }
-      string q = "pow(" + leftbasePart + "," + rightrightPart + ")";
+      string q = "pow(" + basePart + "," + exponentPart + ")";
       return ReplacePower(f.Substring(0, startpos) + q + f.Substring(endpos + 1));
     }
 
