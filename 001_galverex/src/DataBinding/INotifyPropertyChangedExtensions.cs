@@ -11,10 +11,10 @@ namespace galverex.DataBinding
 		{
 			if (source == null) throw new ArgumentNullException(nameof(source));
 
-			var multiDelap = (MulticastDelegate)GetEventDefinition(source, nameof(INotifyPropertyChanged.PropertyChanged)).GetValue(source);
-			if (multiDelap != null)
+			var propertyChangedDelegate = (MulticastDelegate)GetEventDefinition(source, nameof(INotifyPropertyChanged.PropertyChanged)).GetValue(source);
+			if (propertyChangedDelegate != null)
 			{
-				var handlers = multiDelap.GetInvocationList();
+				var handlers = propertyChangedDelegate.GetInvocationList();
 
 				foreach (var p in source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
 				{

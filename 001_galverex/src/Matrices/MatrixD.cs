@@ -81,7 +81,7 @@ namespace galverex.Matrices
             List<VectorD> rangeMatrices = new List<VectorD>();
             while (match.Success)
             {
-                string rangeStr = match.Value; // (Todd .. Tdist):(Step):Tsim
+                string rangeStr = match.Value; // start:end or start:step:end
                 VectorD matrix = rangeParser(rangeStr);
                 rangeMatrices.Add(matrix);
                 // Replace swaps every occurrence of the same range text for one marker. A range
@@ -371,8 +371,8 @@ namespace galverex.Matrices
         {
             str = str.Replace(" ", string.Empty);
             string[] contained = str.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
-            double dTodd = 0;
-            double dTdist = 0;
+            double start = 0;
+            double end = 0;
             double dStep = 1;
             switch (contained.Length)
             {
@@ -380,14 +380,14 @@ namespace galverex.Matrices
                 // range [0].
                 case 0: if (str != ":")
                         throw new ArgumentException(); break;
-                case 1: dTodd = ParseDouble(contained[0]);
-                    dTdist = dTodd;
+                case 1: start = ParseDouble(contained[0]);
+                    end = start;
                     break;
-                case 2: dTodd = ParseDouble(contained[0]);
-                    dTdist = ParseDouble(contained[1]);
+                case 2: start = ParseDouble(contained[0]);
+                    end = ParseDouble(contained[1]);
                     break;
-                case 3: dTodd = ParseDouble(contained[0]);
-                    dTdist = ParseDouble(contained[2]);
+                case 3: start = ParseDouble(contained[0]);
+                    end = ParseDouble(contained[2]);
                     dStep = ParseDouble(contained[1]);
                     break;
                 default: throw new ArgumentException();
@@ -395,17 +395,17 @@ namespace galverex.Matrices
 
             // The element count is floor((end - start) / step) + 1. For example, 0:0.5:2 gives
             // floor(4) + 1 = 5. A range whose end lies against its step, such as 5:2, is empty.
-            int count = Math.Max(0, (int)Math.Floor((dTdist - dTodd) / dStep) + 1);
+            int count = Math.Max(0, (int)Math.Floor((end - start) / dStep) + 1);
 
             MatrixD range = new MatrixD(1, count);
             int n = 0;
             // Stepping with floating-point increments can stop one short because of rounding, for
             // example 0:0.1:1.
             if (dStep > 0)
-                for (double d = dTodd; d <= dTdist; d += dStep)
+                for (double d = start; d <= end; d += dStep)
                     range._m[0, n++] = d;
             else
-                for (double d = dTodd; d >= dTdist; d += dStep)
+                for (double d = start; d >= end; d += dStep)
                     range._m[0, n++] = d;
 
             // When that happens, the missing last element is extrapolated from the one before it.

@@ -168,8 +168,8 @@ namespace galverex.Matrices
             // Each match is a number or a range "a:b" or "a:step:b", with optional sign and
             // decimals; "1:0.5:3" becomes 1, 1.5, 2, 2.5, 3. A bare number without a colon is not
             // matched here and is parsed later as a plain value.
-            string hmmm = @"(\+|-)?(\d)+((\.(\d)+))?:((\+|-)?(\d)+((\.(\d)+))?:)?(\+|-)?(\d)+((\.(\d)+))?";
-            Regex engine = new Regex(hmmm);
+            string rangePattern = @"(\+|-)?(\d)+((\.(\d)+))?:((\+|-)?(\d)+((\.(\d)+))?:)?(\+|-)?(\d)+((\.(\d)+))?";
+            Regex engine = new Regex(rangePattern);
             Match match = engine.Match(s);
             int i = 0;
             List<VectorF> matches = new List<VectorF>();

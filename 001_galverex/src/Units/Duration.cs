@@ -273,17 +273,17 @@ namespace galverex.Units
             // Splits the seconds into whole days, hours, minutes, seconds and milliseconds,
             // subtracting each part in turn. Example: 90061.5 s -> 1 d, 1 h, 1 min, 1 s, 500 ms.
             // The milliseconds are rounded, so anything below half a millisecond is dropped.
-            double TotalTicks = value.ValueSI;
+            double remainingSeconds = value.ValueSI;
             // The int casts truncate toward zero, so a negative duration gives negative parts that
             // TimeSpan adds back together.
-            int Days = (int)(TotalTicks / (24 * 3600));
-            TotalTicks -= (Days * 3600 * 24);
-            int Hours = (int)(TotalTicks / 3600);
-            TotalTicks -= (Hours * 3600);
-            int Minutes = (int)(TotalTicks / 60);
-            TotalTicks -= Minutes * 60;
-            int Seconds = (int)TotalTicks;
-            int Milliseconds = (int)Math.Round((TotalTicks - Seconds) * 1000);
+            int Days = (int)(remainingSeconds / (24 * 3600));
+            remainingSeconds -= (Days * 3600 * 24);
+            int Hours = (int)(remainingSeconds / 3600);
+            remainingSeconds -= (Hours * 3600);
+            int Minutes = (int)(remainingSeconds / 60);
+            remainingSeconds -= Minutes * 60;
+            int Seconds = (int)remainingSeconds;
+            int Milliseconds = (int)Math.Round((remainingSeconds - Seconds) * 1000);
             return new TimeSpan(Days, Hours, Minutes, Seconds, Milliseconds);
         }
 

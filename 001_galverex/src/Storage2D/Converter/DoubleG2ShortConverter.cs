@@ -1,12 +1,12 @@
 using galverex.TypeConverters;
-using IntMatrix = galverex.Storage2D.Short.Matrix;
+using ShortMatrix = galverex.Storage2D.Short.Matrix;
 
 namespace galverex.Storage2D.Converter
 {
     [DefaultConverter]
-    public class DoubleG2ShortConverter : Converter<Matrix<double>, IntMatrix>
+    public class DoubleG2ShortConverter : Converter<Matrix<double>, ShortMatrix>
     {
-        public override IntMatrix Convert(Matrix<double> src)
+        public override ShortMatrix Convert(Matrix<double> src)
         {
             short[] arr = new short[src.Size];
             int cnt = 0;
@@ -16,7 +16,7 @@ namespace galverex.Storage2D.Converter
                 arr[cnt++] = (short)d;
             }
 
-            return new IntMatrix(src.Rows, src.Cols, arr);
+            return new ShortMatrix(src.Rows, src.Cols, arr);
         }
     }
 }
