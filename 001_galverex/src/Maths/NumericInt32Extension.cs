@@ -113,7 +113,7 @@ namespace galverex.Maths
       int mask = 0;
       foreach (var b in bits)
         mask |= 1 << b;
-      return (UInt32)val & ~(UInt32)mask;
+      return val & ~(UInt32)mask;
     }
 
     public static UInt32 ClearBits(this UInt32 val, params int[] bits)

@@ -45,7 +45,7 @@ namespace galverex.Maths
       else
       {
         var l = (UInt32)val;
-        return ((long)((Int32)(val >> 32)).SetBit(bit - 32, bitValue) << 32) + (UInt32)l;
+        return ((long)((Int32)(val >> 32)).SetBit(bit - 32, bitValue) << 32) + l;
       }
     }
 

@@ -327,14 +327,14 @@ namespace galverex.Matrices
         {
             get
             {
-                int CurrentColumn = (int)(index / Rows);
-                int CurrentRow = (int)(index - CurrentColumn * Rows);
+                int CurrentColumn = index / Rows;
+                int CurrentRow = index - CurrentColumn * Rows;
                 return this._m[CurrentRow, CurrentColumn];
             }
             set
             {
-                int CurrentColumn = (int)(index / Rows);
-                int CurrentRow = (int)(index - CurrentColumn * Rows);
+                int CurrentColumn = index / Rows;
+                int CurrentRow = index - CurrentColumn * Rows;
                 this._m[CurrentRow, CurrentColumn] = value;
             }
         }

@@ -37,7 +37,7 @@ namespace galverex.Threading
 			{
 				// Each call restarts the one-shot timer. Calls arriving within the delay push the
 				// run back and end in one execution whose task they all share.
-				_timer.Change(_delayMilliseconds, -1);
+				_timer.Change(_delayMilliseconds, Timeout.Infinite);
 
 				// Cancelling the token cancels the shared task for every waiting caller.
 				// The timer still fires and the action still runs.

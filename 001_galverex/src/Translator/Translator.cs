@@ -175,7 +175,7 @@ namespace galverex.Translator
                     if (!(res.Value is string str && str.StartsWith("<")))
                         continue;
 
-                    var dicParServer = ParameterNode.FromString((string)res.Value);
+                    var dicParServer = ParameterNode.FromString(str);
                     allNodes.Add(dicParServer);
                 }
                 catch (Exception e)

@@ -104,13 +104,13 @@ namespace galverex.Storage2D.Double
                 }
                 else
                 {
-                    Parallel.For(0, rowCount, (Action<int>)(i =>
+                    Parallel.For(0, rowCount, i =>
                     {
                         for (int j = 0; j < colCount; j++)
                         {
                             sum[i + (j * rowCount)] = left[i, j] + right[i, j];
                         }
-                    }));
+                    });
                 }
             }
 
@@ -153,13 +153,13 @@ namespace galverex.Storage2D.Double
                 }
                 else
                 {
-                    Parallel.For(0, rowCount, (Action<int>)(i =>
+                    Parallel.For(0, rowCount, i =>
                     {
                         for (int j = 0; j < colCount; j++)
                         {
                             sum[i + (j * rowCount)] = left[i, j] + v;
                         }
-                    }));
+                    });
                 }
             }
 
@@ -230,13 +230,13 @@ namespace galverex.Storage2D.Double
                 }
                 else
                 {
-                    Parallel.For(0, rowCount, (Action<int>)(i =>
+                    Parallel.For(0, rowCount, i =>
                     {
                         for (int j = 0; j < colCount; j++)
                         {
                             sum[i + (j * rowCount)] = left[i, j] - right[i, j];
                         }
-                    }));
+                    });
                 }
             }
 
@@ -275,13 +275,13 @@ namespace galverex.Storage2D.Double
                 }
                 else
                 {
-                    Parallel.For(0, rowCount, (Action<int>)(i =>
+                    Parallel.For(0, rowCount, i =>
                     {
                         for (int j = 0; j < colCount; j++)
                         {
                             diff[i + (j * rowCount)] = left[i, j] - v;
                         }
-                    }));
+                    });
                 }
             }
 
@@ -324,13 +324,13 @@ namespace galverex.Storage2D.Double
                 }
                 else
                 {
-                    Parallel.For(0, rowCount, (Action<int>)(i =>
+                    Parallel.For(0, rowCount, i =>
                     {
                         for (int j = 0; j < colCount; j++)
                         {
                             diff[i + (j * rowCount)] = v - right[i, j];
                         }
-                    }));
+                    });
                 }
             }
 
@@ -387,13 +387,13 @@ namespace galverex.Storage2D.Double
                 }
                 else
                 {
-                    Parallel.For(0, rowCount, (Action<int>)(i =>
+                    Parallel.For(0, rowCount, i =>
                     {
                         for (int j = 0; j < colCount; j++)
                         {
                             neg[i + (j * rowCount)] = -right[i, j];
                         }
-                    }));
+                    });
                 }
             }
 
@@ -436,13 +436,13 @@ namespace galverex.Storage2D.Double
                 }
                 else
                 {
-                    Parallel.For(0, rowCount, (Action<int>)(i =>
+                    Parallel.For(0, rowCount, i =>
                     {
                         for (int j = 0; j < colCount; j++)
                         {
                             mul[i + (j * rowCount)] = left[i, j] * v;
                         }
-                    }));
+                    });
                 }
             }
 
@@ -514,13 +514,13 @@ namespace galverex.Storage2D.Double
                 }
                 else
                 {
-                    Parallel.For(0, rowCount, (Action<int>)(i =>
+                    Parallel.For(0, rowCount, i =>
                     {
                         for (int j = 0; j < colCount; j++)
                         {
                             greater[i + (j * rowCount)] = left[i, j] > right[i, j];
                         }
-                    }));
+                    });
                 }
             }
 
@@ -572,13 +572,13 @@ namespace galverex.Storage2D.Double
                 }
                 else
                 {
-                    Parallel.For(0, rowCount, (Action<int>)(i =>
+                    Parallel.For(0, rowCount, i =>
                     {
                         for (int j = 0; j < colCount; j++)
                         {
                             smaller[i + (j * rowCount)] = left[i, j] < right[i, j];
                         }
-                    }));
+                    });
                 }
             }
 

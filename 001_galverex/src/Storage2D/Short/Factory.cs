@@ -88,13 +88,13 @@ namespace galverex.Storage2D.Short
                 Parallel.For(0, cols, i =>
                 {
                     for (int j = 0; j < rows; j++)
-                        ret[j, i] = (short)galverex.Maths.Rand.Next((int)min, (int)max);
+                        ret[j, i] = (short)galverex.Maths.Rand.Next(min, max);
                 });
             else
                 Parallel.For(0, rows, j =>
                 {
                     for (int i = 0; i < cols; i++)
-                        ret[j, i] = (short)galverex.Maths.Rand.Next((int)min, (int)max);
+                        ret[j, i] = (short)galverex.Maths.Rand.Next(min, max);
                 });
             return ret;
         }
