@@ -160,8 +160,7 @@ namespace galverex.Maths
         var v = (2d * _local.NextDouble()) - 1d;
         s = (u * u) + (v * v);
       } while (s >= 1d);
-      var gauss1 = u * Math.Sqrt(-2d * Math.Log(s) / s);
-      return gauss1;
+      return u * Math.Sqrt(-2d * Math.Log(s) / s);
     }
   }
 }

@@ -704,8 +704,6 @@ namespace galverex.Matrices
         /// <param name="filename">Dateiname</param>
         public static MatrixD LoadCSV(string filename)
         {
-            // numDec is never read. Parsing below always uses InvariantCulture.
-            string numDec = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 
             string[] lines = File.ReadAllLines(filename);
             int mRows = lines.Length;

@@ -611,7 +611,6 @@ namespace galverex.Matrices
         /// </summary>
         public static MatrixF LoadCSV(string filename)
         {
-            string decimalsep = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             string[] whole_file = File.ReadAllLines(filename);
             int rows = whole_file.Length;
             // The column count comes from the first line. Any later line with a different count

@@ -76,8 +76,7 @@ namespace galverex.ObjectExtensions {
 
         public static TResult ExecuteWithLock<T, TResult>(this T obj, Func<T, TResult> fun) {
             lock (obj) {
-                var result = fun.Invoke(obj);
-                return result;
+                return fun.Invoke(obj);
             }
         }
 

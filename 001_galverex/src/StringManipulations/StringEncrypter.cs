@@ -137,8 +137,7 @@ namespace galverex.StringManipulations
             PasswordDeriveBytes pdb = new PasswordDeriveBytes(password, new byte[] {0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07,
                                                                                     0x08, 0x09, 0x0a, 0x0b, 0x0c});
 
-            byte[] encryptedData = EncryptData(data, pdb.GetBytes(32), pdb.GetBytes(16));
-            return encryptedData;
+            return EncryptData(data, pdb.GetBytes(32), pdb.GetBytes(16));
         }
 
         public static byte[] DecryptData(byte[] data, string password)
@@ -146,8 +145,7 @@ namespace galverex.StringManipulations
             PasswordDeriveBytes pdb = new PasswordDeriveBytes(password, new byte[] {0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07,
                                                                                     0x08, 0x09, 0x0a, 0x0b, 0x0c});
 
-            byte[] decryptedData = DecryptString(data, pdb.GetBytes(32), pdb.GetBytes(16));
-            return decryptedData;
+            return DecryptString(data, pdb.GetBytes(32), pdb.GetBytes(16));
         }
 
         public static string DecryptString(string cipherText, string password, Encoding enc)

@@ -24,7 +24,7 @@ namespace galverex.TypeConverters
 
         public override string ConvertToString(object obj)
         {
-            if (!(obj is ulong ul))
+            if (!(obj is ulong))
                 throw new ArgumentException("uint64 (long) expected");
 
             return obj.ToString();

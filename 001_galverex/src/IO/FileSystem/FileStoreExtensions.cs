@@ -212,9 +212,7 @@ namespace galverex.IO.FileSystem
                 target.CopyTo(temp);
                 var contents = temp.ToArray();
 
-                var data = dataProtector.Unprotect(contents);
-
-                return data;
+                return dataProtector.Unprotect(contents);
             }
         }
 
@@ -250,9 +248,7 @@ namespace galverex.IO.FileSystem
                 target.CopyTo(temp);
                 var contents = temp.ToArray();
 
-                var data = dataProtector.UnprotectText(contents);
-
-                return data;
+                return dataProtector.UnprotectText(contents);
             }
         }
 

@@ -28,7 +28,7 @@ namespace galverex.Serialization.ParameterNodes
                 if (value is ParameterNode pn)
                     return pn.Name;
             }
-            if (destinationType == typeof(string) && value is ParameterNodeCollection collection)
+            if (destinationType == typeof(string) && value is ParameterNodeCollection)
             {
                 return "ParameterNodeCollection";
             }
