@@ -58,7 +58,7 @@ namespace galverex.CollectionExtensions
             var nRows = src.GetLength(0);
             var nCols = src.GetLength(1);
             // Buffer.BlockCopy takes byte offsets and counts, so the element size converts the row
-            // and column positions into bytes. Mended: the managed element size (char 2, bool 1),
+            // and column positions into bytes. It is the managed element size (char 2, bool 1),
             // not Marshal.SizeOf's unmanaged one.
             var bsz = Buffer.ByteLength(new T[1]);
 
@@ -92,8 +92,8 @@ namespace galverex.CollectionExtensions
 #pragma warning disable CA2014
             var nRows = src.GetLength(0);
             var nCols = src.GetLength(1);
-            // Mended: the element size inside a managed array (char 2, bool 1); Marshal.SizeOf
-            // gave the unmanaged size, wrong for char and bool.
+            // The element size inside a managed array (char 2, bool 1); Marshal.SizeOf would give
+            // the unmanaged size, wrong for char and bool.
             var bsz = Buffer.ByteLength(new T[1]);
 
             // A source with zero rows gives an empty outer array. Zero columns give rows of length

@@ -29,7 +29,7 @@ namespace galverex.Commands
                     {
                         if (_queue.Count > 0)
                         {
-                            // Mended: dequeued under the lock, yielded after releasing it.
+                            // Dequeued under the lock, yielded after releasing it.
                             command = _queue.Dequeue();
                         }
 

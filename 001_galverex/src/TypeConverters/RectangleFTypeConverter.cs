@@ -39,7 +39,7 @@ namespace galverex.TypeConverters
         public override string ConvertToString(object obj)
         {
             RectangleF rect;
-            if (obj is RectangleF || obj is RectangleF)
+            if (obj is RectangleF)
                 rect = (RectangleF) obj;
             else
                 throw new ArgumentException("RectangleF expected");

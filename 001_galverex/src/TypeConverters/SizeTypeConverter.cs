@@ -30,7 +30,7 @@ namespace galverex.TypeConverters
         public override string ConvertToString(object obj)
         {
             Size size;
-            if (obj is Size || obj is Size)
+            if (obj is Size)
                 size = (Size)obj;
             else
                 throw new ArgumentException("Size expected");
