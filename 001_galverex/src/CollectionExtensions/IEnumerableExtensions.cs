@@ -170,12 +170,12 @@ namespace galverex.CollectionExtensions
         {
             // Both sets are built on the first MoveNext, and first and second are each enumerated
             // twice. Duplicates within one input that are absent from the other are all yielded.
-            var firstAdmin = new HashSet<T>(first, comp);
-            var secondAdmin = new HashSet<T>(second, comp);
+            var firstSet = new HashSet<T>(first, comp);
+            var secondSet = new HashSet<T>(second, comp);
             foreach (var item in first)
-                if (!secondAdmin.Contains(item)) yield return item;
+                if (!secondSet.Contains(item)) yield return item;
             foreach (var item in second)
-                if (!firstAdmin.Contains(item)) yield return item;
+                if (!firstSet.Contains(item)) yield return item;
         }
         public static IEnumerable<T> SetDiff<T>(this IEnumerable<T> first, IEnumerable<T> second, IEqualityComparer<T> comp)
         {

@@ -32,9 +32,9 @@ namespace galverex.TypeConverters
 		public override string ConvertToString(object obj)
 		{
 			Point pt;
-			if (obj is Point ptRect)
+			if (obj is Point point)
 			{
-				pt = ptRect;
+				pt = point;
 			}
 			else
 			{
