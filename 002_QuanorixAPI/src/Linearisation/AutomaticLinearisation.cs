@@ -434,16 +434,11 @@ namespace Quanorix.API.Linearisation
 			var lastPosCount = int.MinValue;
 			Configuration.Invert = false;
 
-			var avgDir = new CircularBuffer<double>(DIRnSPEED_FILTER_SIZE);
-			var avgSpeed = new CircularBuffer<double>(DIRnSPEED_FILTER_SIZE);
 			var refCounts = new List<double>();
 
-			var stw = new Stopwatch();
 			var stw1 = new Stopwatch();
 
 			var firstLoop = true;
-
-			stw.Start();
 
 			while (Status < LinearisationStatus.FINISHING)
 			{
@@ -668,12 +663,6 @@ namespace Quanorix.API.Linearisation
 									Status = LinearisationStatus.CANCELING;
 									continue;
 								}
-
-								if (_lastTick != 0 && !double.IsNaN(_lastAbsRefPos))
-								{
-									avgDir.Write(Math.Abs(_lastQuanorixCount - quanorixPos));
-									avgSpeed.Write((counterResult.TimeStamp.Ticks - _lastTick) / 10000000.00);
-								}
 							}
 
 							_lastQuanorixCount = quanorixPos;
@@ -723,8 +712,6 @@ namespace Quanorix.API.Linearisation
 			}
 
 
-			stw.Stop();
-
 			if (InterfaceBoard.Instance != null)
 			{
 				InterfaceBoard.Instance.StopEncoder();
@@ -750,7 +737,7 @@ namespace Quanorix.API.Linearisation
 					}
 
 					// Ticks are 100 ns units, so dividing by 10,000,000 gives seconds.
-					var totalTimeSpent = (_lastTick - _firstTick) / 10000000.00;
+					var totalTimeSpent = (_lastTick - _firstTick) / (double)TimeSpan.TicksPerSecond;
 					// The allowed speed is MaxFreqency periods per minute times PeriodLength,
 					// divided by 60 to give distance per second.
 					if (_traveledDistance / totalTimeSpent > InterfaceBoard.Instance.ActiveConfiguration.Core.MaxSpeed.MaxFreqency * InterfaceBoard.Instance.ActiveConfiguration.Core.PeriodLength / 60.0)

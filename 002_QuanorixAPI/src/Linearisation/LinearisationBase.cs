@@ -315,10 +315,6 @@ namespace Quanorix.API.Linearisation
                     res.Entries[i].Angle = (float)angle;
                 }
 
-                var angles = res.Entries.Select(e => e.Angle).ToArray();
-                // The first angle is read once after the loop; its value is not used.
-                var waitForArrayToBeFullyReadByIC = angles[0];
-
                 return res;
             }
             catch (Exception ex)
