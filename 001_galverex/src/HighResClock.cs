@@ -62,7 +62,7 @@ namespace galverex
 		{
 			// Converts Stopwatch ticks to DateTime ticks, which are 100 ns each; a 10 MHz
 			// stopwatch gives 1.0.
-			_ticksAdjustNormal = (10.0*1000.0*1000.0)/Stopwatch.Frequency;
+			_ticksAdjustNormal = (double)TimeSpan.TicksPerSecond/Stopwatch.Frequency;
 			_ticksAdjustSlowdown = 1.0;
 			_unreliable = false;
 

@@ -29,15 +29,15 @@ namespace Quanorix.API.FileImport
                 // would be returned.
                 reader.BaseStream.Seek(0, SeekOrigin.Begin);
                 reader.DiscardBufferedData();
-                var sb = string.Empty;
+                var text = string.Empty;
                 while(!reader.EndOfStream)
                 {
                     // Line endings are normalized to '\n', so Data is not the exact bytes of the
                     // file.
-                    sb = sb + reader.ReadLine() + '\n';
+                    text = text + reader.ReadLine() + '\n';
                 }
                 // This throws if the subclass returned null, for example on an empty limit file.
-                fileBlob.Data = DataBlob.StringToBlobArray(sb);
+                fileBlob.Data = DataBlob.StringToBlobArray(text);
             }
 
             return fileBlob;
