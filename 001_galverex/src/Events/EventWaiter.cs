@@ -70,18 +70,25 @@ namespace galverex.Events
             _waitHandle.Reset();
         }
 
+        /// <summary>
+        /// Clears the handle only if no newer raise has replaced the checked args since, so the
+        /// next Join blocks until a raise the predicate has not seen.
+        /// </summary>
+        private void ResetUnlessRaisedAgain(T checkedArgs)
+        {
+            lock (_sync)
+            {
+                if (ReferenceEquals(_eventArgs, checkedArgs))
+                    Reset();
+            }
+        }
+
         public T WaitForCondition(Func<T, bool> predicate)
         {
-            // Each failed check clears the handle unless a newer raise has already replaced the
-            // args, so the next Join blocks until a raise the predicate has not seen.
             T args;
             while (!predicate(args = Join()))
             {
-                lock (_sync)
-                {
-                    if (ReferenceEquals(_eventArgs, args))
-                        Reset();
-                }
+                ResetUnlessRaisedAgain(args);
             }
             return args;
         }
@@ -100,11 +107,7 @@ namespace galverex.Events
                 if (timer.ElapsedMilliseconds > millisecondsTimeout)
                     throw new TimeoutException();
 
-                lock (_sync)
-                {
-                    if (ReferenceEquals(_eventArgs, args))
-                        Reset();
-                }
+                ResetUnlessRaisedAgain(args);
             }
             return args;
         }
