@@ -202,6 +202,10 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(Tmp("run0004.csv"), FileNameGenerator.CreateFilename(_dir, "run{0:0000}.csv"));
             Assert.Equal(Tmp("run0005.csv"), new FileNameGenerator(Tmp("run{0:0000}.csv")).CreateFilename());
             Assert.Equal(Tmp("log01.txt"), FileNameGenerator.CreateFilename(_dir, "log.txt", 2));
+            // Callers on several threads each get their own number.
+            var names = new ConcurrentBag<string>();
+            Parallel.For(0, 200, _ => names.Add(FileNameGenerator.CreateFilename(_dir, "par{0:0000}.csv")));
+            Assert.Equal(200, names.Distinct().Count());
         }
 
         [Serializable]

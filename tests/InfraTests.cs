@@ -286,12 +286,33 @@ namespace ProofsAndAlgorithms.Tests
                 cts.Cancel();
                 await Assert.ThrowsAnyAsync<OperationCanceledException>(() => t3);
             }
+
+            // A call while a run is under way gets the next run's task, not the running one's.
+            using (var started = new ManualResetEventSlim())
+            using (var release = new ManualResetEventSlim())
+            {
+                int calls = 0;
+                var slow = new ReEnterableAsyncAction(() => { if (Interlocked.Increment(ref calls) == 1) { started.Set(); release.Wait(5000); } }, null, 0);
+                var first = slow.InvokeAsync();
+                Assert.True(started.Wait(5000));
+                await slow.InvokeAsync().WithTimeout(TimeSpan.FromSeconds(5));
+                Assert.False(first.IsCompleted);
+                release.Set();
+                await first;
+            }
         }
 
         private class Base
         {
             [Description("b")] private int _hidden = 1;
             [Description("p")] public int Shown = 2;
+        }
+
+            private sealed class Hiding : Base
+        {
+            private int _hidden;
+            public Hiding(int hidden) { _hidden = hidden; }
+            public int Own => _hidden;
         }
 
         private sealed class Derived : Base
@@ -309,6 +330,10 @@ namespace ProofsAndAlgorithms.Tests
             var target = new Derived();
             target.CopyStateFrom(source);
             Assert.Equal((20, 30), (target.Shown, target.Extra));
+            // A private field hidden in a derived class is copied from its own class only.
+            var hiding = new Hiding(5);
+            hiding.CopyStateFrom(new Hiding(7), includePrivateMembers: true);
+            Assert.Equal((7, 1), (hiding.Own, (int)typeof(Base).GetField("_hidden", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hiding)));
 
             var names = source.GetDataMembers(includePrivateMembers: true).Select(m => m.Name).ToList();
             Assert.Contains("_hidden", names);
@@ -361,6 +386,18 @@ namespace ProofsAndAlgorithms.Tests
             Assert.True(EventHub.Instance.Unsubscribe(handler) && EventHub.Instance.Unsubscribe(failing));
             await EventHub.Instance.PublishAsync(new Hello { Text = "gone" });
             Assert.Equal(new[] { "hi" }, received.ToArray());
+
+            // Publishing while another thread subscribes and unsubscribes does not fault.
+            var many = Enumerable.Range(0, 500).Select(i => (Action<Hello>)(e => GC.KeepAlive(i))).ToArray();
+            foreach (var h in many) EventHub.Instance.Subscribe(h);
+            using (var stop = new CancellationTokenSource())
+            {
+                var churn = Task.Run(() => { while (!stop.IsCancellationRequested) { EventHub.Instance.Subscribe(handler); EventHub.Instance.Unsubscribe(handler); } });
+                for (var n = 0; n < 50; n++) await EventHub.Instance.PublishAsync(new Hello { Text = "churn" });
+                stop.Cancel();
+                await churn;
+            }
+            foreach (var h in many) EventHub.Instance.Unsubscribe(h);
         }
 
         // A SafeThread returns its result, refuses a second start, and a failing one reports

@@ -158,6 +158,15 @@ namespace ProofsAndAlgorithms.Tests
             var bad = new SimpleFormularParser("x*+)");
             bad.AddVariable("x", 1);
             Assert.Equal("Syntax Error in formular.", Assert.Throws<Exception>(() => bad.Calculate()).Message);
+
+            // Names other than variables and the calculator's and Math's functions are refused,
+            // so a formula runs no other code.
+            Assert.Equal(3.0, new SimpleFormularParser("Math.Sqrt(9)").Calculate());
+            foreach (var run in new Func<object>[] {
+                () => new SimpleFormularParser("Environment.ProcessorCount").Calculate(),
+                () => new FormularParser("Environment.ProcessorCount").Calculate(),
+                () => new ExpressionParser("Environment.ProcessorCount").Execute() })
+                Assert.Equal("Syntax Error in formular.", Assert.Throws<Exception>(run).Message);
         }
 
         // A range "1:2:9" and numeric extensions.
@@ -232,6 +241,21 @@ namespace ProofsAndAlgorithms.Tests
         public void MatrixText_InvalidRejectedAndRangesKeepLaterFields()
         {
             Assert.Throws<ArgumentException>(() => S2.Float.Matrix.Parse("1 2"));
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var withPi = S2.Double.Matrix.Parse("[pi 1]");
+                Assert.Equal(2, withPi.Cols);
+                Assert.Equal(Math.PI, withPi[0, 0], 10);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+
+            // A clone of a row view owns its data.
+            var source = new S2.Integer.Matrix(2, 2, new[] { 1, 3, 2, 4 });
+            var clone = (S2.Storage2DAdaptor<int>)source.RowAdaptor(0).Clone();
+            clone[0, 0] = 99;
+            Assert.Equal((1, 99), (source[0, 0], clone[0, 0]));
 
             Assert.Equal(new[] { 0.0, 1, 5, 6, 9 }, new MatrixD("[0:1 5:6 9]").ToArray());
             var f = new MatrixF("[0:1 5:6 9]");

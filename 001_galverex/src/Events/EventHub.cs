@@ -210,11 +210,11 @@ namespace galverex.Events
         {
             lock (_registry)
             {
-                // The brokers are copied to an array under the registry lock, but each per-type
-                // set is enumerated here without its own lock.
+                // The brokers are copied to an array under the registry lock, and each per-type
+                // set under its own lock, the one Subscribe and Unsubscribe take.
                 return _registry
                     .Where(x => x.Key.IsAssignableFrom(eventType))
-                    .SelectMany(x => x.Value)
+                    .SelectMany(x => { lock (x.Value) return x.Value.ToArray(); })
                     .ToArray();
             }
         }

@@ -59,9 +59,8 @@ namespace galverex.IO
             string fullFilename = Path.Combine(fullDirectory, fileTemplateName);
             lock (_existingFiles)
             {
-                // The lock is released between this check and the store below, so two threads can
-                // both scan the same template; both store the same maximum, so the result is
-                // unchanged.
+                // The only caller holds this lock across the whole scan, so a template is scanned
+                // once.
                 if (_existingFiles.ContainsKey(fullFilename))  // already scanned
                     return;
             }
@@ -139,25 +138,23 @@ namespace galverex.IO
             {
                 int suggestedIndex = 0;
 
-                // The scan runs before the cache read, so a template's first use starts after the
-                // highest number already on disk.
-                ScanExistingFiles(filenameDir, filenameFile);
+                // One lock spans scan, read and store, so two threads never get the same number.
                 lock (_existingFiles)
                 {
+                    // The scan runs before the cache read, so a template's first use starts after
+                    // the highest number already on disk.
+                    ScanExistingFiles(filenameDir, filenameFile);
                     if (_existingFiles.ContainsKey(fileTemplate))
                         suggestedIndex = _existingFiles[fileTemplate] + 1;
-                }
 
-                // The folder can change after the scan, so the loop keeps increasing the number
-                // until the name is free. The file is not created here, so another process can
-                // still take the name before the caller uses it.
-                while (File.Exists(string.Format(fileTemplate, suggestedIndex)))
-                {
-                    suggestedIndex++;
-                }
+                    // The folder can change after the scan, so the loop keeps increasing the number
+                    // until the name is free. The file is not created here, so another process can
+                    // still take the name before the caller uses it.
+                    while (File.Exists(string.Format(fileTemplate, suggestedIndex)))
+                    {
+                        suggestedIndex++;
+                    }
 
-                lock (_existingFiles)
-                {
                     // Records the number handed out, so the next call starts one higher even if
                     // this file is never written.
                     _existingFiles[fileTemplate] = suggestedIndex;

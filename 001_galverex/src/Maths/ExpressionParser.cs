@@ -222,6 +222,9 @@ namespace galverex.Maths
 		/// <returns></returns>
 		public bool Compile()
 		{
+			if( !FormularCalculatorBase.IsFormular( _expression, _var.Keys ) ) {
+				return false;
+			}
 			var variables = string.Empty;
 			foreach( var pair in _var ) {
 				variables += "public dynamic " + pair.Key + ";\n";

@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace galverex.Maths
 {
@@ -12,6 +16,23 @@ namespace galverex.Maths
 		protected const double INF = double.PositiveInfinity;
 
 		private static readonly Random _rand = new Random();
+
+		private static readonly Regex _formularToken = new Regex(@"(?<name>[A-Za-z_]\w*)|0[xX][0-9a-fA-F]+[uUlL]*|[0-9]*\.?[0-9]+([eE][-+]?[0-9]+)?[dDfFmMuUlL]*|[-+*/%^()<>=!&|?:,.~\s]|(?<other>.)");
+		private static readonly HashSet<string> _formularNames = new HashSet<string>(
+			typeof(FormularCalculatorBase).GetMembers(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+				.Concat(typeof(Math).GetMembers(BindingFlags.Static | BindingFlags.Public)).Select(m => m.Name).Append(nameof(Math)));
+
+		/// <summary>
+		/// A formula is compiled into a calculator only if it holds nothing but numbers, operators,
+		/// the given names and the functions and constants of this class and of Math, so no other
+		/// code can be run through it.
+		/// </summary>
+		internal static bool IsFormular(string formular, IEnumerable<string> names)
+		{
+			var known = new HashSet<string>(names);
+			return _formularToken.Matches(formular).Cast<Match>().All(m => !m.Groups["other"].Success
+				&& (!m.Groups["name"].Success || _formularNames.Contains(m.Value) || known.Contains(m.Value)));
+		}
 
 		protected FormularCalculatorBase() { }
 

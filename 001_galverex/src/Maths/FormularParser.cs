@@ -292,6 +292,8 @@ namespace galverex.Maths
 
         public bool Compile()
         {
+            if (!FormularCalculatorBase.IsFormular(_formular, _var.Keys.Concat(_userfunctions.Keys)))
+                return false;
             var decl = string.Empty;
             _var
                 .ToList()

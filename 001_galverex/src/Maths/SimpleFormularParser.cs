@@ -264,6 +264,8 @@ namespace galverex.Maths
     /// </summary>
     public bool Compile()
     {
+      if (!FormularCalculatorBase.IsFormular(_formular, _var.Keys.Concat(_userfunctions.Keys)))
+        return false;
       string vars = string.Empty;
       foreach (var h in _var)
       {

@@ -46,13 +46,17 @@ namespace galverex.ObjectExtensions {
 
             var targetMembers = target.GetDataMembers(includePrivateMembers: includePrivateMembers);
 
-            // Joining by name pairs a source member with every target member of that name, so a
-            // name hidden in a base class can be copied more than once.
+            // Members are paired by name. Where the target declares that name in the source
+            // member's own class too, as with a name hidden in a derived class, only the member of
+            // that class is paired.
+            Func<DataMemberInfo, Type> declaringType = x => x.GetMemberInfo().DeclaringType;
             source.GetDataMembers(includePrivateMembers: includePrivateMembers)
                   .Join(targetMembers,
                         x => x.Name, x => x.Name,
                         (s, t) => new { Source = s, Target = t })
                   .Where(x => x.Target.CanWrite && x.Source.CanRead)
+                  .Where(x => declaringType(x.Source) == declaringType(x.Target)
+                              || !targetMembers.Any(t => t.Name == x.Source.Name && declaringType(t) == declaringType(x.Source)))
                   .ForEach(x => copyValue(x.Source, x.Target));
         }
 

@@ -24,7 +24,7 @@ namespace galverex.Storage2D
 
         public override object ConvertFromString(string value) /* matlab style */
         {
-            value = value.ReplaceIgnoreCase("pi", Math.PI.ToString());
+            value = value.ReplaceIgnoreCase("pi", Math.PI.ToString(System.Globalization.CultureInfo.InvariantCulture));
             
 
             var m = _checkSyntaxRegEx.Match(value);

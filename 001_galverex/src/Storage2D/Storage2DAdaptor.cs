@@ -28,7 +28,7 @@ namespace galverex.Storage2D
 
         public override object Clone()
         {
-            return new Storage2DAdaptor<T>(this);
+            return new Storage2DAdaptor<T>((Storage2D<T>)base.Clone());
         }
     }
 }

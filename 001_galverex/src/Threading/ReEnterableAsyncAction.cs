@@ -14,7 +14,7 @@ namespace galverex.Threading
 		private readonly SynchronizationContext _synchronizationContext;
 		private readonly int _delayMilliseconds;
 		/// <summary>
-		/// Every caller between two runs shares this source; it is replaced after each run.
+		/// Every caller between two run starts shares this source; each run takes it and leaves a new one.
 		/// </summary>
 		private TaskCompletionSource<object> _taskCompletionSource = new TaskCompletionSource<object>();
 
@@ -52,6 +52,15 @@ namespace galverex.Threading
 		private void Run(object state)
 		{
 			Exception exception = null;
+			TaskCompletionSource<object> taskCompletionSource;
+
+			// Callers from here on get a new source, completed by the next run, since this run
+			// began before their call.
+			lock (_timer)
+			{
+				taskCompletionSource = _taskCompletionSource;
+				_taskCompletionSource = new TaskCompletionSource<object>();
+			}
 
 			try
 			{
@@ -70,17 +79,10 @@ namespace galverex.Threading
 				exception = e;
 			}
 
-			// The same lock as InvokeAsync ensures a caller never receives a source that has
-			// already been completed.
-			lock (_timer)
-			{
-				if (exception == null)
-					_taskCompletionSource.TrySetResult(null);
-				else
-					_taskCompletionSource.TrySetException(exception);
-
-				_taskCompletionSource = new TaskCompletionSource<object>();
-			}
+			if (exception == null)
+				taskCompletionSource.TrySetResult(null);
+			else
+				taskCompletionSource.TrySetException(exception);
 		}
 	}
 }

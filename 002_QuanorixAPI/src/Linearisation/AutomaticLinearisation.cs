@@ -280,7 +280,7 @@ namespace Quanorix.API.Linearisation
 							var refDistance = Math.Abs(_lastRefCount - pointArgs.Value.Item2) * _refEncoderRes;
 							// Allowed distance per measured step: one count's length times the
 							// number of counts skipped since the last point.
-							var acceptedDistancePerStep = EncoderManager.Instance.DefaultActiveChip?.MemoryMap?.ConfigurationRAM?.Core?.PeriodLength / (EncoderManager.Instance.DefaultActiveChip?.MemoryMap?.ConfigurationRAM?.Core?.IndexCount * Math.Abs(index - _lastQuanorixCount));
+							var acceptedDistancePerStep = EncoderManager.Instance.DefaultActiveChip?.MemoryMap?.ConfigurationRAM?.Core?.PeriodLength / EncoderManager.Instance.DefaultActiveChip?.MemoryMap?.ConfigurationRAM?.Core?.IndexCount * Math.Abs(index - _lastQuanorixCount);
 							// More than three times that distance between two triggered points
 							// means points were missed.
 							if (refDistance / acceptedDistancePerStep > 3)
