@@ -141,6 +141,26 @@ namespace ProofsAndAlgorithms.Tests
             xmlWriter.ArchiveOldLogs(new Logger("Pressure"), _dir + Path.DirectorySeparatorChar);
             Assert.True(Directory.Exists(Tmp("Archive_" + lastYear.ToString("yyMM"), lastYear.ToString("yyMMdd"))));
             Assert.Throws<ArgumentException>(() => new BufferedDataLogger("pressure", Tmp("pressure.csv"), 4, "a", "b").Add(1.0));
+
+            // A row keeps the time it was added, also when the file is written later.
+            using (var slow = new SlowDataLogger(Tmp("slow.csv")))
+            {
+                slow.Add(1.0);
+                slow.Add(2.0);
+            }
+            var lastRow = File.ReadAllLines(Tmp("slow.csv")).Last().Split('\t');
+            Assert.True(double.Parse(lastRow[0]) < 0.25, lastRow[0]);
+        }
+
+        private sealed class SlowDataLogger : BufferedDataLogger
+        {
+            public SlowDataLogger(string file) : base("slow", file, 4, true, "v") { }
+
+            protected override void AddToStream(StreamWriter writer, DataLogItem item)
+            {
+                System.Threading.Thread.Sleep(300);
+                base.AddToStream(writer, item);
+            }
         }
 
         // AES (password) and DPAPI protectors round-trip; another key or entropy fails.

@@ -83,6 +83,11 @@ namespace ProofsAndAlgorithms.Tests
             source.Add("b");
             Assert.Equal(2, bl.Count);
             Assert.Equal(ListChangedType.ItemAdded, Assert.Single(events).ListChangedType);
+            source.Add("b");
+            Assert.Equal(3, bl.Count);
+            source.Remove("b");
+            Assert.Equal(new[] { "a", "b" }, new[] { bl[0], bl[1] });
+            Assert.Equal(2, bl.Count);
             Assert.True(bl.IsReadOnly);
             Assert.ThrowsAny<Exception>(() => bl.Add("c"));
 
@@ -92,6 +97,15 @@ namespace ProofsAndAlgorithms.Tests
             source.Remove("a"); source[0] = "x"; rw[0] = "y";
             Assert.Equal(new[] { ListChangedType.ItemDeleted, ListChangedType.Reset, ListChangedType.Reset }, rwEvents.ToArray());
             Assert.Equal("y", source[0]);
+
+            // A disposed wrapper no longer reports item changes.
+            var model = new Model();
+            var models = new ObservableCollection<Model> { model }.AsBindingList<ObservableCollection<Model>, Model>();
+            var changes = 0;
+            models.ListChanged += (s, e) => changes++;
+            ((IDisposable)models).Dispose();
+            model.A = 5;
+            Assert.Equal(0, changes);
         }
 
         // A read-only wrapper over an observable source that is not an IList.
@@ -171,6 +185,14 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(false, verbose.Value);
             set.Parse(new[] { "-o", "file.txt", "-l", "x" });
             Assert.Throws<ArgumentException>(() => set.Validate());
+
+            // An unknown option taken once stays a named, optional one for the next parse.
+            var input = new Option<string>("input");
+            var open = new ParameterSet { input };
+            open.Parse(new[] { "a.txt", "-extra", "1" });
+            open.Parse(new[] { "b.txt" });
+            open.Validate();
+            Assert.Equal("b.txt", input.Value);
         }
 
         private sealed class Model : NotifyPropertyChanged
@@ -387,6 +409,16 @@ namespace ProofsAndAlgorithms.Tests
             await EventHub.Instance.PublishAsync(new Hello { Text = "gone" });
             Assert.Equal(new[] { "hi" }, received.ToArray());
 
+            // A lambda over its own captured values still receives after a collection.
+            var kept = new ConcurrentQueue<string>();
+            var listener = new Thread(() => Listen(kept));
+            listener.Start();
+            listener.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            await EventHub.Instance.PublishAsync(new Hello { Text = "kept" });
+            Assert.Contains("kept", kept);
+
             // Publishing while another thread subscribes and unsubscribes does not fault.
             var many = Enumerable.Range(0, 500).Select(i => (Action<Hello>)(e => GC.KeepAlive(i))).ToArray();
             foreach (var h in many) EventHub.Instance.Subscribe(h);
@@ -399,6 +431,8 @@ namespace ProofsAndAlgorithms.Tests
             }
             foreach (var h in many) EventHub.Instance.Unsubscribe(h);
         }
+
+        private static void Listen(ConcurrentQueue<string> queue) => EventHub.Instance.Subscribe<Hello>(e => queue.Enqueue(e.Text));
 
         // A SafeThread returns its result, refuses a second start, and a failing one reports
         // its exception.
@@ -461,10 +495,12 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Contains("-> Inner exception: inner", wrapper.ToString());
         }
 
-        // Char and bool arrays keep their values when made jagged.
+        // Char and bool arrays keep their values when made jagged; arrays holding nulls compare.
         [Fact]
         public void ConvertToJaggedArray_KeepsCharAndBool()
         {
+            Assert.True(new string[] { null, "a" }.EqualsContain(new string[] { null, "a" }));
+            Assert.False(new string[] { null, "a" }.EqualsContain(new[] { "b", "a" }));
             var chars = new[,] { { 'a', 'b' }, { 'c', 'd' } }.ConvertToJaggedArray();
             Assert.Equal(new[] { 'c', 'd' }, chars[1]);
             var dst = new[] { new bool[2], new bool[2] };

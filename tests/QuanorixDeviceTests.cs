@@ -102,6 +102,12 @@ namespace ProofsAndAlgorithms.Tests
             Assert.False(supply.Results["VDD_CT"].IsOK);
             Assert.False(supply.BlockIsOK);
             Assert.False(sagging.AllInLimits);
+
+            // A test without a BLOCK limit fails its block but has not thrown.
+            supply.Limits.Remove(Test.BLOCK_KEY);
+            var unlimited = new TestProtocol("operator", product, null);
+            supply.Execute(unlimited);
+            Assert.False(unlimited.HasThrownException);
         }
 
         [Fact]
@@ -126,6 +132,10 @@ namespace ProofsAndAlgorithms.Tests
 
             Assert.True(unplugged.HasThrownException);
             Assert.False(unplugged.AllInLimits);
+            communication.Execute(new TestProtocol("operator", product, null));
+            Assert.False(communication.IsOK);
+            // Without a protocol the failure is only logged.
+            supply.Execute(null);
         }
 
         [Fact]
@@ -140,6 +150,11 @@ namespace ProofsAndAlgorithms.Tests
             Assert.True(lin.MeasurementClusters.Count > 50);
             Assert.True(lin.NonLinearityPost < lin.NonLinearityPrior, $"prior {lin.NonLinearityPrior}, post {lin.NonLinearityPost}");
             Assert.Contains(lin.Result.Configuration.LUT.Entries, e => e.DecValue != 0);
+
+            // The same linearisation run again in the other direction.
+            sim.Move(-40.0, 0.3);
+            lin.Start();
+            Assert.True(WaitFor(() => lin.Status == LinearisationStatus.DONE, 10), lin.Status + ": " + lin.Result.Message);
 
             var cancelled = StartLinearisation(sim, ModeEnum.CONTINUOUS, IndexConnectionEnum.CONNECTED);
             Thread.Sleep(500);
@@ -170,6 +185,22 @@ namespace ProofsAndAlgorithms.Tests
             cancelled.Cancel();
             WaitFor(() => InterfaceBoard.Instance.MeasurementMode == MeasurementModeEnum.NORMAL, 2);
             Assert.Equal((LinearisationStatus.CANCELED, new EncoderLUT(ConfigurationLocation.RAM)), (cancelled.Status, EncoderManager.Instance.DefaultActiveChip.MemoryMap.ConfigurationRAM.LUT));
+        }
+
+        // An encoder that moves while the initial position is read fails the run, which puts the
+        // index settings back.
+        [Fact]
+        public void MovingEncoderFailsTheInitialPosition()
+        {
+            var sim = Connect(out _);
+            var lin = new AutomaticLinearisation();
+            lin.Configuration.Goal = GoalEnum.NEW_LINEARISATION;
+            lin.Configuration.IndexConnection = IndexConnectionEnum.NOT_CONNECTED;
+            sim.Move(10.0, 0);
+            lin.Start();
+
+            Assert.Equal((LinearisationStatus.CANCELED, ResultStatus.Failed), (lin.Status, lin.Result.Status));
+            Assert.Equal((false, 255), (InterfaceBoard.Instance.ResetUponIndex, (int)EncoderManager.Instance.DefaultActiveChip.MemoryMap.RAMConfigEntries[17].RAMData));
         }
 
         [Fact]

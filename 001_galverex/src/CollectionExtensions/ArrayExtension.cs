@@ -286,9 +286,9 @@ namespace galverex.CollectionExtensions
 
             for (var i = 0; i < array.Length; i++)
             {
-                // Elements are compared with Equals. Nested arrays or other reference elements
-                // without their own Equals are therefore compared by reference.
-                if (!array.GetValue(i).Equals(array2.GetValue(i)))
+                // Elements are compared with Equals, and two nulls are equal. Nested arrays or other
+                // reference elements without their own Equals are therefore compared by reference.
+                if (!Equals(array.GetValue(i), array2.GetValue(i)))
                     return false;
             }
             return true;

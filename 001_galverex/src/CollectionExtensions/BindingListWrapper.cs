@@ -95,8 +95,9 @@ namespace galverex.CollectionExtensions
             {
                 base.Dispose(disposing);
 
-                // Unsubscribing lets the source stop referencing this wrapper.
+                // Unsubscribing lets the source and the items stop referencing this wrapper.
                 try { _source.CollectionChanged -= Source_CollectionChanged; } catch { }
+                _propertyChangedHandlers?.Keys.ToArray().ForEach(UnregisterObserver);
             }
 
             private void Source_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -117,12 +118,11 @@ namespace galverex.CollectionExtensions
                                     e.NewItems?.Cast<TItem>().ForEach((x, i) => { if (RaisesItemChangedEvents) RegisterObserver(x); ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.ItemAdded, e.NewStartingIndex + i)); });
                                     break;
                                 }
-                                // Both differences are computed before the tracker changes. Except
-                                // uses default equality and yields each item once, so duplicates
-                                // collapse.
-                                var newItems = _source.Except(_tracker).ToArray();
+                                // The event's own items are the differences, so an item equal to
+                                // another one is added or removed once for each time it changed.
+                                var newItems = e.NewItems?.Cast<TItem>().ToArray() ?? new TItem[0];
 
-                                var removed = _tracker.Except(_source).ToArray();
+                                var removed = e.OldItems?.Cast<TItem>().ToArray() ?? new TItem[0];
                                 // Removals run first, and each reports the index the item had just
                                 // before it was removed.
                                 removed.ForEach(x =>

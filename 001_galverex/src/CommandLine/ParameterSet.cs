@@ -171,9 +171,9 @@ namespace galverex.CommandLine
                 }
                 
 
-                // An unknown prefixed argument becomes a string option named without its prefix,
-                // e.g. "-foo" gives "foo".
-                var adhocOption = new Option<string>(name);
+                // An unknown prefixed argument becomes an optional string option named and
+                // identified without its prefix, e.g. "-foo" gives "foo".
+                var adhocOption = new Option<string>(name, null, new[] { name });
                 paramDic.Add(str, adhocOption);
                 Add(adhocOption);
                 //Reset i so it will be considered in the next iteration

@@ -223,6 +223,7 @@ namespace galverex.Events
         {
             private readonly ICollection<EventBroker> _eventHandlerCollection;
             private readonly WeakReference<object> _target;
+            private readonly object _closure;
             private readonly MethodInfo _method;
             private readonly int _hashCode;
             private SynchronizationContext _synchronizationContext;
@@ -233,6 +234,9 @@ namespace galverex.Events
                 // Holding the target weakly lets subscribed owners be garbage-collected; the
                 // broker keeps only the method, so the delegate itself is not retained.
                 _target = @delegate.Target is null ? default : new WeakReference<object>(@delegate.Target);
+                // A closure made by the compiler for a lambda's captured locals is held by nothing
+                // but the delegate, so it is kept strongly until the handler is unsubscribed.
+                _closure = @delegate.Target?.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false) == true ? @delegate.Target : null;
                 _method = @delegate.Method;
                 // The hash uses the identity hash of the target, not its own GetHashCode, so it
                 // matches the reference comparison in Equals and stays stable after the target is

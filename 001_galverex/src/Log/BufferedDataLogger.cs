@@ -141,10 +141,9 @@ namespace galverex.Log
         protected virtual void AddToStream(StreamWriter writer, DataLogItem item)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(LogDuration);
+            // The first column is the row's own time since LogStartTime.
+            sb.Append((item.Time - LogStartTime).TotalSeconds);
             sb.Append("\t");
-            // The first column is the time since LogStartTime when the writer thread formats the
-            // row, not the row's own timestamp.
             sb.AppendRange<object>(item.Values.Values, "\t");
             sb.AppendLine();
             writer.Write(sb.ToString());

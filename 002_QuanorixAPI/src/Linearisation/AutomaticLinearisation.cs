@@ -64,6 +64,7 @@ namespace Quanorix.API.Linearisation
 			_lastTick = 0;
 			_repetitions = 0;
 			_lastQuanorixCount = int.MaxValue;
+			_dirAvg.Clear();
 
 			_oldResetUponIndex = InterfaceBoard.Instance.ResetUponIndex;
 			// Saves the two index position bytes so they can be restored when the run ends.
@@ -102,8 +103,9 @@ namespace Quanorix.API.Linearisation
 			{
 				Status = LinearisationStatus.INITIALPOSITION;
 				_quanorixNoIndexStartCount = GetInitialPosition();
-				// GetInitialPosition may fail and cancel; the run then stops here.
-				if (Status != LinearisationStatus.INITIALPOSITION) return;
+				// GetInitialPosition may fail and cancel; the run then stops here with the index
+				// settings put back.
+				if (Status != LinearisationStatus.INITIALPOSITION) { restoreIndexSettings(); return; }
 				InterfaceBoard.Instance.ResetUponIndex = false;
 			}
 			else
@@ -838,7 +840,7 @@ namespace Quanorix.API.Linearisation
 					{
 						// On the first failure the wait doubles for each eps of difference, capped
 						// at 15 s, and the averaging window grows; a second failure cancels.
-						timeout = Math.Min(timeout * (int)Math.Pow(2, dif / eps), 15000);
+						timeout = (int)Math.Min(timeout * Math.Pow(2, dif / eps), 15000);
 						averagingWindow = Math.Max(100, 100 * (Result.Configuration.Core.Resolution.Option - 8));
 						retry = true;
 					}

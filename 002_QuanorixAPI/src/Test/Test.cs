@@ -203,6 +203,7 @@ namespace Quanorix.API.Test
                         State = TestStateEnum.ONGOING;
 
                         Results.Clear();
+                        HasExecuted = false;
 
                         if (protocol != null)
                             BlockResult = new TestResult(Name, protocol.ID, Limits.ContainsKey(BLOCK_KEY) ? Limits[BLOCK_KEY] : null, ChipCondition);
@@ -278,13 +279,11 @@ namespace Quanorix.API.Test
 
                             if (BlockResult.ChipNbrInDevice > 0)
                             {
-                                // Throws when no BLOCK limit is configured, and the catch below
-                                // then marks the test failed.
-                                _logger.Debug(string.Format("BLOCK@ENC{0}: {1} [{2}]. Limits {3}/{4} [{5}], {6}, Duration: {7} [ms]", BlockResult.ChipNbrInDevice, BlockResult.Value, BlockResult.Unit, BlockResult.Limits.Minimum, BlockResult.Limits.Maximum, BlockResult.Unit, BlockResult.IsOK ? "Succeeded" : "Failed", stopwatch.ElapsedMilliseconds), "USER");
+                                _logger.Debug(string.Format("BLOCK@ENC{0}: {1} [{2}]. Limits {3}/{4} [{5}], {6}, Duration: {7} [ms]", BlockResult.ChipNbrInDevice, BlockResult.Value, BlockResult.Unit, BlockResult.Limits?.Minimum ?? 0.0, BlockResult.Limits?.Maximum ?? 0.0, BlockResult.Unit, BlockResult.IsOK ? "Succeeded" : "Failed", stopwatch.ElapsedMilliseconds), "USER");
                             }
                             else
                             {
-                                _logger.Debug(string.Format("BLOCK: {0} [{1}]. Limits {2}/{3} [{4}], {5}, Duration: {6} [ms]", BlockResult.Value, BlockResult.Unit, BlockResult.Limits.Minimum, BlockResult.Limits.Maximum, BlockResult.Unit, BlockResult.IsOK ? "Succeeded" : "Failed", stopwatch.ElapsedMilliseconds), "USER");
+                                _logger.Debug(string.Format("BLOCK: {0} [{1}]. Limits {2}/{3} [{4}], {5}, Duration: {6} [ms]", BlockResult.Value, BlockResult.Unit, BlockResult.Limits?.Minimum ?? 0.0, BlockResult.Limits?.Maximum ?? 0.0, BlockResult.Unit, BlockResult.IsOK ? "Succeeded" : "Failed", stopwatch.ElapsedMilliseconds), "USER");
                             }
 
                             if (!BlockResult.IsOK)
@@ -295,10 +294,13 @@ namespace Quanorix.API.Test
                 catch (Exception e)
                 {
                     _logger.Error(string.Format("Test failed! {0}", e), LogItemCategory.Exception);
-                    protocol.AllInLimits = false;
-                    // An abort for limits not met is not counted as an exception.
-                    if (protocol.Abort != TestAbortReasonEnum.LimitsNotMet)
-                        protocol.HasThrownException = true;
+                    if (protocol != null)
+                    {
+                        protocol.AllInLimits = false;
+                        // An abort for limits not met is not counted as an exception.
+                        if (protocol.Abort != TestAbortReasonEnum.LimitsNotMet)
+                            protocol.HasThrownException = true;
+                    }
                     // The reset is done on a best-effort basis. Only AssistException is
                     // suppressed.
                     try { InterfaceBoard.Instance.ResetSensor(); } catch (Quanorix.API.Exceptions.AssistException) { }
